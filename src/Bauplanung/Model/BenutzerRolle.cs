@@ -1,0 +1,12 @@
+namespace Bauplanung.Model
+{
+  /// <summary>
+  /// User roles.
+  /// </summary>
+  public enum BenutzerRolle
+  {
+    Projektleiter,
+    Polier,
+    Admin,
+  }
+}

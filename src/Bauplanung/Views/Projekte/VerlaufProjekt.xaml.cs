@@ -1,0 +1,812 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Documents;
+using System.Windows.Input;
+using System.Windows.Media;
+using Bauplanung.Model;
+using Bauplanung.Logic;
+using Melmelix.Logic;
+using Telerik.Windows.Controls;
+using Telerik.Windows.Controls.Diagrams.Extensions;
+
+namespace Bauplanung.Views.Projekte
+{
+    /// <summary>
+    /// Interaction logic for VerlaufProjekt.xaml
+    /// </summary>
+    public partial class VerlaufProjekt : UserControl
+    {
+        private Projekt Displayed;
+        private DateTime? LastShownDate = null;
+        private DateTime? FirstShownDate = null;
+
+        public VerlaufProjekt()
+        {
+            InitializeComponent();
+            diagram.RoutingService.Router = new DirectRouter();
+            // These settings are static in DiagramHelper, so every view that uses it shares them.
+            // The baseline is set here for this view's layout.
+            DiagramHelper.BASELINE_X = 220;
+            DiagramHelper.BASELINE_Y= 620;
+        }
+        public void ShowPlan(Projekt projekt)
+        {
+            Displayed = projekt;
+            // This throws if Beginn or Ende is null.
+            lblProjektinfo.Content = Displayed.Bezeichnung + ", Beginn: " + projekt.Beginn.Value.ToShortDateString() + ", Ende: " + projekt.Ende.Value.ToShortDateString();
+
+            if (projekt.Projektobjekte == null || projekt.Projektobjekte.Count() == 0) return;
+
+            try
+            {
+                // Caches are cleared so that the curves use current database data and not data
+                // from the previously shown project.
+                StandByDatum.ResetCache();
+                Utils.ResetCache();
+                StandByDatumFremdleistungen.ResetCache();
+                // PreparePOs may throw EinplanungNichtMoeglichException when the parameters cannot
+                // be scheduled. It is caught below.
+                GanttProjekt.PreparePOs(Displayed, Projektvorlagetyp.Typen.Vorarbeiten);
+                GanttProjekt.PreparePOs(Displayed, Projektvorlagetyp.Typen.Rohbau);
+                GanttProjekt.PreparePOs(Displayed, Projektvorlagetyp.Typen.AusbauAussen);
+                GanttProjekt.PreparePOs(Displayed, Projektvorlagetyp.Typen.AusbauInnen);
+                SetSelection();
+                ShowBySelection();
+            }
+            catch (EinplanungNichtMoeglichException)
+            {
+                Message.Msg("Bitte prüfen Sie die Projektparameter, da so eine Planung nicht korrekt durchgeführt werden kann.");
+            }
+        }
+
+        /// <summary>
+        /// A phase is preselected only when today falls within its start and its adjusted end.
+        /// </summary>
+        private void SetSelection()
+        {
+            DateTime today = DateTime.Today;
+            if (Displayed.BeginnRohbau != null && Displayed.EndeRohbauAngepasst != null && Displayed.BeginnRohbau <= today && Displayed.EndeRohbauAngepasst >= today)
+            {
+                cbRohbau.IsChecked = true;
+            }
+            else
+            {
+                cbRohbau.IsChecked = false;
+            }
+            if (Displayed.BeginnAussenausbau != null && Displayed.EndeAussenausbauAngepasst != null && Displayed.BeginnAussenausbau <= today && Displayed.EndeAussenausbauAngepasst >= today)
+            {
+                cbAussen.IsChecked = true;
+            }
+            else
+            {
+                cbAussen.IsChecked = false;
+            }
+            if (Displayed.BeginnInnenausbau != null && Displayed.EndeInnenausbauAngepasst != null && Displayed.BeginnInnenausbau <= today && Displayed.EndeInnenausbauAngepasst >= today)
+            {
+                cbInnen.IsChecked = true;
+            }
+            else
+            {
+                cbInnen.IsChecked = false;
+            }
+            if (Displayed.BeginnDach != null && Displayed.EndeDachAngepasst != null && Displayed.BeginnDach <= today && Displayed.EndeDachAngepasst >= today)
+            {
+                cbDach.IsChecked = true;
+            }
+            else
+            {
+                cbDach.IsChecked = false;
+            }
+        }
+        private void ShowBySelection()
+        {
+            // Convert.ToInt32 throws on text that is not a number.
+            DiagramHelper.DAY_WIDTH = Convert.ToInt32(txtBreite.Text);
+            // The calculation runs to the latest object end. It needs at least one object, which
+            // ShowPlan has already checked.
+            DateTime verlaufRechnenBis = Displayed.Projektobjekte.OrderBy(c => c.PV_Ende).Last().PV_Ende;
+            diagram.Items.Clear();
+            // When the date range is invalid, the diagram stays empty after it has been cleared.
+            if (dtBeginn.SelectedDate != null && dtEnde.SelectedDate != null && dtEnde.SelectedDate <= dtBeginn.SelectedDate)
+            {
+                Message.Msg("Der Filter für das Ende des Zeitraums liegt nicht hinter dem Beginn des Zeitraums." + Environment.NewLine + "Der Datumsfilter wird deshalb ignoriert.");
+                return;
+            }
+            DiagramHelper.ShowInfoblock(diagram, Displayed, "S-Kurven");
+            DiagramHelper.PrepareVerlauf(diagram, (DateTime)Displayed.Beginn, verlaufRechnenBis, DiagramHelper.BASELINE_Y - 20, dtBeginn.SelectedDate, dtEnde.SelectedDate);
+            DiagramHelper.ShowProzent(diagram, verlaufRechnenBis.Subtract((DateTime)Displayed.Beginn).Days);
+
+            // Every curve shown takes the next legend row, so the order of the blocks sets the
+            // order of the legend.
+            int legendeLevel = 0;
+            // Each phase extends the shared date range again. FirstShownDate is not reset here.
+            LastShownDate = null;
+
+            // The roof checkbox draws the Vorarbeiten type.
+            if (cbDach.IsChecked.Value)
+            {
+                if (cbIstplanung.IsChecked.Value)
+                {
+                    ShowPlanVorarbeiten(Displayed, new SolidColorBrush(Utils.ChangeColorBrightness(Color.FromRgb(00, 53, 82), 0.6f)), "Sollablauf", legendeLevel);
+                    legendeLevel++;
+                }
+                if (cbRestplanung.IsChecked.Value)
+                {
+                    ShowIst(Displayed, Projektvorlagetyp.Typen.Vorarbeiten, new SolidColorBrush(Utils.ChangeColorBrightness(Color.FromRgb(00, 53, 82), 0.4f)), "Istablauf mit Rest", legendeLevel);
+                    legendeLevel++;
+                }
+                if (cbSollaufwand.IsChecked.Value)
+                {
+                    ShowEigenSollkosten(Displayed, Projektvorlagetyp.Typen.Vorarbeiten, new SolidColorBrush(Utils.ChangeColorBrightness(Color.FromRgb(00, 53, 82), 0.2f)), "Eigene Sollstunden", legendeLevel);
+                    legendeLevel++;
+                }
+                if (cbIstaufwand.IsChecked.Value)
+                {
+                    ShowEigenIstkosten(Displayed, Projektvorlagetyp.Typen.Vorarbeiten, new SolidColorBrush(Color.FromRgb(00, 53, 82)), "Eigenes Ist", legendeLevel);
+                    legendeLevel++;
+                }
+            }
+            if (cbRohbau.IsChecked.Value)
+            {
+                if (cbIstplanung.IsChecked.Value)
+                {
+                    Projektverlauf.ShowPlan(Displayed, Projektvorlagetyp.Typen.Rohbau, new SolidColorBrush(Utils.ChangeColorBrightness(Color.FromRgb(210, 35, 43), 0.6f)), "Sollablauf", legendeLevel, ref LastShownDate, ref FirstShownDate, diagram);
+                    legendeLevel++;
+                }
+                if (cbRestplanung.IsChecked.Value)
+                {
+                    ShowIst(Displayed, Projektvorlagetyp.Typen.Rohbau, new SolidColorBrush(Utils.ChangeColorBrightness(Color.FromRgb(210, 35, 43), 0.4f)), "Istablauf mit Rest", legendeLevel);
+                    legendeLevel++;
+                }
+                if (cbSollaufwand.IsChecked.Value)
+                {
+                    ShowEigenSollkosten(Displayed, Projektvorlagetyp.Typen.Rohbau, new SolidColorBrush(Utils.ChangeColorBrightness(Color.FromRgb(210, 35, 43), 0.2f)), "Eigene Sollstunden", legendeLevel);
+                    legendeLevel++;
+                }
+                if (cbIstaufwand.IsChecked.Value)
+                {
+                    ShowEigenIstkosten(Displayed, Projektvorlagetyp.Typen.Rohbau, new SolidColorBrush(Color.FromRgb(210, 35, 43)), "Eigenes Ist", legendeLevel);
+                    legendeLevel++;
+                }
+            }
+            if (cbAussen.IsChecked.Value)
+            {
+                if (cbIstplanung.IsChecked.Value)
+                {
+                    Projektverlauf.ShowPlan(Displayed, Projektvorlagetyp.Typen.AusbauAussen, new SolidColorBrush(Utils.ChangeColorBrightness(Color.FromRgb(243, 112, 51), 0.6f)), "Sollablauf", legendeLevel, ref LastShownDate, ref FirstShownDate, diagram);
+                    legendeLevel++;
+                }
+                if (cbRestplanung.IsChecked.Value)
+                {
+                    ShowIst(Displayed, Projektvorlagetyp.Typen.AusbauAussen, new SolidColorBrush(Utils.ChangeColorBrightness(Color.FromRgb(243, 112, 51), 0.4f)), "Istablauf mit Rest", legendeLevel);
+                    legendeLevel++;
+                }
+                if (cbSollaufwand.IsChecked.Value)
+                {
+                    ShowEigenSollkosten(Displayed, Projektvorlagetyp.Typen.AusbauAussen, new SolidColorBrush(Utils.ChangeColorBrightness(Color.FromRgb(243, 112, 51), 0.2f)), "Eigene Sollstunden", legendeLevel);
+                    legendeLevel++;
+                }
+                if (cbIstaufwand.IsChecked.Value)
+                {
+                    ShowEigenIstkosten(Displayed, Projektvorlagetyp.Typen.AusbauAussen, new SolidColorBrush(Color.FromRgb(243, 112, 51)), "Eigenes Ist", legendeLevel);
+                    legendeLevel++;
+                }
+            }
+            if (cbInnen.IsChecked.Value)
+            {
+                if (cbIstplanung.IsChecked.Value)
+                {
+                    Projektverlauf.ShowPlan(Displayed, Projektvorlagetyp.Typen.AusbauInnen, new SolidColorBrush(Utils.ChangeColorBrightness(Color.FromRgb(241, 173, 54), 0.6f)), "Sollablauf", legendeLevel, ref LastShownDate, ref FirstShownDate, diagram);
+                    legendeLevel++;
+                }
+                if (cbRestplanung.IsChecked.Value)
+                {
+                    ShowIst(Displayed, Projektvorlagetyp.Typen.AusbauInnen, new SolidColorBrush(Utils.ChangeColorBrightness(Color.FromRgb(241, 173, 54), 0.4f)), "Istablauf mit Rest", legendeLevel);
+                    legendeLevel++;
+                }
+                if (cbSollaufwand.IsChecked.Value)
+                {
+                    ShowEigenSollkosten(Displayed, Projektvorlagetyp.Typen.AusbauInnen, new SolidColorBrush(Utils.ChangeColorBrightness(Color.FromRgb(241, 173, 54), 0.2f)), "Eigene Sollstunden", legendeLevel);
+                    legendeLevel++;
+                }
+                if (cbIstaufwand.IsChecked.Value)
+                {
+                    ShowEigenIstkosten(Displayed, Projektvorlagetyp.Typen.AusbauInnen, new SolidColorBrush(Color.FromRgb(241, 173, 54)), "Eigenes Ist", legendeLevel);
+                    legendeLevel++;
+                }
+            }
+            diagram.AutoFitAsync(new Thickness(10), true);
+        }
+
+        /// <summary>
+        /// Returns the planned effort of each part (Bauteil 1 to AnzahlBauteile) for Vorarbeiten.
+        /// The list is empty unless there is a positive offset, more than one part, and at least
+        /// one object. Callers rely on an empty list to mean that no gaps are inserted.
+        /// </summary>
+        public static List<double> GetAllAufwaendeJeBauteilVorarbeitenByProjekt(Projekt projekt, List<Projektobjekt> posVorarbeiten)
+        {
+            List<double> aufwaende = new List<double>();
+            if (projekt.VersatzBauteileVorarbeiten != null && projekt.VersatzBauteileVorarbeitenValue > 0  && projekt.AnzahlBauteile > 1
+                && posVorarbeiten != null && posVorarbeiten.Count() > 0)
+            {
+                for (int bauteil = 1; bauteil <= projekt.AnzahlBauteile; bauteil++)
+                {
+                    aufwaende.Add(posVorarbeiten.Where(c => c.Bauteil == bauteil).Select(c => c.AufwandSoll).Sum());
+                }
+            }
+            return aufwaende;
+        }
+        /// <summary>
+        /// Temporarily writes Arbeitsfrei rows into the database so the plan calculation sees a gap
+        /// between consecutive parts. The returned IDs must be passed to RemoveAddedArbeitsfrei
+        /// afterwards, or the gaps stay in the database.
+        /// </summary>
+        private List<long> InsertArbeitsfreiByVersatz(DateTime periodBeginn, DateTime periodEnd, List<double> aufwaende, int tage)
+        {
+            if (aufwaende == null || aufwaende.Count() == 0) return new List<long>();
+            // Working days left in the period once one gap of tage days sits between each pair of
+            // consecutive parts. Example: a 100-day period, 3 parts and tage = 14 give 100 - 28 =
+            // 72 days to share out.
+            int zusatzTage = periodEnd.Subtract(periodBeginn).Days - tage * (aufwaende.Count() - 1);
+            double sumAufwand = aufwaende.Sum();
+            DateTime beginn = periodBeginn;
+            using (DBContext context = new DBContext())
+            {
+                List<Arbeitsfrei> added = new List<Arbeitsfrei>();
+                // Only count - 1 gaps are inserted, because no gap follows the last part.
+                for (int index = 0; index < aufwaende.Count() - 1; index++)
+                {
+                    // Each part gets a share of the free days in proportion to its effort.
+                    // Example: efforts 30 and 10 with 72 free days put the first gap after 54
+                    // days. If all efforts are zero, this divides 0 by 0 and gives NaN.
+                    double anteil = aufwaende[index] / sumAufwand;
+                    // AddDays takes a fractional value here, so the gap can start partway through
+                    // a day.
+                    beginn = beginn.AddDays(zusatzTage * anteil);
+                    Arbeitsfrei arbeitsfrei = new Arbeitsfrei() { ErsterTag = beginn, LetzterTag = beginn.AddDays(tage) };
+                    beginn = beginn.AddDays(tage);
+                    context.Arbeitsfrei.Add(arbeitsfrei);
+                    added.Add(arbeitsfrei);
+                }
+                context.SaveChanges();
+                // The IDs are read after SaveChanges, because the database assigns them on insert.
+                return added.Select(c => c.ID).ToList<long>();
+            }
+        }
+        /// <summary>
+        /// Deletes the temporary Arbeitsfrei rows by ID in one save. An ID whose row no longer
+        /// exists makes FirstOrDefault return null, which is then passed to Remove.
+        /// </summary>
+        private void RemoveAddedArbeitsfrei(List<long> IDS)
+        {
+            using (DBContext context = new DBContext())
+            {
+                foreach (long id in IDS)
+                {
+                    context.Arbeitsfrei.Remove(context.Arbeitsfrei.Where(c => c.ID == id).FirstOrDefault());
+                }
+                context.SaveChanges();
+            };
+        }
+        /// <summary>
+        /// Draws the planned curve for the roof work. Gaps between the parts are written to the
+        /// database only while Projektverlauf.ShowPlan runs, then removed. The cache is reset
+        /// before and after so that no cached calendar data still contains the temporary gaps.
+        /// </summary>
+        private void ShowPlanVorarbeiten(Projekt projekt, Brush brush, string legende, int legendeLevel)
+        {
+            Utils.ResetCache();
+            if (Displayed.BeginnDach != null && Displayed.EndeDachAngepasst != null)
+            {
+                List<double> aufwaende = GetAllAufwaendeJeBauteilVorarbeitenByProjekt(Displayed, Displayed.Projektobjekte.Where(c => c.Typ == Projektvorlagetyp.Typen.Vorarbeiten).ToList<Projektobjekt>());
+                // VersatzBauteileVorarbeitenValue is multiplied by 7, so the offset counts in
+                // weeks and is turned into days here.
+                List<long> arbeitsfrei = InsertArbeitsfreiByVersatz((DateTime)Displayed.BeginnDach, (DateTime)Displayed.EndeDachAngepasst, aufwaende, Displayed.VersatzBauteileVorarbeitenValue * 7);
+                Projektverlauf.ShowPlan(Displayed, Projektvorlagetyp.Typen.Vorarbeiten, new SolidColorBrush(Utils.ChangeColorBrightness(Color.FromRgb(00, 53, 82), 0.6f)), "Sollablauf", legendeLevel, ref LastShownDate, ref FirstShownDate, diagram, GetAllAufwaendeJeBauteilVorarbeitenByProjekt(Displayed, Displayed.Projektobjekte.Where(c=> c.Typ == Projektvorlagetyp.Typen.Vorarbeiten).ToList<Projektobjekt>()), Displayed.VersatzBauteileVorarbeitenValue);
+                // This must run after ShowPlan, because ShowPlan reads the temporary gaps. If
+                // ShowPlan throws, this line is skipped and the rows stay in the database.
+                RemoveAddedArbeitsfrei(arbeitsfrei);
+            }
+            Utils.ResetCache();
+        }
+        /// <summary>
+        /// Draws the actual curve with the remaining work forecast. Booked progress is built from
+        /// the history of each object and is followed by the forecast remaining work from
+        /// Projektverlauf. Points are plotted as the running total divided by (soll + ist).
+        /// </summary>
+        private void ShowIst(Projekt projekt, Projektvorlagetyp.Typen typ, Brush brush, string legende, int legendeLevel)
+        {
+            List<Projektobjekt> posTyp = projekt.Projektobjekte.Where(c => c.Typ == typ).ToList();
+            if (posTyp == null || posTyp.Count() == 0 || projekt.Beginn == null) return;
+            double soll = 0, ist = 0, ges = 0;
+            Projektverlauf.InitVonIst(posTyp);
+            List<ProjektobjektHT> history = new List<ProjektobjektHT>();
+            using (DBContext context = new DBContext())
+            {
+                foreach (Projektobjekt po in posTyp)
+                {
+                    // ist is the effort already done according to the current state. soll is the
+                    // remaining effort. ges is summed but never read below.
+                    ist += po.PV_AufwandSoll * po.PV_Abarbeitungsgrad / 100;
+                    soll += po.PV_Restaufwand;
+                    ges += po.PV_AufwandSoll;
+                    List<ProjektobjektHT> poh = context.ProjektobjekteHT.Where(c => c.ProjektobjektID == po.ID).OrderBy(c => c.ID).ToList();
+                    if (poh != null && poh.Count() > 0)
+                    {
+                        history.AddRange(poh);
+                    }
+                }
+            }
+            Dictionary<DateTime, double> geleistetBisher = new Dictionary<DateTime, double>();
+            double paid = 0;
+            Dictionary<long, double> completePercentage = new Dictionary<long, double>();
+            // The history rows of all objects are merged and sorted by their valid-from date, so
+            // that each entry adds only the progress made since the previous row of the same
+            // object.
+            history = history.OrderBy(c => c.GueltigAb).ToList<ProjektobjektHT>();
+            foreach (ProjektobjektHT poHistory in history)
+            {
+                double newPercentage = poHistory.AufwandSoll * poHistory.Abarbeitungsgrad / 100;
+                // Abarbeitungsgrad is cumulative, so only the increase since the last row of this
+                // object counts. Example: 40% then 70% on an effort of 50 adds 20 and then 15.
+                if(completePercentage.ContainsKey(poHistory.ProjektobjektID))
+                {
+                    double oldPercentage = completePercentage[poHistory.ProjektobjektID];
+                    newPercentage = poHistory.AufwandSoll * (poHistory.Abarbeitungsgrad - oldPercentage) / 100;
+                    completePercentage.Remove(poHistory.ProjektobjektID);
+                }
+                completePercentage.Add(poHistory.ProjektobjektID, poHistory.Abarbeitungsgrad);
+                paid += newPercentage;
+                if (geleistetBisher.ContainsKey(poHistory.GueltigAb))
+                {
+                    geleistetBisher[poHistory.GueltigAb] = geleistetBisher[poHistory.GueltigAb] + newPercentage;
+                }
+                else
+                {
+                    // Before the first booking day, a zero point one day earlier is added, so the
+                    // curve starts at zero instead of jumping up.
+                    if (geleistetBisher.Count() == 0)
+                    {
+                        geleistetBisher.Add(poHistory.GueltigAb.AddDays(-1), 0);
+                    }
+                    geleistetBisher.Add(poHistory.GueltigAb, newPercentage);
+                }
+                
+            }
+
+            // With daily reports, days that have a report but no booking are added as zero
+            // entries. The entries are then re-sorted by date, because the order of a Dictionary
+            // is only the order in which entries were added, and First()/Last() below depend on
+            // that order.
+            if (geleistetBisher.Count() > 0 && projekt.ErfassungMitTagesbericht)
+            {
+                using (DBContext context = new DBContext())
+                {
+                    foreach (Tagesbericht tb in context.Tagesberichte.Where(c => c.Projekt.ID == projekt.ID &&
+                    !context.Projektobjekte.Any(po => po.Tagesbericht.ID == c.ID)).ToList())
+                    {
+                        if (!geleistetBisher.Keys.Contains(tb.Datum))
+                        {
+                            geleistetBisher.Add(tb.Datum, 0);
+                        }
+                    }
+                }
+                List<KeyValuePair<DateTime, double>> completeIsts = geleistetBisher.OrderBy(c => c.Key).ToList<KeyValuePair<DateTime, double>>();
+                geleistetBisher = new Dictionary<DateTime, double>();
+                completeIsts.ForEach(c => geleistetBisher.Add(c.Key, c.Value));
+            }
+
+            Dictionary<DateTime, double> thatCalc = geleistetBisher;
+            if (typ == Projektvorlagetyp.Typen.Vorarbeiten)
+            {
+                if (geleistetBisher.Count() == 0)
+                {
+                    // When there is no booking yet and the roof phase has not started, the planned
+                    // curve is shown instead of the forecast.
+                    if (projekt.BeginnDach >= DateTime.Today)
+                    {
+                        ShowPlanVorarbeiten(Displayed, brush, legende, legendeLevel);
+                        return;
+                    }
+                }
+                double allPaid = geleistetBisher.Values.Sum();
+                // The effort already booked is first subtracted from the earliest parts, so that
+                // gaps are inserted only between the parts still to be done.
+                List<double> aufwaende = RestlicheAufwaendeJeBauteil(
+                    GetAllAufwaendeJeBauteilVorarbeitenByProjekt(projekt, projekt.Projektobjekte.Where(c => c.Typ == Projektvorlagetyp.Typen.Vorarbeiten).ToList<Projektobjekt>()),
+                    allPaid
+                    );
+                List<long> arbeitsfrei = InsertArbeitsfreiByVersatz(Displayed.BeginnDach.Value, Displayed.EndeDachAngepasst.Value, aufwaende, Displayed.VersatzBauteileVorarbeitenValue * 7);
+                DateTime? geleistetLast = null;
+                if (geleistetBisher != null && geleistetBisher.Count() > 0)
+                {
+                    geleistetLast = geleistetBisher.Last().Key;
+                }
+                // ist - paid is the progress in the current state that has no dated history row.
+                // It is passed on to the forecast from today onward.
+                thatCalc = Projektverlauf.LeistungMitIstJeTagAbHeute(projekt, typ, ist - paid, geleistetLast);
+                if (geleistetBisher.Count() > 0)
+                {
+                    // Forecast days up to and including the last booked day are dropped, so the
+                    // forecast continues after the actual data. This loop throws if the forecast
+                    // runs out of entries.
+                    while (thatCalc.First().Key <= geleistetBisher.Last().Key)
+                    {
+                        thatCalc.Remove(thatCalc.First().Key);
+                    }
+                }
+                foreach (KeyValuePair<DateTime, double> item in thatCalc)
+                {
+                    if (geleistetBisher.ContainsKey(item.Key))
+                    {
+                        geleistetBisher[item.Key] = geleistetBisher[item.Key] + item.Value;
+                    }
+                    else
+                    {
+                        geleistetBisher.Add(item.Key, item.Value);
+                    }
+                }
+                thatCalc = geleistetBisher;
+                // The temporary gaps are removed only after the forecast that needs them has been
+                // calculated.
+                RemoveAddedArbeitsfrei(arbeitsfrei);
+            }
+            else
+            {
+                if (geleistetBisher.Count() == 0)
+                {
+                    // When nothing has been booked, the curve starts with zero on the day before
+                    // the phase begins (as derived from its predecessor).
+                    DateTime vonDayBeforePeriod = projekt.BeginnVon(typ);
+                    vonDayBeforePeriod = Projektverlauf.AuswertenZumVonVorgaenger(projekt, typ, vonDayBeforePeriod).AddDays(-1);
+                    geleistetBisher.Add(vonDayBeforePeriod, 0);
+                }
+                thatCalc = Projektverlauf.LeistungMitIstJeTagAbHeute(projekt, typ, ist - paid, geleistetBisher.Last().Key);
+                while (thatCalc.First().Key <= geleistetBisher.Last().Key)
+                {
+                    thatCalc.Remove(thatCalc.First().Key);
+                }
+                foreach (KeyValuePair<DateTime, double> item in thatCalc)
+                {
+                    if (geleistetBisher.ContainsKey(item.Key))
+                    {
+                        geleistetBisher[item.Key] = geleistetBisher[item.Key] + item.Value;
+                    }
+                    else
+                    {
+                        geleistetBisher.Add(item.Key, item.Value);
+                    }
+                }
+                thatCalc = geleistetBisher;
+            }
+            RadDiagramShape fromShape = null;
+            double marginSum = 0;
+            DateTime? timeBegin = projekt.Beginn;
+            DateTime beginn = timeBegin.Value;
+
+            // Extends the shown date range over all curves, so the same range is shared across
+            // phases.
+            if (!LastShownDate.HasValue || LastShownDate < thatCalc.Last().Key)
+            {
+                LastShownDate = thatCalc.Last().Key;
+            }
+            if (FirstShownDate == null || FirstShownDate > beginn)
+            {
+                FirstShownDate = beginn;
+            }
+
+            DiagramHelper.ShowLegende(diagram, legende, brush, legendeLevel);
+
+            foreach (KeyValuePair<DateTime, double> infos in thatCalc)
+            {
+                marginSum += infos.Value;
+                // The running total is capped at 100%, because the history and the forecast can
+                // add up to more than soll + ist.
+                if (marginSum <= (soll + ist))
+                {
+                    RadDiagramShape toShape = DiagramHelper.Show(diagram, infos.Key, marginSum / (soll + ist));
+                    DiagramHelper.DrawLine(diagram, fromShape, toShape, brush);
+                    fromShape = toShape;
+                }
+                else
+                {
+                    RadDiagramShape toShape = DiagramHelper.Show(diagram, infos.Key, 1);
+                    DiagramHelper.DrawLine(diagram, fromShape, toShape, brush);
+                    fromShape = toShape;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Subtracts the effort already done from the parts in order, removing parts that are
+        /// complete. Example: parts [30, 20] with 35 done become [15]. Amounts of 0.0005 or less
+        /// are treated as rounding noise. The list passed in is changed in place.
+        /// </summary>
+        private List<double> RestlicheAufwaendeJeBauteil(List<double> aufwaende, double schonErledigt)
+        {
+            if (aufwaende == null || aufwaende.Count() == 0) return new List<double>();
+            while(schonErledigt > 0.0005 && aufwaende.Count() > 0)
+            {
+                if (schonErledigt >= aufwaende[0])
+                {
+                    schonErledigt -= aufwaende[0];
+                    aufwaende.RemoveAt(0);
+                }
+                else
+                {
+                    aufwaende[0] -= schonErledigt;
+                    schonErledigt = 0;
+                }
+            }
+            return aufwaende;
+        }
+
+        /// <summary>
+        /// Works like the actual curve in ShowIst, but takes only the latest history row of each
+        /// object at its full completion. The result starts with zero on the day before the phase
+        /// begins. Returns null when there are no objects of this type or no project start.
+        /// </summary>
+        public static Dictionary<DateTime, double> ComputeIstVerlauf(Projekt projekt, Projektvorlagetyp.Typen typ)
+        {
+            List<Projektobjekt> posTyp = projekt.Projektobjekte.Where(c => c.Typ == typ).ToList();
+            if (posTyp == null || posTyp.Count() == 0 || projekt.Beginn == null) return null;
+            double soll = 0, ist = 0;
+            Projektverlauf.InitVonIst(posTyp);
+            List<ProjektobjektHT> history = new List<ProjektobjektHT>();
+            using (DBContext context = new DBContext())
+            {
+                foreach (Projektobjekt po in posTyp)
+                {
+                    ist += po.PV_AufwandSoll * po.PV_Abarbeitungsgrad / 100;
+                    soll += po.PV_Restaufwand;
+                    List<ProjektobjektHT> poh = context.ProjektobjekteHT.Where(c => c.ProjektobjektID == po.ID).OrderBy(c => c.ID).ToList();
+                    if (poh != null && poh.Count() > 0)
+                    {
+                        history.Add(poh.Last());
+                    }
+                }
+            }
+            Dictionary<DateTime, double> geleistetBisher = new Dictionary<DateTime, double>();
+            double paid = 0;
+            geleistetBisher.Add(projekt.BeginnVon(typ).AddDays(-1), 0);
+            foreach (ProjektobjektHT poHistory in history.OrderBy(c => c.GueltigAb))
+            {
+                paid += poHistory.AufwandSoll * poHistory.Abarbeitungsgrad / 100;
+                if (geleistetBisher.ContainsKey(poHistory.GueltigAb))
+                {
+                    geleistetBisher[poHistory.GueltigAb] = geleistetBisher[poHistory.GueltigAb] + poHistory.AufwandSoll * poHistory.Abarbeitungsgrad / 100;
+                }
+                else
+                {
+                    geleistetBisher.Add(poHistory.GueltigAb, poHistory.AufwandSoll * poHistory.Abarbeitungsgrad / 100);
+                }
+            }
+            Dictionary<DateTime, double> thatCalc = Projektverlauf.LeistungMitIstJeTagAbHeute(projekt, typ, ist - paid);
+            // Only an exact match with the last key is removed here. ShowIst instead removes every
+            // forecast day up to that key.
+            if (thatCalc.First().Key == geleistetBisher.Last().Key)
+            {
+                thatCalc.Remove(thatCalc.First().Key);
+            }
+            foreach (KeyValuePair<DateTime, double> item in thatCalc)
+            {
+                if (geleistetBisher.ContainsKey(item.Key))
+                {
+                    geleistetBisher[item.Key] = geleistetBisher[item.Key] + item.Value;
+                }
+                else
+                {
+                    geleistetBisher.Add(item.Key, item.Value);
+                }
+            }
+            return geleistetBisher;
+        }
+
+        /// <summary>
+        /// Draws the own planned hours that have been worked off, as a share of the total
+        /// EigenSoll, for each day from the start until today. If the total is 0, the division
+        /// produces NaN or infinity.
+        /// </summary>
+        private void ShowEigenSollkosten(Projekt projekt, Projektvorlagetyp.Typen typ, Brush brush, string legende, int legendeLevel)
+        {
+            List<Projektobjekt> posTyp = projekt.Projektobjekte.Where(c => c.Typ == typ).ToList();
+            if (posTyp == null || posTyp.Count() == 0 || projekt.Beginn == null) return;
+            double aufwand = 0;
+            List<ProjektobjektHT> history = new List<ProjektobjektHT>();
+            using (DBContext context = new DBContext())
+            {
+                foreach (Projektobjekt po in posTyp)
+                {
+                    aufwand += po.EigenSoll;
+                    List<ProjektobjektHT> poh = context.ProjektobjekteHT.Where(c => c.ProjektobjektID == po.ID).OrderBy(c => c.ID).ToList();
+                    if (poh != null && poh.Count() > 0)
+                    {
+                        history.AddRange(poh);
+                    }
+                }
+            }
+            DateTime firstDay = projekt.BeginnVon(typ);
+            DateTime vonDayBeforePeriod = firstDay.AddDays(-1);
+
+            // When history exists from before the phase start, the curve starts earlier so that
+            // those bookings are included. history.First() is only the first row that was added,
+            // not the earliest date.
+            if (history.Count() > 0 && vonDayBeforePeriod > history.First().GueltigAb)
+            {
+                firstDay = history.First().GueltigAb;
+                vonDayBeforePeriod = firstDay.AddDays(-1);
+            }
+            Dictionary<DateTime, double> completedAt = new Dictionary<DateTime, double>();
+            // The state of every object is rebuilt for each day, so the cost grows with days ×
+            // objects × rows of history.
+            for (DateTime day = vonDayBeforePeriod; day <= DateTime.Today; day = day.AddDays(+1))
+            {
+                double aufwandPosted = 0;
+                foreach (Projektobjekt po in posTyp)
+                {
+                    aufwandPosted += GetEigenSollAufwandAbgearbeitet(day, po, history);
+                }
+                completedAt.Add(day, aufwandPosted);
+            }
+
+            if (!LastShownDate.HasValue || LastShownDate.Value < DateTime.Today)
+            {
+                LastShownDate = DateTime.Today;
+            }
+            if (FirstShownDate == null || FirstShownDate > projekt.Beginn)
+            {
+                FirstShownDate = projekt.Beginn;
+            }
+
+            int days = 0;
+            if (completedAt != null && completedAt.Count() > 0)
+            {
+                // The value named days holds the hours worked off at the last day, today.
+                days = (int)completedAt.Last().Value;
+            }
+            legende += " (" + days + " von " + ((int)aufwand) + "h)";
+            DiagramHelper.ShowLegende(diagram, legende, brush, legendeLevel);
+            RadDiagramShape fromShape = null;
+
+            foreach (KeyValuePair<DateTime, double> infos in completedAt)
+            {
+                RadDiagramShape toShape = DiagramHelper.Show(diagram, infos.Key, infos.Value / aufwand);
+                DiagramHelper.DrawLine(diagram, fromShape, toShape, brush);
+                fromShape = toShape;
+            }
+        }
+        /// <summary>
+        /// Returns EigenSoll minus EigenSollRest from the latest history row valid on date, or 0
+        /// when there is none yet.
+        /// </summary>
+        private double GetEigenSollAufwandAbgearbeitet(DateTime date, Projektobjekt po, List<ProjektobjektHT> history)
+        {
+            List<ProjektobjektHT> before = history.Where(c => c.ProjektobjektID == po.ID && c.GueltigAb <= date).OrderBy(c => c.GueltigAb).ToList();
+            if (before != null && before.Count() > 0)
+            {
+                return before.Last().EigenSoll - before.Last().EigenSollRest;
+            }
+            return 0;
+        }
+        /// <summary>
+        /// Same as ShowEigenSollkosten, but plots the actual hours (AufwandIst) against the planned
+        /// own hours. The value can go above 1 when more hours have been spent than planned.
+        /// </summary>
+        private void ShowEigenIstkosten(Projekt projekt, Projektvorlagetyp.Typen typ, Brush brush, string legende, int legendeLevel)
+        {
+            List<Projektobjekt> posTyp = projekt.Projektobjekte.Where(c => c.Typ == typ).ToList();
+            if (posTyp == null || posTyp.Count() == 0 || projekt.Beginn == null) return;
+            double aufwand = 0;
+            List<ProjektobjektHT> history = new List<ProjektobjektHT>();
+            using (DBContext context = new DBContext())
+            {
+                foreach (Projektobjekt po in posTyp)
+                {
+                    aufwand += po.EigenSoll;
+                    List<ProjektobjektHT> poh = context.ProjektobjekteHT.Where(c => c.ProjektobjektID == po.ID).OrderBy(c => c.ID).ToList();
+                    if (poh != null && poh.Count() > 0)
+                    {
+                        history.AddRange(poh);
+                    }
+                }
+            }
+            DateTime firstDay = projekt.BeginnVon(typ);
+            DateTime vonDayBeforePeriod = firstDay.AddDays(-1);
+
+            if (history.Count() > 0 && vonDayBeforePeriod > history.First().GueltigAb)
+            {
+                firstDay = history.First().GueltigAb;
+                vonDayBeforePeriod = firstDay.AddDays(-1);
+            }
+            Dictionary<DateTime, double> completedAt = new Dictionary<DateTime, double>();
+            for (DateTime day = vonDayBeforePeriod; day <= DateTime.Today; day = day.AddDays(+1))
+            {
+                double aufwandPosted = 0;
+                foreach (Projektobjekt po in posTyp)
+                {
+                    aufwandPosted += GetAufwand(day, po, history);
+                }
+                completedAt.Add(day, aufwandPosted);
+            }
+
+            if (!LastShownDate.HasValue || LastShownDate.Value < DateTime.Today)
+            {
+                LastShownDate = DateTime.Today;
+            }
+            if (FirstShownDate == null || FirstShownDate > projekt.Beginn)
+            {
+                FirstShownDate = projekt.Beginn;
+            }
+
+            int days = 0;
+            if (completedAt != null && completedAt.Count() > 0)
+            {
+                days = (int)completedAt.Last().Value;
+            }
+            legende += " (" + days + "h)";
+            DiagramHelper.ShowLegende(diagram, legende, brush, legendeLevel);
+            RadDiagramShape fromShape = null;
+
+            foreach (KeyValuePair<DateTime, double> infos in completedAt)
+            {
+                RadDiagramShape toShape = DiagramHelper.Show(diagram, infos.Key, infos.Value / aufwand);
+                DiagramHelper.DrawLine(diagram, fromShape, toShape, brush);
+                fromShape = toShape;
+            }
+        }
+        /// <summary>
+        /// Returns the cumulative AufwandIst from the latest history row valid on date, or 0 when
+        /// there is none.
+        /// </summary>
+        private double GetAufwand(DateTime date, Projektobjekt po, List<ProjektobjektHT> history)
+        {
+            List<ProjektobjektHT> before = history.Where(c => c.ProjektobjektID == po.ID && c.GueltigAb <= date).OrderBy(c => c.GueltigAb).ToList();
+            if (before != null && before.Count() > 0)
+            {
+                return before.Last().AufwandIst;
+            }
+            return 0;
+        }
+
+        private void Show_Click(object sender, RoutedEventArgs e)
+        {
+            MainWindow.EditProjekt(Displayed.ID);
+        }
+
+        private void Show_Gantt(object sender, RoutedEventArgs e)
+        {
+            MainWindow.ShowProjektdiagramm(Displayed);
+        }
+
+        private void Leistungsstand_Click(object sender, RoutedEventArgs e)
+        {
+            MainWindow.ShowLeistungsstand(Displayed.ID);
+        }
+
+        private void Anpassen_Click(object sender, RoutedEventArgs e)
+        {
+            DiagramHelper.DAY_WIDTH = Convert.ToInt32(txtBreite.Text);
+            diagram.AutoFit(new Thickness(10), true);
+        }
+
+        private void Drucken_Click(object sender, RoutedEventArgs e)
+        {
+            // Prints at 96 dpi with no margin, using the project name as the print job title.
+            Telerik.Windows.Controls.Diagrams.RadDiagramPrintSettings settings = new Telerik.Windows.Controls.Diagrams.RadDiagramPrintSettings(Displayed.Bezeichnung, new Thickness(0), 96);
+            Telerik.Windows.Controls.Diagrams.Extensions.DiagramExtensionCommands.Print.Execute(settings, diagram);
+        }
+
+        private void ShowActualCalculation_Click(object sender, RoutedEventArgs e)
+        {
+            ShowBySelection();
+        }
+
+        private void Bild_Click(object sender, RoutedEventArgs e)
+        {
+            diagram.Export("png");
+        }
+    }
+}
