@@ -8,5 +8,6 @@ namespace Bauplanung.Model
     Projektleiter,
     Polier,
     Admin,
+    Gaeste,
   }
 }

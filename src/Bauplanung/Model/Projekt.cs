@@ -1,7 +1,5 @@
 using Melmelix.Logic;
 using Melmelix.Model;
-using Melmelix.Xaml.ViewModel;
-using Bauplanung.Enumerations;
 using Bauplanung.ViewModel;
 using Bauplanung.Views;
 using System;

@@ -590,7 +590,7 @@ namespace Bauplanung.ViewModel
                 }
                 // An hours-based trade with no target hours counts as not started, and
                 // AbarbeitungsgradString shows it as "n.a.".
-                if (SollstundenAusProjekt == 0 && Gewerk.RechenbasisGewerk != null && Gewerk.RechenbasisGewerk.RechenbasisEnum == RechenbasisGewerk.RechenbasisEnumType.Stunden)
+                if (SollstundenAusProjekt == 0 && Gewerk.RechenbasisGewerk != null && Gewerk.RechenbasisGewerk.RechenbasisEnum == RechenbasisEnum.Standard)
                 {
                     return 0;
                 }
@@ -598,7 +598,7 @@ namespace Bauplanung.ViewModel
                 // For non-hours bases with an evaluation start, the progress reached by that start
                 // is subtracted, so the result covers only the period. For example, 70 overall and
                 // 40 at the start give 30.
-                if (this.Gewerk.RechenbasisGewerk != null && this.Gewerk.RechenbasisGewerk.RechenbasisEnum != RechenbasisGewerk.RechenbasisEnumType.Stunden && this.Parent.AuswertungHatBeginnZeitraum)
+                if (this.Gewerk.RechenbasisGewerk != null && this.Gewerk.RechenbasisGewerk.RechenbasisEnum != RechenbasisEnum.Standard && this.Parent.AuswertungHatBeginnZeitraum)
                 {
                     pct = this.Gewerk.RechenbasisGewerk.Abarbeitungsgrad(this, this.Parent.Projekt, this.Parent.Context, this.Parent.AuswertungBeginn);
                 }
@@ -612,13 +612,13 @@ namespace Bauplanung.ViewModel
             {
                 return 100;
             }
-            if (SollstundenAusProjekt == 0 && Gewerk.RechenbasisGewerk != null && Gewerk.RechenbasisGewerk.RechenbasisEnum == RechenbasisGewerk.RechenbasisEnumType.Stunden)
+            if (SollstundenAusProjekt == 0 && Gewerk.RechenbasisGewerk != null && Gewerk.RechenbasisGewerk.RechenbasisEnum == RechenbasisEnum.Standard)
             {
                 return 0;
             }
             decimal pct = 0;
             // Same period rule as Abarbeitungsgrad, but measured up to the given date.
-            if (this.Gewerk.RechenbasisGewerk != null && this.Gewerk.RechenbasisGewerk.RechenbasisEnum != RechenbasisGewerk.RechenbasisEnumType.Stunden && this.Parent.AuswertungHatBeginnZeitraum)
+            if (this.Gewerk.RechenbasisGewerk != null && this.Gewerk.RechenbasisGewerk.RechenbasisEnum != RechenbasisEnum.Standard && this.Parent.AuswertungHatBeginnZeitraum)
             {
                 pct = this.Gewerk.RechenbasisGewerk.Abarbeitungsgrad(this, this.Parent.Projekt, this.Parent.Context, this.Parent.AuswertungBeginn);
             }
@@ -629,7 +629,7 @@ namespace Bauplanung.ViewModel
             get
             {
                 if (SollstundenAusProjekt == 0 && Gewerk.RechenbasisGewerk != null &&
-                    Gewerk.RechenbasisGewerk.RechenbasisEnum == RechenbasisGewerk.RechenbasisEnumType.Stunden)
+                    Gewerk.RechenbasisGewerk.RechenbasisEnum == RechenbasisEnum.Standard)
                 {
                     return "n.a.";
                 }
@@ -674,7 +674,7 @@ namespace Bauplanung.ViewModel
                 {
                     return 100;
                 }
-                if (SollstundenFremdleistungenAusProjekt == 0 && Gewerk.RechenbasisGewerk != null && Gewerk.RechenbasisGewerk.RechenbasisEnum == RechenbasisGewerk.RechenbasisEnumType.Stunden)
+                if (SollstundenFremdleistungenAusProjekt == 0 && Gewerk.RechenbasisGewerk != null && Gewerk.RechenbasisGewerk.RechenbasisEnum == RechenbasisEnum.Standard)
                 {
                     return 0;
                 }
@@ -688,7 +688,7 @@ namespace Bauplanung.ViewModel
             {
                 return 100;
             }
-            if (SollstundenAusProjekt == 0 && Gewerk.RechenbasisGewerk != null && Gewerk.RechenbasisGewerk.RechenbasisEnum == RechenbasisGewerk.RechenbasisEnumType.Stunden)
+            if (SollstundenFremdleistungenAusProjekt == 0 && Gewerk.RechenbasisGewerk != null && Gewerk.RechenbasisGewerk.RechenbasisEnum == RechenbasisEnum.Standard)
             {
                 return 0;
             }

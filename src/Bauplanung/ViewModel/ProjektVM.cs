@@ -314,7 +314,9 @@ namespace Bauplanung.ViewModel
                         Ende = line.Ende,
                         Stockwerk = line.Stockwerk,
                         Sortiernummer = sortier,
-                        Typ = line.Typ
+                        Typ = line.Typ,
+                        EigenSoll = line.EigenSoll,
+                        EigenSollRest = line.EigenSollRest
                     };
                     context.Projektobjekte.Add(newPo);
                     dic.Add(line.Nummer, newPo);

@@ -9,7 +9,7 @@ using Bauplanung.Model;
 
 namespace Melmelix.Logic
 {
-    class Utils
+    static class Utils
     {
         /// <summary>
         /// Returns 32 uppercase hex digits. Encoding.Default is the system ANSI code page, so
@@ -198,7 +198,7 @@ namespace Melmelix.Logic
         /// Copies by matching property name, and source properties with no same-named target
         /// property are skipped. T needs a public parameterless constructor.
         /// </summary>
-        public static T CopyFlat<R, T>(R quelle)
+        public static T CopyFlat<R, T>(this R quelle)
         {
             var type = typeof(T);
 
@@ -220,7 +220,7 @@ namespace Melmelix.Logic
         /// Skips ID so the copy carries no key from the source; other reference properties and
         /// collections are shared with the source, not duplicated.
         /// </summary>
-        public static MyType CloneDeep<MyType>(MyType source)
+        public static MyType CloneDeep<MyType>(this MyType source)
         {
             var properties = source.GetType().GetProperties();
             var target = Activator.CreateInstance<MyType>();
@@ -233,6 +233,14 @@ namespace Melmelix.Logic
                 }
             }
             return target;
+        }
+
+        /// <summary>
+        /// Shallow copy of the list: the items are the same objects.
+        /// </summary>
+        public static List<T> Clone<T>(this List<T> source)
+        {
+            return new List<T>(source);
         }
 
         public static Geraet CloneDeepMitGewerk(Geraet source)

@@ -8,7 +8,7 @@ namespace Melmelix.Model
 	/// <summary>
 	/// Base for all entities. ID becomes the key by Entity Framework's naming convention.
 	/// </summary>
-	public class ModelBase 
+	public class ModelBase : INotifyPropertyChanged
 {
         public long ID { get; set; }
         public event PropertyChangedEventHandler PropertyChanged;

@@ -192,7 +192,7 @@ namespace Bauplanung.Views.Projektvorlagen
                     return;
                 }
 
-                BearbeiteTaetigkeiten win = new BearbeiteTaetigkeiten(projektobjekt.ID);
+                BearbeiteTaetigkeiten win = new BearbeiteTaetigkeiten(projektobjekt.ID, false, false, false);
                 win.Show();
             }
         }

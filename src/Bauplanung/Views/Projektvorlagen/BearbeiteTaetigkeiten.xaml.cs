@@ -1,4 +1,3 @@
-using Melmelix.UI;
 using Bauplanung.Model;
 using System;
 using System.Collections.Generic;

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Melmelix.Logic;
-using Bauplanung.Model.Extensions;
 using System.Data.Entity;
 
 namespace Bauplanung.Views.Projektvorlagen

@@ -8,7 +8,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using System;
-using Dimes8.Dialoge;
 using Melmelix.Model;
 using System.Data.Entity;
 using System.Windows.Controls;
@@ -623,6 +622,8 @@ namespace Bauplanung.Views.Tagesberichte
         {
             List<Geleistet> gel = new List<Geleistet>();
             var projektobjekte = context.Projektobjekte.Where(c => c.Tagesbericht.ID == tagesberichtID).OrderBy(c => c.Sortiernummer);
+            double soll = 0;
+            double ist = 0;
             foreach (var vorgang in projektobjekte)
             {
                 gel.Add(new Geleistet
@@ -641,11 +642,6 @@ namespace Bauplanung.Views.Tagesberichte
                     GesamtVisibility = Visibility.Visible
                 });
 
-                // The sums are reset for each task, so the efficiency label and field end up
-                // holding the ratio of the last task with positive sums, not a total over all
-                // tasks.
-                double soll = 0;
-                double ist = 0;
                 foreach (var unterpunkt in context.Taetigkeiten
                                                 .Include("Gewerk").Include("GewaehltesMaterial").Include("GewaehltesMaterial.EinheitMaterial")
                                                 .Where(c => c.Projektobjekt.ID == vorgang.ID)
@@ -682,12 +678,12 @@ namespace Bauplanung.Views.Tagesberichte
                         ist += unterpunkt.TB_ErbrachteStundenIst;
                     }
                 }
+            }
 
-                if (soll > 0 && ist > 0)
-                {
-                    this.lblEffektivitaet.Content = "Effektivität: " + (Math.Round(soll / ist, 2)).ToString();
-                    Effektivitaet = Math.Round(soll / ist, 2);
-                }
+            if (soll > 0 && ist > 0)
+            {
+                this.lblEffektivitaet.Content = "Effektivität: " + (Math.Round(soll / ist, 2)).ToString();
+                Effektivitaet = Math.Round(soll / ist, 2);
             }
 
             return gel;

@@ -38,7 +38,7 @@ namespace Bauplanung.Views.Verwaltung
         }
 
         /// <summary>
-        /// Role Keine keeps Tagesbericht and Projekt; Polier keeps only Tagesbericht; any other
+        /// Role Gaeste keeps Tagesbericht and Projekt; Polier keeps only Tagesbericht; any other
         /// role keeps all buttons.
         /// </summary>
         private void VisibilityByRole()
@@ -46,7 +46,7 @@ namespace Bauplanung.Views.Verwaltung
             // Requires a logged-in user; with none set this throws on construction.
             switch (MainWindow.AngemeldeterBenutzer.Rolle)
             {
-                case (Model.BenutzerRolle.Keine):
+                case (Model.BenutzerRolle.Gaeste):
                     this.btnSystem.IsEnabled = false;
                     this.btnVorlageKosten.IsEnabled = false;
                     this.btnVorlage.IsEnabled = false;
