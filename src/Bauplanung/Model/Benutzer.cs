@@ -15,7 +15,7 @@ namespace Bauplanung.Model
         [NotMapped]
         public bool KennungEnabled { get { return ID == 0 ? true : false; } }
         [NotMapped]
-        public List<string> Rollen { get { return new List<string>() { "Admin", "Polier", "Projektleiter" }; } set { ;} }
+        public List<string> Rollen { get { return new List<string>() { "Admin", "Polier", "Projektleiter", "Gaeste" }; } set { ;} }
         [NotMapped]
         public string RolleGUI
         {
@@ -38,6 +38,9 @@ namespace Bauplanung.Model
                         break;
                     case "Projektleiter":
                         Rolle = BenutzerRolle.Projektleiter;
+                        break;
+                    case "Gaeste":
+                        Rolle = BenutzerRolle.Gaeste;
                         break;
                     default:
                         return;

@@ -62,6 +62,7 @@ namespace Bauplanung.Views
           MessageBox.Show("Vor der ersten Verwendung muss die Datenbank aufgebaut werden. Dies wird nun einige Minuten in Anspruch nehmen", "Achtung", MessageBoxButton.OK);
           Logic.ExecuteSQL.DoIt();
         }
+        Melmelix.Model.Konfiguration.DefaultConfiguration(db);
       }
     }
 

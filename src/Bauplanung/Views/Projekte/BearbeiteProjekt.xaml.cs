@@ -82,6 +82,8 @@ namespace Bauplanung.Views.Projekte
 
             // The own-work actual sums are added up per phase from AufwandSoll * Geleistet / 100,
             // rounded to 2 places for each item. An item whose query throws adds nothing.
+            // After saving, Show runs again on the same context and gets the same project object.
+            projekt.IstSummeEigenleistungVorarbeiten = projekt.IstSummeEigenleistungRohbau = projekt.IstSummeEigenleistungInnen = projekt.IstSummeEigenleistungAussen = 0;
             foreach (var po in Context.Projektobjekte.Where(c => c.Typ == Projektvorlagetyp.Typen.Vorarbeiten
                 && c.Projekt.ID == projekt.ID))
             {
