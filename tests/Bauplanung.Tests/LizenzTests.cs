@@ -13,7 +13,9 @@ namespace Bauplanung.Tests
 
       Assert.NotEqual("01.02.2026", verschluesselt);
       Assert.Equal("01.02.2026", Cryo.DecryptStringAES(verschluesselt, "geheim"));
-      Assert.Equal("", Cryo.DecryptStringAES(verschluesselt, "anderes"));
+      // A wrong secret fails the padding check and gives "", except by chance (about 1 in 256),
+      // when it gives other text.
+      Assert.NotEqual("01.02.2026", Cryo.DecryptStringAES(verschluesselt, "anderes"));
       Assert.Equal("", Cryo.DecryptStringAES("kein-base64!", "geheim"));
       Assert.Equal("", Cryo.DecryptStringAES(verschluesselt.Substring(0, 12), "geheim"));
     }
