@@ -121,7 +121,7 @@ namespace Bauplanung.Logic
 
         /// <summary>
         /// Writes the marks 0 % to 100 % left of the value axis, with a light line every 10 %
-        /// over tage days.
+        /// up to the last day of the date axis; without a filter that is tage days after the begin.
         /// </summary>
         public static void ShowProzent(RadDiagram diagram, int tage)
         {
@@ -130,7 +130,7 @@ namespace Bauplanung.Logic
                 double y = BASELINE_Y - prozent / 100.0 * verlaufHoehe;
                 AddText(diagram, prozent + " %", BASELINE_X - 50, y - 8, 45, HorizontalAlignment.Right);
                 if (prozent > 0)
-                    AddLine(diagram, new Point(BASELINE_X, y), new Point(BASELINE_X + tage * DAY_WIDTH, y), Brushes.LightGray, 1);
+                    AddLine(diagram, new Point(BASELINE_X, y), new Point(XVon(letzterTag), y), Brushes.LightGray, 1);
             }
         }
 
@@ -170,6 +170,9 @@ namespace Bauplanung.Logic
 
         private static void SetBereich(DateTime beginn, DateTime ende, DateTime? von, DateTime? bis)
         {
+            // A range that ends on or before its begin is ignored, as GanttProjekt.Filter tells.
+            if (von?.Date >= bis?.Date)
+                von = bis = null;
             filterVon = von?.Date;
             filterBis = bis?.Date;
             ersterTag = (von ?? beginn).Date;

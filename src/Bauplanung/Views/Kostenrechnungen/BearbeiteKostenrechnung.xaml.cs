@@ -33,9 +33,9 @@ namespace Bauplanung.Views.Kostenrechnungen
             StandByDatum.ResetCache();
             StandByDatumFremdleistungen.ResetCache();
             Model = new KostenrechnungViewModel(projektID, vorlageID);
-            mainGrid.DataContext = Model;
             WarningNoTagesbericht(projektID);
             Init();
+            mainGrid.DataContext = Model;
         }
 
 
@@ -50,8 +50,8 @@ namespace Bauplanung.Views.Kostenrechnungen
             StandByDatum.ResetCache();
             StandByDatumFremdleistungen.ResetCache();
             Model = new KostenrechnungViewModel(kostenrechnungID);
-            mainGrid.DataContext = Model;
             Init();
+            mainGrid.DataContext = Model;
         }
 
         private void Init()
@@ -61,6 +61,8 @@ namespace Bauplanung.Views.Kostenrechnungen
             // Runs after the view model exists, because it reads Model.Projekt and writes into
             // Model.Kostenrechnung.
             ComputeMittellohnRep();
+            // The view model evaluated the rows with the stored wage; evaluate them with the new one.
+            Model.RefreshFromDate(null, DateTime.Today.AddDays(1));
         }
 
         private void ComputeMittellohnRep()

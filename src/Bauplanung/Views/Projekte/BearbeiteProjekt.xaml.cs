@@ -148,6 +148,8 @@ namespace Bauplanung.Views.Projekte
             }
 
             Model.Projekt.ProjektobjekteVM = Model.ProjektobjekteVM;
+            // After saving, the same project object comes back; clearing first rereads the sums.
+            mainGrid.DataContext = null;
             mainGrid.DataContext = Model.Projekt;
             lstAnpassungen.ItemsSource = Model.Projekt.Kapaanpassungen;
             lstProjektobjekte.ItemsSource = Model.ProjektobjekteVM;

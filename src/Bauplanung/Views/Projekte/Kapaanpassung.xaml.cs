@@ -87,7 +87,8 @@ namespace Bauplanung.Views.Projekte
                     var planned = Logic.Projektverlauf.LeistungPlanJeTag(Displayed.Projekt, typ.Typ, null);
                     var reported = VerlaufProjekt.ComputeIstVerlauf(Displayed.Projekt, typ.Typ);
 
-                    var istgeleistet = Geleistet(reported);
+                    // No items of this type give no history: nothing reported yet.
+                    var istgeleistet = reported == null ? 0 : Geleistet(reported);
                     var plangeleistet = Geleistet(planned);
 
                     // Output done before today divided by working hours, e.g. 120 over 40 hours

@@ -146,7 +146,7 @@ namespace Bauplanung.Views.Projekte
         /// <summary>
         /// Checks inputs before generation. Sections and floors must be at least 1; each phase with
         /// a chosen template needs effort ≥ 1 and both dates. A distribution table whose row count
-        /// no longer matches the section count stops generation.
+        /// no longer matches the section count only gives a notice.
         /// </summary>
         private bool EingabenOK()
         {
@@ -210,13 +210,11 @@ namespace Bauplanung.Views.Projekte
                 return false;
             }
 
-            // The message announces a default distribution, yet the method returns false, so
-            // generation does not happen on this click.
+            // CreatePOs falls back to the default distribution when the row count differs.
             if (ProzentVerteilung != null && ProzentVerteilung.Count() > 0 && Model.Projekt.AnzahlBauteile != ProzentVerteilung.Count())
             {
                 Melmelix.Logic.Message.Msg("Sie haben nach der Verteilung des Aufwands auf die Bauteile die Anzahl an Bauteilen geändert." + Environment.NewLine
                     + "Wir werden deshalb beim Erzeugen der Tätigkeiten eine Standardverteilung verwenden.");
-                return false;
             }
 
             return true;

@@ -166,7 +166,7 @@ namespace Bauplanung.Views.Projektueberblick
       // Order matters: today's performance and costs must be read before the view model is
       // recomputed up to the reference date, since the same sums are read afterwards for the
       // reference date.
-      VM.RefreshFromDate(null, stichtag);
+      VM.RefreshFromDate(null, stichtag, true);
       auswertung.LeistungStichtag = VM.SummeLeistungAuftragStichtag(stichtag);
       auswertung.KostenStichtag = (int)VM.SummeIstkosten;
     }
