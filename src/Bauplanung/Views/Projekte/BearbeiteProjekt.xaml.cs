@@ -148,9 +148,12 @@ namespace Bauplanung.Views.Projekte
             }
 
             Model.Projekt.ProjektobjekteVM = Model.ProjektobjekteVM;
-            // After saving, the same project object comes back; clearing first rereads the sums.
-            mainGrid.DataContext = null;
             mainGrid.DataContext = Model.Projekt;
+            // After saving, the same project object comes back; clearing first rereads the phase
+            // sums. Only their grid: cleared on mainGrid, the emptied lists of the head's combo
+            // boxes would write null into Projektleiter and Polier.
+            phasenGrid.DataContext = null;
+            phasenGrid.DataContext = Model.Projekt;
             lstAnpassungen.ItemsSource = Model.Projekt.Kapaanpassungen;
             lstProjektobjekte.ItemsSource = Model.ProjektobjekteVM;
             DurchschnittlicheAnzahlMitarbeiter();
