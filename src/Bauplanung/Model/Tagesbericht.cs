@@ -173,5 +173,33 @@ namespace Bauplanung.Model
         public double AufwandNichtProduktivSummeSeitBeginn { get; set; }
 
         public Projekt Projekt { get; set; }
+
+        public List<PersonalTagesbericht> PersonalNichtProduktiv(DBContext context)
+        {
+            return context.PersonalTagesberichte.Where(c => c.Tagesbericht.ID == this.ID && c.IstProduktiv == false).ToList();
+        }
+
+        public List<PersonalTagesbericht> PersonalNichtProduktivLetzterBericht(DBContext context)
+        {
+            var letzterTagesbericht = context.Tagesberichte.Where(c => c.Datum < this.Datum).OrderByDescending(c => c.Datum).First();
+
+            return context.PersonalTagesberichte
+                .Where(c => c.IstProduktiv == false && c.Tagesbericht.ID == letzterTagesbericht.ID)
+                .ToList();
+        }
+
+        public List<PersonalTagesbericht> PersonalProduktiv(DBContext context)
+        {
+            return context.PersonalTagesberichte.Where(c => c.Tagesbericht.ID == this.ID && c.IstProduktiv == true).ToList();
+        }
+
+        public List<PersonalTagesbericht> PersonalProduktivLetzterBericht(DBContext context)
+        {
+            var letzterTagesbericht = context.Tagesberichte.Where(c => c.Datum < this.Datum).OrderByDescending(c => c.Datum).First();
+
+            return context.PersonalTagesberichte
+                .Where(c => c.IstProduktiv == true && c.Tagesbericht.ID == letzterTagesbericht.ID)
+                .ToList();
+        }
     }
 }
