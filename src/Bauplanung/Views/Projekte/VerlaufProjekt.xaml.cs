@@ -109,11 +109,9 @@ namespace Bauplanung.Views.Projekte
             // ShowPlan has already checked.
             DateTime verlaufRechnenBis = Displayed.Projektobjekte.OrderBy(c => c.PV_Ende).Last().PV_Ende;
             diagram.Items.Clear();
-            // When the date range is invalid, the diagram stays empty after it has been cleared.
             if (dtBeginn.SelectedDate != null && dtEnde.SelectedDate != null && dtEnde.SelectedDate <= dtBeginn.SelectedDate)
             {
                 Message.Msg("Der Filter für das Ende des Zeitraums liegt nicht hinter dem Beginn des Zeitraums." + Environment.NewLine + "Der Datumsfilter wird deshalb ignoriert.");
-                return;
             }
             DiagramHelper.ShowInfoblock(diagram, Displayed, "S-Kurven");
             DiagramHelper.PrepareVerlauf(diagram, (DateTime)Displayed.Beginn, verlaufRechnenBis, DiagramHelper.BASELINE_Y - 20, dtBeginn.SelectedDate, dtEnde.SelectedDate);
