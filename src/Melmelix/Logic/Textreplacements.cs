@@ -29,11 +29,11 @@ namespace Melmelix.Logic
             // The key prefix is the runtime type name, or the base type name unless that base is
             // ModelBase, KundeBase or Object.
             if (obj.GetType().BaseType.Name != "ModelBase" && obj.GetType().BaseType.Name != "KundeBase" && obj.GetType().BaseType.Name != "Object") baseTypeName = obj.GetType().BaseType.Name;
-            // Any exception, such as a duplicate key from Add, ends the loop silently; entries
-            // added before it remain.
-            try
+            // Any exception, such as a duplicate key from Add, skips only that property silently;
+            // the key already present keeps its value.
+            foreach (var prop in properties)
             {
-                foreach (var prop in properties)
+                try
                 {
                     string name = prop.Name;
                     string value = ToString(prop.GetValue(obj, null));
@@ -46,8 +46,8 @@ namespace Melmelix.Logic
                     }
 
                     values.Add(baseTypeName + "." + name, value);
-                }
-            }catch { }
+                }catch { }
+            }
 
             return values;
         }

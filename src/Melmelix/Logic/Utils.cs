@@ -65,7 +65,11 @@ namespace Melmelix.Logic
                 ende = _start.Value;
             }
 
-            var arbeitsfrei = Bauplanung.Model.Arbeitsfrei.GetAll(new Bauplanung.Model.DBContext());
+            List<Arbeitsfrei> arbeitsfrei;
+            using (var context = new Bauplanung.Model.DBContext())
+            {
+                arbeitsfrei = Bauplanung.Model.Arbeitsfrei.GetAll(context);
+            }
             var zeiten = new Bauplanung.Model.Tagesarbeitszeit();
 
             // Only whole days count: Monday 08:00 to Wednesday 08:00 covers Monday and Tuesday,

@@ -26,7 +26,7 @@ namespace Melmelix.Logic
             {
                 // This overload joins path and file name by concatenation, so the separator must
                 // be present.
-                if (!outputPath.EndsWith("\\"))
+                if (!string.IsNullOrEmpty(outputPath) && !outputPath.EndsWith("\\"))
                 {
                     outputPath = outputPath + "\\";
                 }
@@ -277,8 +277,8 @@ namespace Melmelix.Logic
         }
 
         /// <summary>
-        /// Returns false after a message when a name is empty or the template is missing; otherwise
-        /// creates the output folder if it is absent.
+        /// Returns false after a message when a name is empty, the template is missing or the
+        /// output folder cannot be created; otherwise creates the output folder if it is absent.
         /// </summary>
         private static bool CheckPathes(string sourceFile, string outputPath, string outputFile)
         {
@@ -310,6 +310,7 @@ namespace Melmelix.Logic
             catch (Exception ex)
             {
                 Message.Msg("Bei der Prüfung der Druckverzeichnisse trat ein Fehler auf. Detail:" + System.Environment.NewLine + ex.ToString());
+                return false;
             }
             return true;
         }

@@ -47,7 +47,7 @@ namespace Melmelix.Model
                 // The cache is written only after SaveChanges succeeds. If the save throws, the
                 // old cached value stays.
                 context.SaveChanges();
-                ValueCache[schluessel] = wert;
+                ValueCache[schluessel] = wert ?? "";
             }
         }
 
