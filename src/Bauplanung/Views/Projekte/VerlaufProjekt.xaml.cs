@@ -35,10 +35,11 @@ namespace Bauplanung.Views.Projekte
         public void ShowPlan(Projekt projekt)
         {
             Displayed = projekt;
-            // This throws if Beginn or Ende is null.
-            lblProjektinfo.Content = Displayed.Bezeichnung + ", Beginn: " + projekt.Beginn.Value.ToShortDateString() + ", Ende: " + projekt.Ende.Value.ToShortDateString();
+            lblProjektinfo.Content = Displayed.Bezeichnung + ", Beginn: " + projekt.Beginn?.ToShortDateString() + ", Ende: " + projekt.Ende?.ToShortDateString();
 
-            if (projekt.Projektobjekte == null || projekt.Projektobjekte.Count() == 0) return;
+            // The curves start at Beginn, so without it or without objects there is nothing to draw.
+            diagram.Items.Clear();
+            if (projekt.Beginn == null || projekt.Projektobjekte == null || projekt.Projektobjekte.Count() == 0) return;
 
             try
             {
@@ -103,10 +104,11 @@ namespace Bauplanung.Views.Projekte
         }
         private void ShowBySelection()
         {
-            // Convert.ToInt32 throws on text that is not a number.
-            DiagramHelper.DAY_WIDTH = Convert.ToInt32(txtBreite.Text);
-            // The calculation runs to the latest object end. It needs at least one object, which
-            // ShowPlan has already checked.
+            // Text that is not a number keeps the previous day width.
+            if (int.TryParse(txtBreite.Text, out int breite)) DiagramHelper.DAY_WIDTH = breite;
+            else Message.Msg("Der Wert für die Breite für einen Tag kann nicht in eine Zahl umgewandelt werden. Der bisherige Wert wird verwendet.");
+            // The calculation runs to the latest object end. It needs Beginn and at least one object.
+            if (Displayed.Beginn == null || Displayed.Projektobjekte == null || Displayed.Projektobjekte.Count() == 0) return;
             DateTime verlaufRechnenBis = Displayed.Projektobjekte.OrderBy(c => c.PV_Ende).Last().PV_Ende;
             diagram.Items.Clear();
             if (dtBeginn.SelectedDate != null && dtEnde.SelectedDate != null && dtEnde.SelectedDate <= dtBeginn.SelectedDate)
@@ -303,10 +305,16 @@ namespace Bauplanung.Views.Projekte
                 // VersatzBauteileVorarbeitenValue is multiplied by 7, so the offset counts in
                 // weeks and is turned into days here.
                 List<long> arbeitsfrei = InsertArbeitsfreiByVersatz((DateTime)Displayed.BeginnDach, (DateTime)Displayed.EndeDachAngepasst, aufwaende, Displayed.VersatzBauteileVorarbeitenValue * 7);
-                Projektverlauf.ShowPlan(Displayed, Projektvorlagetyp.Typen.Vorarbeiten, new SolidColorBrush(Utils.ChangeColorBrightness(Color.FromRgb(00, 53, 82), 0.6f)), "Sollablauf", legendeLevel, ref LastShownDate, ref FirstShownDate, diagram, GetAllAufwaendeJeBauteilVorarbeitenByProjekt(Displayed, Displayed.Projektobjekte.Where(c=> c.Typ == Projektvorlagetyp.Typen.Vorarbeiten).ToList<Projektobjekt>()), Displayed.VersatzBauteileVorarbeitenValue);
-                // This must run after ShowPlan, because ShowPlan reads the temporary gaps. If
-                // ShowPlan throws, this line is skipped and the rows stay in the database.
-                RemoveAddedArbeitsfrei(arbeitsfrei);
+                try
+                {
+                    Projektverlauf.ShowPlan(Displayed, Projektvorlagetyp.Typen.Vorarbeiten, brush, legende, legendeLevel, ref LastShownDate, ref FirstShownDate, diagram, GetAllAufwaendeJeBauteilVorarbeitenByProjekt(Displayed, Displayed.Projektobjekte.Where(c=> c.Typ == Projektvorlagetyp.Typen.Vorarbeiten).ToList<Projektobjekt>()), Displayed.VersatzBauteileVorarbeitenValue);
+                }
+                finally
+                {
+                    // This must run after ShowPlan, because ShowPlan reads the temporary gaps. It
+                    // also runs when ShowPlan throws, so the rows never stay in the database.
+                    RemoveAddedArbeitsfrei(arbeitsfrei);
+                }
             }
             Utils.ResetCache();
         }
@@ -417,7 +425,9 @@ namespace Bauplanung.Views.Projekte
                     GetAllAufwaendeJeBauteilVorarbeitenByProjekt(projekt, projekt.Projektobjekte.Where(c => c.Typ == Projektvorlagetyp.Typen.Vorarbeiten).ToList<Projektobjekt>()),
                     allPaid
                     );
-                List<long> arbeitsfrei = InsertArbeitsfreiByVersatz(Displayed.BeginnDach.Value, Displayed.EndeDachAngepasst.Value, aufwaende, Displayed.VersatzBauteileVorarbeitenValue * 7);
+                // Without roof dates no gaps are inserted, as in ShowPlanVorarbeiten.
+                List<long> arbeitsfrei = Displayed.BeginnDach == null || Displayed.EndeDachAngepasst == null ? new List<long>()
+                    : InsertArbeitsfreiByVersatz(Displayed.BeginnDach.Value, Displayed.EndeDachAngepasst.Value, aufwaende, Displayed.VersatzBauteileVorarbeitenValue * 7);
                 DateTime? geleistetLast = null;
                 if (geleistetBisher != null && geleistetBisher.Count() > 0)
                 {
@@ -425,7 +435,16 @@ namespace Bauplanung.Views.Projekte
                 }
                 // ist - paid is the progress in the current state that has no dated history row.
                 // It is passed on to the forecast from today onward.
-                thatCalc = Projektverlauf.LeistungMitIstJeTagAbHeute(projekt, typ, ist - paid, geleistetLast);
+                try
+                {
+                    thatCalc = Projektverlauf.LeistungMitIstJeTagAbHeute(projekt, typ, ist - paid, geleistetLast);
+                }
+                finally
+                {
+                    // The temporary gaps are removed once the forecast that needs them has been
+                    // calculated, also when it throws.
+                    RemoveAddedArbeitsfrei(arbeitsfrei);
+                }
                 if (geleistetBisher.Count() > 0)
                 {
                     // Forecast days up to and including the last booked day are dropped, so the
@@ -448,9 +467,6 @@ namespace Bauplanung.Views.Projekte
                     }
                 }
                 thatCalc = geleistetBisher;
-                // The temporary gaps are removed only after the forecast that needs them has been
-                // calculated.
-                RemoveAddedArbeitsfrei(arbeitsfrei);
             }
             else
             {
@@ -630,11 +646,10 @@ namespace Bauplanung.Views.Projekte
             DateTime vonDayBeforePeriod = firstDay.AddDays(-1);
 
             // When history exists from before the phase start, the curve starts earlier so that
-            // those bookings are included. history.First() is only the first row that was added,
-            // not the earliest date.
-            if (history.Count() > 0 && vonDayBeforePeriod > history.First().GueltigAb)
+            // those bookings are included.
+            if (history.Count() > 0 && vonDayBeforePeriod > history.Min(c => c.GueltigAb))
             {
-                firstDay = history.First().GueltigAb;
+                firstDay = history.Min(c => c.GueltigAb);
                 vonDayBeforePeriod = firstDay.AddDays(-1);
             }
             Dictionary<DateTime, double> completedAt = new Dictionary<DateTime, double>();
@@ -714,9 +729,9 @@ namespace Bauplanung.Views.Projekte
             DateTime firstDay = projekt.BeginnVon(typ);
             DateTime vonDayBeforePeriod = firstDay.AddDays(-1);
 
-            if (history.Count() > 0 && vonDayBeforePeriod > history.First().GueltigAb)
+            if (history.Count() > 0 && vonDayBeforePeriod > history.Min(c => c.GueltigAb))
             {
-                firstDay = history.First().GueltigAb;
+                firstDay = history.Min(c => c.GueltigAb);
                 vonDayBeforePeriod = firstDay.AddDays(-1);
             }
             Dictionary<DateTime, double> completedAt = new Dictionary<DateTime, double>();
@@ -786,7 +801,8 @@ namespace Bauplanung.Views.Projekte
 
         private void Anpassen_Click(object sender, RoutedEventArgs e)
         {
-            DiagramHelper.DAY_WIDTH = Convert.ToInt32(txtBreite.Text);
+            if (int.TryParse(txtBreite.Text, out int breite)) DiagramHelper.DAY_WIDTH = breite;
+            else Message.Msg("Der Wert für die Breite für einen Tag kann nicht in eine Zahl umgewandelt werden. Der bisherige Wert wird verwendet.");
             diagram.AutoFit(new Thickness(10), true);
         }
 
