@@ -240,9 +240,8 @@ namespace Bauplanung.Views.Projekte
             }
             else
             {
-                // This inserts at the same index as "Neu davor", which puts the new row before the
-                // selection too.
-                NeueZeileProjektobjekte(index2, poVM.Typ);
+                // The index after the selection puts the new row behind it.
+                NeueZeileProjektobjekte(index2 + 1, poVM.Typ);
             }
         }
 
@@ -282,6 +281,7 @@ namespace Bauplanung.Views.Projekte
             {
                 Model.ProjektobjekteVM.Insert(index, pVM);
             }
+            ProjektobjekteChanged = true;
 
             lstProjektobjekte.ItemsSource = Model.ProjektobjekteVM;
         }
@@ -290,8 +290,9 @@ namespace Bauplanung.Views.Projekte
 
         public bool CanLeave()
         {
-            // Checks the flag set by typing as well as the context's pending changes, since edits
-            // made through the view models are not in the context until ToProjekt runs.
+            // Checks the flag set by typing, adding or moving rows as well as the context's pending
+            // changes, since edits made through the view models are not in the context until
+            // ToProjekt runs.
             if (ProjektobjekteChanged || Context.ChangeTracker.HasChanges())
             {
                 MessageBoxResult result = MessageBox.Show(
@@ -789,7 +790,7 @@ namespace Bauplanung.Views.Projekte
         /// <summary>
         /// An item is deleted only if no history rows exist for it. Its activities and activity
         /// history are removed in the context as well, but they reach the database only on the next
-        /// save.
+        /// save. A row added since the last save has no item yet and only leaves the list.
         /// </summary>
         private void Loeschen_Click(object sender, RoutedEventArgs e)
         {
@@ -797,10 +798,10 @@ namespace Bauplanung.Views.Projekte
 
             if (poVM != null)
             {
-                Projektobjekt po = Model.Projektobjekte
+                Projektobjekt? po = Model.Projektobjekte
                     .Where(c => c.ID == poVM.ID).FirstOrDefault();
 
-                if (Context.ProjektobjekteHT
+                if (po != null && Context.ProjektobjekteHT
                     .Where(c => c.ProjektobjektID == po.ID).Count() > 0)
                 {
                     Message.Msg("Der Vorgang kann nicht mehr gelöscht werden, da bereits Werte erfasst wurden.");
@@ -808,12 +809,15 @@ namespace Bauplanung.Views.Projekte
                 }
 
                 Model.ProjektobjekteVM.Remove(poVM);
-                Context.Taetigkeiten.RemoveRange(
-                    Context.Taetigkeiten.Where(c => c.Projektobjekt.ID == po.ID));
-                Context.TaetigkeitHT.RemoveRange(
-                    Context.TaetigkeitHT.Where(c => c.Projektobjekt.ID == po.ID));
-                Context.Projektobjekte.Remove(po);
-                Model.Projektobjekte.Remove(po);
+                if (po != null)
+                {
+                    Context.Taetigkeiten.RemoveRange(
+                        Context.Taetigkeiten.Where(c => c.Projektobjekt.ID == po.ID));
+                    Context.TaetigkeitHT.RemoveRange(
+                        Context.TaetigkeitHT.Where(c => c.Projektobjekt.ID == po.ID));
+                    Context.Projektobjekte.Remove(po);
+                    Model.Projektobjekte.Remove(po);
+                }
 
                 lstProjektobjekte.ItemsSource = null;
                 lstProjektobjekte.ItemsSource = Model.ProjektobjekteVM;
@@ -839,6 +843,7 @@ namespace Bauplanung.Views.Projekte
                 ProjektobjektVM? poVM2 = lstProjektobjekte.Items[index - 1] as ProjektobjektVM;
                 Model.ProjektobjekteVM.RemoveAt(index - 1);
                 Model.ProjektobjekteVM.Insert(index, poVM2);
+                ProjektobjekteChanged = true;
 
                 lstProjektobjekte.ItemsSource = null;
                 lstProjektobjekte.ItemsSource = Model.ProjektobjekteVM;
@@ -859,6 +864,7 @@ namespace Bauplanung.Views.Projekte
             {
                 Model.ProjektobjekteVM.RemoveAt(index);
                 Model.ProjektobjekteVM.Insert(index + 1, poVM);
+                ProjektobjekteChanged = true;
 
                 lstProjektobjekte.ItemsSource = null;
                 lstProjektobjekte.ItemsSource = Model.ProjektobjekteVM;
