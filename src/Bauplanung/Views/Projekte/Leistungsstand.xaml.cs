@@ -168,9 +168,8 @@ namespace Bauplanung.Views.Projekte
 			Dictionary<string, string> ersetzungen = new Dictionary<string, string>();
 			ersetzungen = Melmelix.Logic.Textreplacements.CommonReplacements(ersetzungen);
 			#region Ersetzungen
-			// DruckenReplacements is only reached after Drucken_Click has checked that a date is
-			// selected, so Value is set here.
-			ersetzungen.Add("DatumAuswertung", dtDatum.SelectedDate.Value.ToShortDateString());
+			// The date of the shown evaluation, not a date picked since then.
+			ersetzungen.Add("DatumAuswertung", DatumAuswertung.ToShortDateString());
 			ersetzungen = Melmelix.Logic.Textreplacements.Replacements(Model.Projekt, ersetzungen);
 			ersetzungen = Melmelix.Logic.Textreplacements.Replacements(Model, ersetzungen);
 			#endregion
@@ -198,7 +197,8 @@ namespace Bauplanung.Views.Projekte
             lstProjektobjekte.ItemsSource = null;
 
 			// um die ganze Historie zu berücksichtigen bis Ende des Tages muss das Datum um 1 erhöht werden
-			var stichtag = dtDatum.SelectedDate.Value.AddDays(1);
+			DatumAuswertung = dtDatum.SelectedDate.Value;
+			var stichtag = DatumAuswertung.AddDays(1);
 			List<LeistungsstandViewObject> ViewObjekte = new List<LeistungsstandViewObject>();
 			foreach (var po in Model.Projektobjekte.OrderBy(c => c.Sortiernummer))
 			{
@@ -265,6 +265,7 @@ namespace Bauplanung.Views.Projekte
 					{
 						viewandatenobjektTaetigkeit.PV_Abarbeitungsgrad = historieTaetigkeit.Last().Geleistet;
 						viewandatenobjektTaetigkeit.PV_AufwandIst = historieTaetigkeit.Last().TB_ErbrachteStundenIst;
+						viewandatenobjektTaetigkeit.AufwandSoll = historieTaetigkeit.Last().AufwandSoll;
 						viewandatenobjektTaetigkeit.TB_Restsoll = Math.Round(historieTaetigkeit.Last().AufwandSoll * (100 - viewandatenobjektTaetigkeit.PV_Abarbeitungsgrad) / 100, 2);
 						// For a task the whole target counts as own-labour target, and its
 						// remaining own-labour equals the remaining target.

@@ -84,6 +84,13 @@ namespace Bauplanung.Views.Projekte
                 return;
             }
 
+            // Without any floor there is nothing to share out; the inputs stay open.
+            if (AnzahlStockwerke.Sum() < 1)
+            {
+                Melmelix.Logic.Message.Msg("Bitte geben Sie mindestens ein Stockwerk an.");
+                return;
+            }
+
             // Locks the floor inputs so the percent grid cannot drift from the counts it was built
             // from.
             stpBauteile.IsEnabled = false;
@@ -92,11 +99,9 @@ namespace Bauplanung.Views.Projekte
             {
                 Orientation = Orientation.Horizontal
             };
-            // Max throws on an empty list, i.e. when no building part was passed in.
             int MaxStockwerke = AnzahlStockwerke.Max();
             // Every floor of every part starts with the same share of 100. Example: parts with 3
-            // and 2 floors give 100 / 5 = 20 in each box; 3 floors in total gives 33.33. A total
-            // of zero floors throws DivideByZeroException.
+            // and 2 floors give 100 / 5 = 20 in each box; 3 floors in total gives 33.33.
             string gleichVert = Math.Round(100 / (decimal)AnzahlStockwerke.Sum(), 2).ToString();
             Label lblBauteil = new Label()
             {

@@ -24,8 +24,9 @@ namespace Bauplanung.Views.Projekte
 
         private void lstProjekte_MouseDoubleClick(object sender, MouseButtonEventArgs e)
         {
-            // Throws if no item is selected; Anzeigen_Click checks for null first.
-            MainWindow.EditProjekt((lstProjekte.SelectedItem as Model.Projekt).ID);
+            var projekt = lstProjekte.SelectedItem as Model.Projekt;
+            if (projekt != null)
+                MainWindow.EditProjekt(projekt.ID);
         }
 
         private void Suchen_Click(object sender, RoutedEventArgs e)
@@ -140,13 +141,12 @@ namespace Bauplanung.Views.Projekte
                         }
                         context.ProjektKapaanpassungen.RemoveRange(context.ProjektKapaanpassungen.Where(c => c.Projekt.ID == projekt.ID));
 
-                        // The log entry is written before SaveChanges, so it appears even when the
-                        // save then fails.
-                        Melmelix.Logic.Logging.Log("Das Projekt " + projekt.Bezeichnung + " wurde gelöscht.", Melmelix.Logic.LogLevel.Message, null);
                         context.Projekte.Remove(projekt);
                         // One SaveChanges for every removal: if it throws, the context is
                         // discarded, nothing is saved and the catch below reports the error.
                         context.SaveChanges();
+                        // The log entry is written only once the deletion is saved.
+                        Melmelix.Logic.Logging.Log("Das Projekt " + projekt.Bezeichnung + " wurde gelöscht.", Melmelix.Logic.LogLevel.Message, null);
                     }
 
                     //Automatische Suche

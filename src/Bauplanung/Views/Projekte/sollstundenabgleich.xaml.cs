@@ -52,11 +52,12 @@ namespace Bauplanung.Views.Projekte
                 }
             }
 
-            // Trades with a zero sum are removed here because saving divides by that sum.
-            if(WerteJeGewerke.Where(c=>c.SollstundenSummeEL == 0).Count() > 0)
+            // Trades whose sum rounds to zero below are removed here because saving divides by
+            // that sum.
+            if(WerteJeGewerke.Where(c=>Math.Round(c.SollstundenSummeEL, 1) == 0).Count() > 0)
             {
                 Melmelix.Logic.Message.Msg("Alle Gewerke, bei denen die Sollstundensumme (nur Eigenleistung) 0 ist werden in der Tabelle ausgefiltert.");
-                WerteJeGewerke = WerteJeGewerke.Where(c => c.SollstundenSummeEL != 0).ToList();
+                WerteJeGewerke = WerteJeGewerke.Where(c => Math.Round(c.SollstundenSummeEL, 1) != 0).ToList();
             }
 
 
@@ -98,11 +99,13 @@ namespace Bauplanung.Views.Projekte
             }
             // All changes are saved together once every trade has been processed.
             Context.SaveChanges();
+            Context.Dispose();
             MainWindow.EditProjekt(ProjektID);
         }
 
         private void Abbrechen_Click(object sender, RoutedEventArgs e)
         {
+            Context.Dispose();
             MainWindow.Clear();
         }
 
