@@ -79,7 +79,7 @@ namespace Bauplanung.Views.Kostenrechnungen
 
                     var personalvorgaben = ctx.PersonalTagesberichte.Include("PersonalTyp").Where(c => c.IstProduktiv && c.Tagesbericht.Projekt.ID == Model.Projekt.ID).ToList();
                     // && binds tighter than ||, so the label is set only when there are no entries
-                    // and the stored wage is 0; processing then continues and writes 0 below.
+                    // and the stored wage is 0; without hours the stored wage is kept below.
                     if (personalvorgaben == null || personalvorgaben.Count() == 0 && Model.Kostenrechnung.MittellohnRep == 0)
                     {
                         Model.Kostenrechnung.MittellohnRepGUI = "o. Erfassung";
@@ -91,9 +91,9 @@ namespace Bauplanung.Views.Kostenrechnungen
                     var summeStunden = personalvorgaben.Where(c => c.PersonalTyp != null).Select(c => (decimal)c.Arbeitszeit).Sum();
 
                     // Hour-weighted average rounded to cents, e.g. 10 h at 40 and 30 h at 50 give
-                    // 1900 / 40 = 47.50. With zero hours it becomes 0, avoiding a division by
-                    // zero.
-                    Model.Kostenrechnung.MittellohnRep = summeStunden > 0 ? Math.Round(summeKosten / summeStunden, 2) : 0;
+                    // 1900 / 40 = 47.50. With zero hours the stored wage is kept, avoiding a
+                    // division by zero.
+                    Model.Kostenrechnung.MittellohnRep = summeStunden > 0 ? Math.Round(summeKosten / summeStunden, 2) : Model.Kostenrechnung.MittellohnRep;
                 }
             }
         }
@@ -133,13 +133,14 @@ namespace Bauplanung.Views.Kostenrechnungen
 
         private void NeueZeileNach_Click(object sender, RoutedEventArgs e)
         {
-            // With no selection the row goes after index 0, i.e. at position 1.
+            // With no selection the row goes after index 0, i.e. at position 1, or is appended to
+            // an empty list.
             var index = lstGewerke.SelectedIndex;
             if (index < 0)
             {
                 index = 0;
             }
-            Model.NeueZeileInKosten(index + 1);
+            Model.NeueZeileInKosten(Math.Min(index + 1, lstGewerke.Items.Count));
         }
 
         private void Speichern_Click(object sender, RoutedEventArgs e)

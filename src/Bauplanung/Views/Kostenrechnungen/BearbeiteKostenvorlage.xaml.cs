@@ -86,7 +86,8 @@ namespace Bauplanung.Views.Kostenrechnungen
             {
                 index = 0;
             }
-            NeueZeile(index + 1);
+            // An empty list has no position 1, so the row is then appended.
+            NeueZeile(Math.Min(index + 1, Gewerke.Count));
         }
 
 

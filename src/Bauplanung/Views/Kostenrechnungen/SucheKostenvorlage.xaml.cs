@@ -88,11 +88,14 @@ namespace Bauplanung.Views.Kostenrechnungen
         }
 
         /// <summary>
-        /// Any key, not just Enter, opens the selected template.
+        /// Enter opens the selected template.
         /// </summary>
         private void lstVorlage_KeyDown(object sender, KeyEventArgs e)
         {
-            ShowSelected();
+            if (e.Key == Key.Enter)
+            {
+                ShowSelected();
+            }
         }
 
         private void ShowSelected()

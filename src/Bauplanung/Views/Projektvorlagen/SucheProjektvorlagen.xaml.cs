@@ -58,7 +58,8 @@ namespace Bauplanung.Views.Projektvorlagen
                         }
                     }
                 }
-                catch { Melmelix.Logic.Message.Msg("Die Vorlage kann nicht gelöscht werden, da sie bereits in einem Projekt verwendet wird."); }
+                catch (System.Data.Entity.Infrastructure.DbUpdateException) { Melmelix.Logic.Message.Msg("Die Vorlage kann nicht gelöscht werden, da sie bereits in einem Projekt verwendet wird."); }
+                catch (System.Exception ex) { Melmelix.Logic.Message.Msg("Es ist ein Fehler aufgetreten: ", ex); }
 
                 // Refreshes the list after any outcome, so it shows what was actually deleted.
                 this.Suchen();
@@ -79,8 +80,9 @@ namespace Bauplanung.Views.Projektvorlagen
 
         private void lstVorlage_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
         {
-            // Any key in the list opens the selected template, just like a double-click.
-            lstVorlage_MouseDoubleClick(null, null);
+            // Enter in the list opens the selected template, just like a double-click.
+            if (e.Key == Key.Enter)
+                lstVorlage_MouseDoubleClick(null, null);
         }
 
         private void Suchen_Click(object sender, RoutedEventArgs e)
