@@ -193,8 +193,8 @@ namespace Bauplanung.Views.Tagesberichte
                     .OrderByDescending(c => c.Datum)
                     .ToList();
 
-                // If no report falls in the range, Tagesbericht stays unset and every list comes
-                // back empty. Printing then needs Tagesbericht and its Projekt.
+                // The search opens this view only for a range that holds a report, so Tagesbericht
+                // is set here; printing needs it and its Projekt.
                 if (berichte != null && berichte.Count() > 0)
                 {
                     Tagesbericht = berichte.FirstOrDefault();
@@ -663,7 +663,7 @@ namespace Bauplanung.Views.Tagesberichte
                         Gewerk = unterpunkt.Gewerk,
                         Color = new SolidColorBrush(Colors.White),
                         IstEigenleistung = unterpunkt.IstEigenleistung,
-                        TB_Gesamtsoll = Math.Round(unterpunkt.AufwandSoll, 1).ToString(),
+                        TB_Gesamtsoll = Math.Round(unterpunkt.TB_Gesamtsoll, 1).ToString(),
                         TB_Restsoll = unterpunkt.TB_Restsoll.ToString(),
                         EigenVisibility = unterpunkt.IstEigenleistung ? Visibility.Visible : Visibility.Collapsed,
                         TB_Eigensoll = unterpunkt.AufwandSoll.ToString(),

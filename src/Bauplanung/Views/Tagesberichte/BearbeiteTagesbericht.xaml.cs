@@ -245,9 +245,23 @@ namespace Bauplanung.Views.Tagesberichte
                 this.Context.SaveChanges();
                 MainWindow.SucheTagesbericht();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-
+                // Undo what this save applied to the context, so that saving again neither adds
+                // the report twice nor adds today's values once more.
+                foreach (var entry in this.Context.ChangeTracker.Entries().ToList())
+                {
+                    if (entry.State == System.Data.Entity.EntityState.Added)
+                    {
+                        entry.State = System.Data.Entity.EntityState.Detached;
+                    }
+                    else if (entry.State == System.Data.Entity.EntityState.Modified)
+                    {
+                        entry.CurrentValues.SetValues(entry.OriginalValues);
+                        entry.State = System.Data.Entity.EntityState.Unchanged;
+                    }
+                }
+                Message.Msg("Der Tagesbericht konnte nicht gespeichert werden.", ex);
             }
         }
 
@@ -450,6 +464,7 @@ namespace Bauplanung.Views.Tagesberichte
                     // hours, even when they made progress.
                     if ((taetigkeit.Taetigkeit == null) && (!taetigkeit.Editierbar))
                     {
+                        taetigkeit.AbngearbeiteteSollstunden = 0;
                         foreach (var item in leistungen.Where(c => c.Taetigkeit != null && c.Projektobjekt.ID == taetigkeit.Projektobjekt.ID && c.IstEigenleistung))
                         {
                             taetigkeit.AbngearbeiteteSollstunden = taetigkeit.AbngearbeiteteSollstunden + NominellAbgearbeitetTaetigkeit(item);

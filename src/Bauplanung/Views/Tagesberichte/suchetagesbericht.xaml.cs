@@ -123,9 +123,9 @@ namespace Bauplanung.Views.Tagesberichte
             using (DBContext context = new DBContext())
             {
                 // One day is added to the end date before the existence check, so reports on the
-                // selected end day also count.
+                // selected end day also count, but not those of the day after.
                 datumBis = datumBis.AddDays(1);
-                if (context.Tagesberichte.Where(c => c.Projekt.ID == projekt.ID && c.Datum >= datumVon && c.Datum <= datumBis).Count() == 0)
+                if (context.Tagesberichte.Where(c => c.Projekt.ID == projekt.ID && c.Datum >= datumVon && c.Datum < datumBis).Count() == 0)
                 {
                     Message.Msg("In diesem Zeitraum gibt es keine Tagesberichte.");
                     return;
@@ -254,7 +254,9 @@ namespace Bauplanung.Views.Tagesberichte
                     // together.
                     context.SaveChanges();
 
-                    // Refreshes the list or view for the current selection after the deletion.
+                    // Refreshes the list after the deletion; a date left in the picker would
+                    // otherwise open or create a report instead.
+                    dtDatum.SelectedDate = null;
                     ShowBySelection();
                 }
             }
