@@ -125,12 +125,23 @@ namespace Bauplanung.Views.Verwaltung
 
             if (selectedfrei != null)
             {
+                // The delete's SaveChanges also writes the other pending rows, so they must pass
+                // the date check of the save first.
+                var ungueltig = this.lst.Items.OfType<Arbeitsfrei>().FirstOrDefault(c => c != selectedfrei && c.LetzterTag < c.ErsterTag);
+                if (ungueltig != null)
+                {
+                    Message.Msg("Der letzte Tag '" + ungueltig.LetzterTag.ToString("dd.MM.yyyy") + "' liegt vor dem ersten Tag '" +
+                        ungueltig.ErsterTag.ToString("dd.MM.yyyy") + "'.");
+                    return;
+                }
+
                 // The source is detached before removal so the grid does not keep showing the
                 // removed row; the list is rebuilt after saving.
                 this.lst.ItemsSource = null;
 
                 Context.Arbeitsfrei.Remove(selectedfrei);
                 Context.SaveChanges();
+                Utils.ResetCache();
 
                 this.lst.ItemsSource = Context.Arbeitsfrei.OrderBy(c => c.ErsterTag).ToList();
             }

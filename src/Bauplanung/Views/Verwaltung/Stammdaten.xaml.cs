@@ -276,9 +276,9 @@ namespace Bauplanung.Views.Verwaltung
 
         private void Bearbeiten_Click(object sender, RoutedEventArgs e)
         {
-            if (cmbTablename.SelectedItem is Label label)
+            if (cmbTablename.SelectedItem is string name)
             {
-                ReadEntries(label.Content as string);
+                ReadEntries(name);
             }
         }
 
@@ -334,9 +334,12 @@ namespace Bauplanung.Views.Verwaltung
                                 if (Context.Gewerke.Local.Where(c => !string.IsNullOrEmpty(c.Kuerzel) && c.Kuerzel.Length > 7).Count() > 0)
                                 {
                                     Melmelix.Logic.Message.Msg("Die Kürzel dürfen nur maximal 7 Zeichen haben." + Environment.NewLine + "Das Speichern wird abgebrochen.");
-                                    // Returning here leaves entities already added to the context;
-                                    // they stay pending and are written by the next successful
-                                    // save.
+                                    // The rows added above are taken out of the context again, so
+                                    // they do not slip into a later save of another table.
+                                    foreach (var neu in Context.Gewerke.Local.Where(c => c.ID == 0).ToList())
+                                    {
+                                        Context.Entry(neu).State = System.Data.Entity.EntityState.Detached;
+                                    }
                                     return;
                                 }
                                 break;
@@ -410,11 +413,10 @@ namespace Bauplanung.Views.Verwaltung
                     {
                         txt += "      Property " + validationError.PropertyName + ": " + validationError.ErrorMessage + Environment.NewLine;
                     }
-
-                    // The message is shown inside the loop, once per failing entity, and each
-                    // message repeats the text built up so far.
-                    Melmelix.Logic.Message.Msg("Es ist ein Fehler aufgetreten: " + Environment.NewLine + txt);
                 }
+
+                // One message lists every failing entity.
+                Melmelix.Logic.Message.Msg("Es ist ein Fehler aufgetreten: " + Environment.NewLine + txt);
             }
             catch (Exception ex)
             {
