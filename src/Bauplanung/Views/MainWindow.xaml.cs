@@ -797,7 +797,7 @@ namespace Bauplanung.Views
         return;
       }
       Instanz.grdMain.IsHitTestVisible = true;
-      Mouse.OverrideCursor = Cursors.Arrow;
+      Mouse.OverrideCursor = null;
     }
   }
 }

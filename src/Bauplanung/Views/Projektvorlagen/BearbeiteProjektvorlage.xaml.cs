@@ -43,6 +43,7 @@ namespace Bauplanung.Views.Projektvorlagen
         {
             try
             {
+                Context?.Dispose();
                 Context = new DBContext();
 
                 // ID 0 means a new template. It is added to the context at once so that the next

@@ -22,6 +22,7 @@ namespace Bauplanung.Views.Projektvorlagen
         private TaetigkeitenBearbeitetCallback Callback { get; set; }
         private bool AufwandSichtbar { get; set; }
         private bool HistorieSpeichern { get; set; }
+        private bool IstwerteEditierbar { get; set; }
 
         /// <summary>
         /// Edits the tasks of one project object. aufwandSichtbar selects effort columns
@@ -32,8 +33,11 @@ namespace Bauplanung.Views.Projektvorlagen
             InitializeComponent();
 
             Context = new Bauplanung.Model.DBContext();
+            // Nothing uses the tracked tasks once the window is closed by save or cancel.
+            Closed += (s, e) => Context.Dispose();
             Callback = callback;
             HistorieSpeichern = historieSpeichern;
+            IstwerteEditierbar = istwerteEditierbar;
             AufwandSichtbar = aufwandSichtbar;
 
             // The rest of the constructor reads Projektobjekt without a null check, so the ID must
@@ -175,7 +179,8 @@ namespace Bauplanung.Views.Projektvorlagen
             {
                 Projektobjekt = Projektobjekt,
                 Gewerke = Context.Gewerke.OrderBy(c => c.Kuerzel).ToList(),
-                Materialien = Context.Material.ToList()
+                Materialien = Context.Material.Include(nameof(Material.EinheitMaterial)).OrderBy(c => c.Bezeichnung).ToList(),
+                IstwerteEditierbar = IstwerteEditierbar
             };
 
             Taetigkeiten.Add(t);
