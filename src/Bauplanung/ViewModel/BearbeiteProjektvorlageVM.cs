@@ -54,17 +54,24 @@ namespace Bauplanung.ViewModel
 
         }
 
-        public void ToProjektvorlage(DBContext context)
+        public bool ToProjektvorlage(DBContext context)
         {
             // Maps each grid row's Nummer to its entity so that predecessor numbers can be
-            // resolved. A Nummer that appears twice in the grid makes Add throw.
+            // resolved. A Nummer that appears twice in the grid stops the save before anything
+            // is changed.
+            var doppelt = ProjektobjekteVM.GroupBy(c => c.Nummer).Where(c => c.Count() > 1).FirstOrDefault();
+            if (doppelt != null)
+            {
+                Message.Msg("Die Nummer " + doppelt.Key + " ist mehrfach vergeben." + Environment.NewLine + "Das Speichern wird abgebrochen.");
+                return false;
+            }
             Dictionary<long, Projektobjekt> vorgaengerDict = new Dictionary<long, Projektobjekt>();
             int counter = 1;
             foreach (var line in ProjektobjekteVM)
             {
-                // Rows are matched to existing objects by Nummer. A row whose Nummer matches no
-                // object becomes a new Projektobjekt.
-                var found = Projektobjekte.Where(c => c.Nummer == line.Nummer).FirstOrDefault();
+                // Rows are matched to their objects through Original, so an edited Nummer keeps
+                // the object. A row without one becomes a new Projektobjekt.
+                var found = line.Original;
                 if (found == null)
                 {
                     Projektobjekt neu = new Projektobjekt()
@@ -76,6 +83,7 @@ namespace Bauplanung.ViewModel
                         Sortiernummer = counter
                     };
                     Projektobjekte.Add(neu);
+                    line.Original = neu;
                     vorgaengerDict.Add((long)line.Nummer, neu);
                 }
                 else
@@ -156,6 +164,7 @@ namespace Bauplanung.ViewModel
                     }
                 }
             }
+            return true;
         }
     }
 

@@ -106,7 +106,8 @@ namespace Bauplanung.Views.Projektvorlagen
             // The screen values are written into the tracked entities before the checks, so the
             // checks see the current input. When a check aborts, these changes stay in the context
             // without being saved.
-            Displayed.ToProjektvorlage(Context);
+            if (!Displayed.ToProjektvorlage(Context))
+                return false;
 
             if (withChecks)
             {
