@@ -395,7 +395,8 @@ namespace Bauplanung.ViewModel
                     foreach (var poVor in po.Vorgaenger)
                     {
                         if (poVor.Nachfolger == null) poVor.Nachfolger = new List<Projektobjekt>();
-                        poVor.Nachfolger.Add(po);
+                        if (!poVor.Nachfolger.Contains(po))
+                            poVor.Nachfolger.Add(po);
                     }
                 }
             }
@@ -447,6 +448,8 @@ namespace Bauplanung.ViewModel
                     otHT.GueltigAb = DateTime.Today;
                     otHT.Abarbeitungsgrad = poVM.Abarbeitungsgrad;
                     otHT.AufwandSoll = poVM.AufwandSoll;
+                    otHT._Beginn = poVM.Beginn < new DateTime(2000, 1, 1) ? (DateTime?)null : poVM.Beginn;
+                    otHT._Ende = poVM.Ende < new DateTime(2000, 1, 1) ? (DateTime?)null : poVM.Ende;
                     otHT.EigenSoll = poVM.EigenSoll;
                     otHT.EigenSollRest = poVM.EigenSollRest;
                     otHT.ProjektobjektID = po.ID;
