@@ -286,7 +286,9 @@ namespace Bauplanung.Logic
             {
                 if (projekt.VersatzBauteileVorarbeiten != null && projekt.VersatzBauteileVorarbeiten > 0 && projekt.AnzahlBauteile > 1)
                 {
-                    List<Arbeitsfrei> arbeitsfreieTage = Arbeitsfrei.GetAll(new DBContext());
+                    List<Arbeitsfrei> arbeitsfreieTage;
+                    using (DBContext db = new DBContext())
+                        arbeitsfreieTage = Arbeitsfrei.GetAll(db);
                     var pos_vor = pos.Where(c => c.Typ == Projektvorlagetyp.Typen.Vorarbeiten).ToList();
 
                     // Each part i is shifted relative to the already shifted part i-1, so the
@@ -840,7 +842,10 @@ namespace Bauplanung.Logic
 
 
             // Full load continues until the remaining effort fits into the ramp-down. A capacity
-            // adjustment that covers the day replaces the full-load value.
+            // adjustment that covers the day replaces the full-load value. A zero or negative full
+            // load would never reduce the remaining effort, so it falls back to 1.
+            if (kapaProjektVolllast < 0.001m)
+                kapaProjektVolllast = 1;
             while (!EndephaseErreicht(curDay, restaufwand, endephase, anzahlMitarbeiterImSchnitt, kapaanpassungen))
             {
                 var kapaVollast = kapaProjektVolllast * (decimal)Utils.AnzahlArbeitsstunden(curDay);

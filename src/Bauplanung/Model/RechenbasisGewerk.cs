@@ -45,10 +45,10 @@ namespace Bauplanung.Model
 
                     // Endet wenn das Enderohbau zum Stichtag erreicht ist
                     // Wenn nicht vorhanden auf Ende setzen
-                    if (projekt.EndeRohbauAngepasst == null) return 100;
+                    if (projekt.EndeRohbauAngepasst == null || projekt.EndeRohbauAngepasst <= beginn) return 100;
 
                     // E.g. 30 days elapsed of a 60-day span gives 50.0. A past end date is capped
-                    // at 100; an end equal to the start divides by zero.
+                    // at 100; an end on or before the start counts as done.
                     return Math.Min(100, Math.Round(100 * (decimal)(jetzt.Subtract(beginn).TotalDays / projekt.EndeRohbauAngepasst.Value.Subtract(beginn).TotalDays),1));
                 case RechenbasisEnum.NurRohbau_F1:
                     // Der erste Tagesbericht mit Objekt aus der Rohbauphase
@@ -60,8 +60,8 @@ namespace Bauplanung.Model
                     // beginn passt nicht als S-Kurven-Angrenzendes Element
                     if (beginn1 != null && beginn1 > jetzt) return 0;
 
-                    // A missing start or end counts as fully done.
-                    if (beginn1 == null || projekt.EndeRohbauAngepasst == null) return 100;
+                    // A missing start or end, or an end on or before the start, counts as fully done.
+                    if (beginn1 == null || projekt.EndeRohbauAngepasst == null || projekt.EndeRohbauAngepasst <= beginn1) return 100;
                     return Math.Min(100, Math.Round(100 * (decimal)(jetzt.Subtract(beginn1.Value).TotalDays / projekt.EndeRohbauAngepasst.Value.Subtract(beginn1.Value).TotalDays), 1));
                 case RechenbasisEnum.RohbauBisEndeInnenAusbau_F2:
                     // Der erste Tagesbericht mit Objekt aus der Rohbauphase
@@ -70,7 +70,7 @@ namespace Bauplanung.Model
                     if (pj2 != null) beginn2 = pj2.Tagesbericht.Datum;
                     // beginn passt nicht als S-Kurven-Angrenzendes Element
                     if (beginn2 != null && beginn2 > jetzt) return 0;
-                    if (beginn2 == null || projekt.EndeInnenausbauAngepasst == null) return 100;
+                    if (beginn2 == null || projekt.EndeInnenausbauAngepasst == null || projekt.EndeInnenausbauAngepasst <= beginn2) return 100;
                     return Math.Min(100, Math.Round(100 * (decimal)(jetzt.Subtract(beginn2.Value).TotalDays / projekt.EndeInnenausbauAngepasst.Value.Subtract(beginn2.Value).TotalDays), 1));
                 case RechenbasisEnum.Gesamtprojekt_F3:
                     // Beginnen, wenn in der Vorarbeiten das erste Projektobjekt erfasst wurde
@@ -83,7 +83,7 @@ namespace Bauplanung.Model
 
                     // Endet mit dem Ende des Projekts
                     // Wenn nicht vorhanden auf Ende setzen
-                    if (projekt.Beginn == null || projekt.Ende == null) return 100;
+                    if (projekt.Beginn == null || projekt.Ende == null || projekt.Ende <= beginn) return 100;
 
                     return Math.Min(100, Math.Round(100 * (decimal)(jetzt.Subtract(beginn).TotalDays / projekt.Ende.Value.Subtract(beginn).TotalDays), 1));
 
@@ -131,7 +131,7 @@ namespace Bauplanung.Model
 
                     // Endet wenn das Enderohbau zum Stichtag erreicht ist
                     // Wenn nicht vorhanden auf Ende setzen
-                    if (projekt.EndeRohbauAngepasst == null) return 100;
+                    if (projekt.EndeRohbauAngepasst == null || projekt.EndeRohbauAngepasst <= beginn) return 100;
 
                     return Math.Min(100, Math.Round(100 * (decimal)(jetzt.Subtract(beginn).TotalDays / projekt.EndeRohbauAngepasst.Value.Subtract(beginn).TotalDays), 1));
                 case RechenbasisEnum.NurRohbau_F1:
@@ -142,7 +142,7 @@ namespace Bauplanung.Model
                     // beginn passt nicht als S-Kurven-Angrenzendes Element
                     if (beginn1 != null && beginn1 > jetzt) return 0;
 
-                    if (beginn1 == null || projekt.EndeRohbauAngepasst == null) return 100;
+                    if (beginn1 == null || projekt.EndeRohbauAngepasst == null || projekt.EndeRohbauAngepasst <= beginn1) return 100;
                     return Math.Min(100, Math.Round(100 * (decimal)(jetzt.Subtract(beginn1.Value).TotalDays / projekt.EndeRohbauAngepasst.Value.Subtract(beginn1.Value).TotalDays), 1));
                 case RechenbasisEnum.RohbauBisEndeInnenAusbau_F2:
                     // Der erste Tagesbericht mit Objekt aus der Rohbauphase
@@ -151,7 +151,7 @@ namespace Bauplanung.Model
                     if (pj2 != null) beginn2 = pj2.Tagesbericht.Datum;
                     // beginn passt nicht als S-Kurven-Angrenzendes Element
                     if (beginn2 != null && beginn2 > jetzt) return 0;
-                    if (beginn2 == null || projekt.EndeInnenausbauAngepasst == null) return 100;
+                    if (beginn2 == null || projekt.EndeInnenausbauAngepasst == null || projekt.EndeInnenausbauAngepasst <= beginn2) return 100;
                     return Math.Min(100, Math.Round(100 * (decimal)(jetzt.Subtract(beginn2.Value).TotalDays / projekt.EndeInnenausbauAngepasst.Value.Subtract(beginn2.Value).TotalDays), 1));
                 case RechenbasisEnum.Gesamtprojekt_F3:
                     // Beginnen, wenn in der Vorarbeiten das erste Projektobjekt erfasst wurde
@@ -164,7 +164,7 @@ namespace Bauplanung.Model
 
                     // Endet mit dem Ende des Projekts
                     // Wenn nicht vorhanden auf Ende setzen
-                    if (projekt.Beginn == null || projekt.Ende == null) return 100;
+                    if (projekt.Beginn == null || projekt.Ende == null || projekt.Ende <= beginn) return 100;
 
                     return Math.Min(100, Math.Round(100 * (decimal)(jetzt.Subtract(beginn).TotalDays / projekt.Ende.Value.Subtract(beginn).TotalDays), 1));
 

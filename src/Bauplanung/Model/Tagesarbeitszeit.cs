@@ -155,7 +155,7 @@ namespace Bauplanung.Model
       {
         Context = new DBContext();
       }
-      return Context.Arbeitszeiten.ToList();
+      return Context.Arbeitszeiten.OrderBy(c => c.ID).ToList();
     }
 
     public void SaveViewModelToDB()

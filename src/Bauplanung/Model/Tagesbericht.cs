@@ -181,7 +181,9 @@ namespace Bauplanung.Model
 
         public List<PersonalTagesbericht> PersonalNichtProduktivLetzterBericht(DBContext context)
         {
-            var letzterTagesbericht = context.Tagesberichte.Where(c => c.Datum < this.Datum).OrderByDescending(c => c.Datum).First();
+            var letzterTagesbericht = context.Tagesberichte.Where(c => c.Projekt.ID == this.Projekt.ID && c.Datum < this.Datum).OrderByDescending(c => c.Datum).FirstOrDefault();
+            if (letzterTagesbericht == null)
+                return new List<PersonalTagesbericht>();
 
             return context.PersonalTagesberichte
                 .Where(c => c.IstProduktiv == false && c.Tagesbericht.ID == letzterTagesbericht.ID)
@@ -195,7 +197,9 @@ namespace Bauplanung.Model
 
         public List<PersonalTagesbericht> PersonalProduktivLetzterBericht(DBContext context)
         {
-            var letzterTagesbericht = context.Tagesberichte.Where(c => c.Datum < this.Datum).OrderByDescending(c => c.Datum).First();
+            var letzterTagesbericht = context.Tagesberichte.Where(c => c.Projekt.ID == this.Projekt.ID && c.Datum < this.Datum).OrderByDescending(c => c.Datum).FirstOrDefault();
+            if (letzterTagesbericht == null)
+                return new List<PersonalTagesbericht>();
 
             return context.PersonalTagesberichte
                 .Where(c => c.IstProduktiv == true && c.Tagesbericht.ID == letzterTagesbericht.ID)
