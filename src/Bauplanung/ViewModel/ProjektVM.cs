@@ -289,10 +289,16 @@ namespace Bauplanung.ViewModel
         /// with a history entry, sort numbers renumbered from 1 in row order, then predecessor
         /// links rebuilt and phase totals summed.
         /// </summary>
-        public void ToProjekt(DBContext context)
+        public bool ToProjekt(DBContext context)
         {
-            // Keyed by Nummer, so two rows with the same Nummer throw on Add; predecessor lookups
-            // below rely on this map.
+            // Keyed by Nummer; predecessor lookups below rely on this map. A Nummer that appears
+            // twice stops the save before anything is changed.
+            var doppelt = ProjektobjekteVM.GroupBy(c => c.Nummer).Where(c => c.Count() > 1).FirstOrDefault();
+            if (doppelt != null)
+            {
+                Message.Msg("Die Nummer " + doppelt.Key + " ist mehrfach vergeben." + Environment.NewLine + "Das Speichern wird abgebrochen.");
+                return false;
+            }
             Dictionary<long, Projektobjekt> dic = new Dictionary<long, Projektobjekt>();
             double summeSoll = 0;
             int sortier = 1;
@@ -318,6 +324,10 @@ namespace Bauplanung.ViewModel
                         EigenSoll = line.EigenSoll,
                         EigenSollRest = line.EigenSollRest
                     };
+                    // A save refused by the cycle check has already added this row once; that
+                    // copy is taken out again, so saving again adds the row only once.
+                    if (line.Original != null) context.Projektobjekte.Remove(line.Original);
+                    line.Original = newPo;
                     context.Projektobjekte.Add(newPo);
                     dic.Add(line.Nummer, newPo);
                 }
@@ -426,6 +436,7 @@ namespace Bauplanung.ViewModel
                 summe += po.AufwandSoll;
             }
             Projekt.AufwandAussenausbau = summe;
+            return true;
         }
         /// <summary>
         /// Writes a history row dated today, but only when progress is not recorded through daily

@@ -343,7 +343,8 @@ namespace Bauplanung.Views.Projekte
         /// </summary>
         private void Save()
         {
-            Model.ToProjekt(Context);
+            if (!Model.ToProjekt(Context))
+                return;
 
             string zykel = "";
             if (!Zyklen.Zyklenfrei(Model.Projektobjekte, ref zykel))
