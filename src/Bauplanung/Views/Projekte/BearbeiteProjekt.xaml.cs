@@ -791,7 +791,7 @@ namespace Bauplanung.Views.Projekte
         /// <summary>
         /// An item is deleted only if no history rows exist for it. Its activities and activity
         /// history are removed in the context as well, but they reach the database only on the next
-        /// save. A row added since the last save has no item yet and only leaves the list.
+        /// save. A row added since the last save has no stored item and only leaves the list.
         /// </summary>
         private void Loeschen_Click(object sender, RoutedEventArgs e)
         {
@@ -799,7 +799,8 @@ namespace Bauplanung.Views.Projekte
 
             if (poVM != null)
             {
-                Projektobjekt? po = Model.Projektobjekte
+                // A new row only has the item that a save refused by the cycle check added.
+                Projektobjekt? po = poVM.ID == 0 ? poVM.Original : Model.Projektobjekte
                     .Where(c => c.ID == poVM.ID).FirstOrDefault();
 
                 if (po != null && Context.ProjektobjekteHT
