@@ -59,12 +59,8 @@ namespace Bauplanung.ViewModel
             // Maps each grid row's Nummer to its entity so that predecessor numbers can be
             // resolved. A Nummer that appears twice in the grid stops the save before anything
             // is changed.
-            var doppelt = ProjektobjekteVM.GroupBy(c => c.Nummer).Where(c => c.Count() > 1).FirstOrDefault();
-            if (doppelt != null)
-            {
-                Message.Msg("Die Nummer " + doppelt.Key + " ist mehrfach vergeben." + Environment.NewLine + "Das Speichern wird abgebrochen.");
+            if (!ProjektobjektVM.NummernEindeutig(ProjektobjekteVM))
                 return false;
-            }
             Dictionary<long, Projektobjekt> vorgaengerDict = new Dictionary<long, Projektobjekt>();
             int counter = 1;
             foreach (var line in ProjektobjekteVM)
@@ -178,6 +174,21 @@ namespace Bauplanung.ViewModel
             {
                 handler(this, new PropertyChangedEventArgs(name));
             }
+        }
+
+        /// <summary>
+        /// Both save paths key the rows by Nummer, so a Nummer used twice stops the save with a
+        /// message.
+        /// </summary>
+        public static bool NummernEindeutig(List<ProjektobjektVM> zeilen)
+        {
+            var doppelt = zeilen.GroupBy(c => c.Nummer).Where(c => c.Count() > 1).FirstOrDefault();
+            if (doppelt != null)
+            {
+                Message.Msg("Die Nummer " + doppelt.Key + " ist mehrfach vergeben." + Environment.NewLine + "Das Speichern wird abgebrochen.");
+                return false;
+            }
+            return true;
         }
 
         public Projektobjekt Original { get; set; }

@@ -293,12 +293,8 @@ namespace Bauplanung.ViewModel
         {
             // Keyed by Nummer; predecessor lookups below rely on this map. A Nummer that appears
             // twice stops the save before anything is changed.
-            var doppelt = ProjektobjekteVM.GroupBy(c => c.Nummer).Where(c => c.Count() > 1).FirstOrDefault();
-            if (doppelt != null)
-            {
-                Message.Msg("Die Nummer " + doppelt.Key + " ist mehrfach vergeben." + Environment.NewLine + "Das Speichern wird abgebrochen.");
+            if (!ProjektobjektVM.NummernEindeutig(ProjektobjekteVM))
                 return false;
-            }
             Dictionary<long, Projektobjekt> dic = new Dictionary<long, Projektobjekt>();
             double summeSoll = 0;
             int sortier = 1;
