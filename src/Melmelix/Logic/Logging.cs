@@ -21,9 +21,9 @@ namespace Melmelix.Logic
                 // "NormaleArbeit.txt".
                 if(pFilestream == null)
                     InitLog("NormaleArbeit.txt");
-                return Logging.pFilestream;
+                return pFilestream;
             }
-            set { Logging.pFilestream = value; }
+            set { pFilestream = value; }
         }
         
 
