@@ -156,9 +156,9 @@ namespace Melmelix.Logic
         /// </summary>
         public static Color ChangeColorBrightness(Color color, float correctionFactor)
         {
-            float red = (float)color.R;
-            float green = (float)color.G;
-            float blue = (float)color.B;
+            float red = color.R;
+            float green = color.G;
+            float blue = color.B;
 
             if (correctionFactor < 0)
             {
@@ -190,9 +190,9 @@ namespace Melmelix.Logic
         /// </summary>
         public static object Copy(object source, object target)
         {
-            foreach (var itemnew in source.GetType().GetProperties())
+            foreach (var prop in source.GetType().GetProperties())
             {
-                if (itemnew.CanWrite) itemnew.SetValue(target, itemnew.GetValue(source, null), null);
+                if (prop.CanWrite) prop.SetValue(target, prop.GetValue(source, null), null);
             }
             return target;
         }
@@ -229,11 +229,11 @@ namespace Melmelix.Logic
             var properties = source.GetType().GetProperties();
             var target = Activator.CreateInstance<MyType>();
 
-            foreach (var itemnew in properties)
+            foreach (var prop in properties)
             {
-                if (itemnew.CanWrite && itemnew.Name != "ID")
+                if (prop.CanWrite && prop.Name != "ID")
                 {
-                    itemnew.SetValue(target, itemnew.GetValue(source, null), null);
+                    prop.SetValue(target, prop.GetValue(source, null), null);
                 }
             }
             return target;
