@@ -94,7 +94,7 @@ namespace Melmelix.Logic
 
             // Path.Combine adds a missing separator, so unlike the first overload no trailing
             // backslash is needed.
-            string pdfFullpath = Path.Combine(outputPath, outputFile);
+            string outputFullpath = Path.Combine(outputPath, outputFile);
             try
             {
                 using (FileStream fs = new FileStream(sourceFile, FileMode.Open))
@@ -145,12 +145,12 @@ namespace Melmelix.Logic
                                         // template text in row 1 stays in front of the value. A
                                         // row with more values than columns throws per cell; each
                                         // failure shows a box and the next value is tried.
-                                        var prargraph = table.Rows[nextRow].Cells[col]
+                                        var paragraph = table.Rows[nextRow].Cells[col]
 
                                             .Paragraphs
                                             .First()
                                             .Append(text);
-                                        KopiereZellenformat(prargraph, table.Rows[1].Cells[col].Paragraphs.First());
+                                        KopiereZellenformat(paragraph, table.Rows[1].Cells[col].Paragraphs.First());
                                     }
                                     catch (Exception e)
                                     {
@@ -179,7 +179,7 @@ namespace Melmelix.Logic
                         }
                     }
                     // Showing and printing run only after a successful save.
-                    document.SaveAs(pdfFullpath);
+                    document.SaveAs(outputFullpath);
                 }
 
                 if (showFile)
@@ -190,7 +190,7 @@ namespace Melmelix.Logic
                 // Printing does not depend on showFile; an empty printer name skips it.
                 if (!string.IsNullOrEmpty(printer))
                 {
-                    SendToPrinter(pdfFullpath, printer);
+                    SendToPrinter(outputFullpath, printer);
                 }
             }
             catch (Exception ex)
@@ -226,7 +226,7 @@ namespace Melmelix.Logic
                         break;
                     case "Decimal":
                         values.Add(baseTypeName + "." + name, ((decimal)prop.GetValue(obj)).ToString("N0"));
-                        break; ;
+                        break;
                     default:
                         values.Add(baseTypeName + "." + name, value);
                         break;
