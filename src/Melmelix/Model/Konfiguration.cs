@@ -228,16 +228,16 @@ namespace Melmelix.Model
         /// </summary>
         private static void CheckAndSet(DBContext context, string key, string hilfe, string value = "")
         {
-            var db = context.Konfiguration.Where(c => c.Schluessel.ToLower() == key.ToLower()).FirstOrDefault();
-            if (db == null)
+            var eintrag = context.Konfiguration.Where(c => c.Schluessel.ToLower() == key.ToLower()).FirstOrDefault();
+            if (eintrag == null)
             {
                 context.Konfiguration.Add(new Konfiguration() { Schluessel = key, Beschreibung = hilfe ,  Wert = value });
             }
             else
             {
-                if (string.IsNullOrEmpty(db.Beschreibung))
+                if (string.IsNullOrEmpty(eintrag.Beschreibung))
                 {
-                    db.Beschreibung = hilfe;
+                    eintrag.Beschreibung = hilfe;
                 }
             }
         }
