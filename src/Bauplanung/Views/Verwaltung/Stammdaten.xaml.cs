@@ -54,10 +54,10 @@ namespace Bauplanung.Views.Verwaltung
         {
             lst.ItemsSource = null;
             lst.Columns.Clear();
-            // Despite its name, this list holds the columns to hide; it is skipped for
+            // This list holds the columns to hide; it is skipped for
             // Vorhaltegeräte and Leistungsgeräte, so the raw Gewerk column stays there and gets
             // swapped for a combo box.
-            List<string> visibleColumns = new List<string> { "PWD", "CreatedBy", "CreationDate", "ChangedBy", "ChangedDate", "RowVersion", "Gewerk", "Number", "ID", "Content", "IstEigenleistungString" };
+            List<string> hiddenColumns = new List<string> { "PWD", "CreatedBy", "CreationDate", "ChangedBy", "ChangedDate", "RowVersion", "Gewerk", "Number", "ID", "Content", "IstEigenleistungString" };
             switch (name)
             {
                 case KONFIGURATION:
@@ -100,7 +100,7 @@ namespace Bauplanung.Views.Verwaltung
             }
 
             DataGridColumn einheitVorhaltegeraet = null;
-            DataGridColumn gewerkVorhaltegeraet = null;
+            DataGridColumn gewerkGeraet = null;
             DataGridColumn istEigenleistung = null;
             DataGridColumn einheitLeistungsgeraet = null;
             DataGridColumn einheitMaterial = null;
@@ -113,7 +113,7 @@ namespace Bauplanung.Views.Verwaltung
             {
                 // Headers are compared against raw property names, so this check must run before
                 // the renames below and before the padding at the end of the loop.
-                if (!name.Equals(VORHALTEGERAET_TYP) && !name.Equals(LEISTUNGSGERAETE_TYP) && visibleColumns.Contains(item.Header.ToString()))
+                if (!name.Equals(VORHALTEGERAET_TYP) && !name.Equals(LEISTUNGSGERAETE_TYP) && hiddenColumns.Contains(item.Header.ToString()))
                 {
                     item.Visibility = Visibility.Collapsed;
                 }
@@ -157,12 +157,12 @@ namespace Bauplanung.Views.Verwaltung
                 // cases exclude each other, so at most one match is found per call.
                 if (item.Header.ToString() == "Gewerk" && name.Equals(VORHALTEGERAET_TYP))
                 {
-                    gewerkVorhaltegeraet = item;
+                    gewerkGeraet = item;
                 }
 
                 if (item.Header.ToString() == "Gewerk" && name.Equals(LEISTUNGSGERAETE_TYP))
                 {
-                    gewerkVorhaltegeraet = item;
+                    gewerkGeraet = item;
                 }
                 
                 if (item.Header.ToString() == "IstEigenleistung" && name.Equals(GEWERKE))
@@ -201,17 +201,17 @@ namespace Bauplanung.Views.Verwaltung
             // Columns can't be replaced inside the foreach, because the collection would change
             // while enumerating, so the swaps happen here at the recorded index to keep column
             // order.
-            if (gewerkVorhaltegeraet != null)
+            if (gewerkGeraet != null)
             {
-                DataGridComboBoxColumn gewerkVorhaltegeraeteComboBoxColumn = new DataGridComboBoxColumn { Header = "  Gewerk  ", Width = 200 };
+                DataGridComboBoxColumn gewerkGeraetComboBoxColumn = new DataGridComboBoxColumn { Header = "  Gewerk  ", Width = 200 };
                 // The lookup items come from the same context as the rows, so a selected Gewerk is
                 // an already tracked entity rather than a copy EF would insert as new.
-                gewerkVorhaltegeraeteComboBoxColumn.ItemsSource = Context.Gewerke.ToList();
-                gewerkVorhaltegeraeteComboBoxColumn.DisplayMemberPath = "Bezeichnung";
-                gewerkVorhaltegeraeteComboBoxColumn.SelectedItemBinding = new Binding("Gewerk");
-                int idx = lst.Columns.IndexOf(gewerkVorhaltegeraet);
-                lst.Columns.Remove(gewerkVorhaltegeraet);
-                lst.Columns.Insert(idx, gewerkVorhaltegeraeteComboBoxColumn);
+                gewerkGeraetComboBoxColumn.ItemsSource = Context.Gewerke.ToList();
+                gewerkGeraetComboBoxColumn.DisplayMemberPath = "Bezeichnung";
+                gewerkGeraetComboBoxColumn.SelectedItemBinding = new Binding("Gewerk");
+                int idx = lst.Columns.IndexOf(gewerkGeraet);
+                lst.Columns.Remove(gewerkGeraet);
+                lst.Columns.Insert(idx, gewerkGeraetComboBoxColumn);
 
             }
             
@@ -291,10 +291,10 @@ namespace Bauplanung.Views.Verwaltung
                 {
                     // The combo box only holds strings added in the constructor, so this cast
                     // cannot fail for its items.
-                    string tabename = (string)curSelItem;
+                    string tabellenname = (string)curSelItem;
                     foreach (var item in lst.Items)
                     {
-                        switch (tabename)
+                        switch (tabellenname)
                         {
                             case KONFIGURATION:
                                 // ID 0 marks a row typed into the grid's blank new row; existing
