@@ -72,7 +72,7 @@ namespace Bauplanung.Views.Projektvorlagen
                     {
                         // Predecessors are loaded here because both the cycle check and the copy
                         // read them.
-                        Context.Entry<Projektobjekt>(item).Collection(p => p.Vorgaenger).Load(); // Lazy load
+                        Context.Entry(item).Collection(p => p.Vorgaenger).Load(); // Lazy load
                     }
 
                     Displayed = new BearbeiteProjektvorlageVM();
@@ -372,13 +372,13 @@ namespace Bauplanung.Views.Projektvorlagen
 
                 foreach (Taetigkeit t in Context.Taetigkeiten.Include("GewaehltesMaterial").Include("Gewerk").Where(c => c.Projektobjekt.ID == po.ID).OrderBy(c => c.Sortiernummer).ToList())
                 {
-                    Taetigkeit taetkigeitCopy = t.CloneDeep();
-                    taetkigeitCopy.Projektobjekt = copyProjektobjekt;
+                    Taetigkeit taetigkeitCopy = t.CloneDeep();
+                    taetigkeitCopy.Projektobjekt = copyProjektobjekt;
                     // Material and Gewerk are set to the same instances loaded from the context,
                     // so the copied task points to the existing entries.
-                    taetkigeitCopy.GewaehltesMaterial = t.GewaehltesMaterial;
-                    taetkigeitCopy.Gewerk = t.Gewerk;
-                    Context.Taetigkeiten.Add(taetkigeitCopy);
+                    taetigkeitCopy.GewaehltesMaterial = t.GewaehltesMaterial;
+                    taetigkeitCopy.Gewerk = t.Gewerk;
+                    Context.Taetigkeiten.Add(taetigkeitCopy);
                 }
 
             }

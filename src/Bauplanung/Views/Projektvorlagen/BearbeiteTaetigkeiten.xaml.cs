@@ -94,7 +94,7 @@ namespace Bauplanung.Views.Projektvorlagen
                 {
                     // Share of total planned effort, rounded to whole percent; e.g. 1, 1, 1 of 3
                     // gives 33 each, summing to 99.
-                    if (gesamtSoll > 0) { t.Prozentsatz = (int)Math.Round((((double)(t.AufwandSoll / gesamtSoll)) * 100), 0); }
+                    if (gesamtSoll > 0) { t.Prozentsatz = (int)Math.Round(((t.AufwandSoll / gesamtSoll) * 100), 0); }
                     else { t.Prozentsatz = 100 / taetigkeitenCount; }
                     summe += t.Prozentsatz;
                 }
@@ -102,8 +102,8 @@ namespace Bauplanung.Views.Projektvorlagen
                 // the example above it becomes 34.
                 if (summe != 100 && summe != 0)
                 {
-                    var item = Context.Taetigkeiten.Local.Where(c => c.Projektobjekt.ID == Projektobjekt.ID).FirstOrDefault();
-                    item.Prozentsatz = item.Prozentsatz + 100 - summe;
+                    var ersteTaetigkeit = Context.Taetigkeiten.Local.Where(c => c.Projektobjekt.ID == Projektobjekt.ID).FirstOrDefault();
+                    ersteTaetigkeit.Prozentsatz = ersteTaetigkeit.Prozentsatz + 100 - summe;
                 }
             }
 
