@@ -19,7 +19,7 @@ namespace Bauplanung.Views
 
       // Every static navigation helper below goes through Instanz. None of them may be called
       // before this assignment.
-      MainWindow.Instanz = this;
+      Instanz = this;
       // DoTestOnInitDB runs before the culture switch, so its message box and any SQL setup run
       // under the thread's original culture.
       System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");

@@ -50,8 +50,8 @@ namespace Bauplanung.Views.Verwaltung
             // entity itself.
             if (Benutzer.ID == 0)
             {
-                var benutzer = Context.Benutzer.Where(c => c.ID != 0 && c.Kennung.Equals(Benutzer.Kennung)).Count();
-                if (benutzer > 0)
+                var anzahlMitKennung = Context.Benutzer.Where(c => c.ID != 0 && c.Kennung.Equals(Benutzer.Kennung)).Count();
+                if (anzahlMitKennung > 0)
                 {
                     Message.Msg("Jede Benutzerkennung darf nur einmal vergeben werden.");
                     return;
