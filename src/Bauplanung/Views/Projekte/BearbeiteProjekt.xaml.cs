@@ -182,11 +182,11 @@ namespace Bauplanung.Views.Projekte
 
         private void NeueTaetigkeitVor_Click(object sender, RoutedEventArgs e)
         {
-            int index2 = lstProjektobjekte.SelectedIndex;
+            int index = lstProjektobjekte.SelectedIndex;
 
-            if (index2 == -1)
+            if (index == -1)
             {
-                index2 = 0;
+                index = 0;
             }
 
             ProjektobjektVM? poVM = lstProjektobjekte.SelectedItem as ProjektobjektVM;
@@ -209,17 +209,17 @@ namespace Bauplanung.Views.Projekte
             {
                 // The current index is used for inserting, so the new row goes in before the
                 // selection.
-                NeueZeileProjektobjekte(index2, poVM.Typ);
+                NeueZeileProjektobjekte(index, poVM.Typ);
             }
         }
 
         private void NeueTaetigkeitNach_Click(object sender, RoutedEventArgs e)
         {
-            int index2 = lstProjektobjekte.SelectedIndex;
+            int index = lstProjektobjekte.SelectedIndex;
 
-            if (index2 < 0)
+            if (index < 0)
             {
-                index2 = 0;
+                index = 0;
             }
 
             ProjektobjektVM? poVM = lstProjektobjekte.SelectedItem as ProjektobjektVM;
@@ -241,7 +241,7 @@ namespace Bauplanung.Views.Projekte
             else
             {
                 // The index after the selection puts the new row behind it.
-                NeueZeileProjektobjekte(index2 + 1, poVM.Typ);
+                NeueZeileProjektobjekte(index + 1, poVM.Typ);
             }
         }
 
@@ -257,29 +257,29 @@ namespace Bauplanung.Views.Projekte
             // after every change to the list.
             lstProjektobjekte.ItemsSource = null;
 
-            long number = 0;
+            long hoechsteNummer = 0;
             foreach (ProjektobjektVM poVM in Model.ProjektobjekteVM)
             {
-                if (poVM.Nummer > number)
+                if (poVM.Nummer > hoechsteNummer)
                 {
-                    number = poVM.Nummer;
+                    hoechsteNummer = poVM.Nummer;
                 }
             }
 
-            ProjektobjektVM pVM = new ProjektobjektVM()
+            ProjektobjektVM neuesPoVM = new ProjektobjektVM()
             {
-                Nummer = number + 1,
+                Nummer = hoechsteNummer + 1,
                 Typen = Context.Projektvorlagetypen.ToList(),
                 Typ = typ
             };
 
             if (index >= Model.ProjektobjekteVM.Count() || index < 0)
             {
-                Model.ProjektobjekteVM.Add(pVM);
+                Model.ProjektobjekteVM.Add(neuesPoVM);
             }
             else
             {
-                Model.ProjektobjekteVM.Insert(index, pVM);
+                Model.ProjektobjekteVM.Insert(index, neuesPoVM);
             }
             ProjektobjekteChanged = true;
 
@@ -414,18 +414,18 @@ namespace Bauplanung.Views.Projekte
                         {
                             // If a part holds several items from the same template, the one with
                             // the highest Nummer is the predecessor.
-                            Projektobjekt? po = projektobjekte
+                            Projektobjekt? vorgaengerImBauteil = projektobjekte
                                 .Where(c => c.Bauteil == i && c.Vorlageobjekt.ID == vorgaenger.Vorlageobjekt.ID)
                                 .OrderBy(c => c.Nummer)
                                 .LastOrDefault();
 
-                            Projektobjekt? poReal = projektobjekte
+                            Projektobjekt? erstesImBauteil = projektobjekte
                                 .Where(c => c.Bauteil == i && c.Vorlageobjekt.ID == firstInRohbau.Vorlageobjekt.ID)
                                 .FirstOrDefault();
 
-                            if (poReal != null && po != null)
+                            if (erstesImBauteil != null && vorgaengerImBauteil != null)
                             {
-                                poReal.VorgaengerInAnderenSKurven_ID = po.ID;
+                                erstesImBauteil.VorgaengerInAnderenSKurven_ID = vorgaengerImBauteil.ID;
                             }
                         }
                     }
@@ -448,18 +448,18 @@ namespace Bauplanung.Views.Projekte
                     {
                         for (int i = 2; i <= projekt.AnzahlBauteile; i++)
                         {
-                            Projektobjekt? po = projektobjekte
+                            Projektobjekt? vorgaengerImBauteil = projektobjekte
                                 .Where(c => c.Bauteil == i && c.Vorlageobjekt.ID == vorgaenger.Vorlageobjekt.ID)
                                 .OrderBy(c => c.Nummer)
                                 .LastOrDefault();
 
-                            Projektobjekt? poReal = projektobjekte
+                            Projektobjekt? erstesImBauteil = projektobjekte
                                 .Where(c => c.Bauteil == i && c.Vorlageobjekt.ID == firstInInnen.Vorlageobjekt.ID)
                                 .FirstOrDefault();
 
-                            if (poReal != null && po != null)
+                            if (erstesImBauteil != null && vorgaengerImBauteil != null)
                             {
-                                poReal.VorgaengerInAnderenSKurven_ID = po.ID;
+                                erstesImBauteil.VorgaengerInAnderenSKurven_ID = vorgaengerImBauteil.ID;
                             }
                         }
                     }
@@ -483,18 +483,18 @@ namespace Bauplanung.Views.Projekte
                     {
                         for (int i = 2; i <= projekt.AnzahlBauteile; i++)
                         {
-                            Projektobjekt? po = projektobjekte
+                            Projektobjekt? vorgaengerImBauteil = projektobjekte
                                 .Where(c => c.Bauteil == i && c.Vorlageobjekt.ID == vorgaenger.Vorlageobjekt.ID)
                                 .OrderBy(c => c.Nummer)
                                 .LastOrDefault();
 
-                            Projektobjekt? poReal = projektobjekte
+                            Projektobjekt? erstesImBauteil = projektobjekte
                                 .Where(c => c.Bauteil == i && c.Vorlageobjekt.ID == firstInAussen.Vorlageobjekt.ID)
                                 .FirstOrDefault();
 
-                            if (poReal != null && po != null)
+                            if (erstesImBauteil != null && vorgaengerImBauteil != null)
                             {
-                                poReal.VorgaengerInAnderenSKurven_ID = po.ID;
+                                erstesImBauteil.VorgaengerInAnderenSKurven_ID = vorgaengerImBauteil.ID;
                             }
                         }
                     }
@@ -524,25 +524,25 @@ namespace Bauplanung.Views.Projekte
                 {
                     if (projekt.VersatzBauteileVorarbeiten > 0)
                     {
-                        List<Projektobjekt> pos = projektobjekte.Where(
+                        List<Projektobjekt> vorarbeitenPOs = projektobjekte.Where(
                             c => c.Typ == Projektvorlagetyp.Typen.Vorarbeiten)
                             .OrderBy(c => c.Sortiernummer).ToList();
 
                         // Without Vorarbeiten items there is nothing to link. This return also
                         // skips the reset to 0 at the end of the method.
-                        if (pos == null || pos.Count() == 0)
+                        if (vorarbeitenPOs == null || vorarbeitenPOs.Count() == 0)
                         {
                             return;
                         }
 
                         // Wenn beginn dach nach ende vorarbeiten, dann warnung dass tage abgezogen werden die nicht da sind.
 
-                        int zyklus = (int)(projekt.VersatzBauteileVorarbeitenValue * 7 * (projekt.AnzahlBauteile - 1));
+                        int pauseTage = (int)(projekt.VersatzBauteileVorarbeitenValue * 7 * (projekt.AnzahlBauteile - 1));
                         // Total pause in days: VersatzBauteileVorarbeitenValue weeks times 7, once
                         // per gap between parts. Example: 2 weeks and 3 parts give 2 * 7 * 2 = 28
                         // days. If BeginnDach plus this pause reaches EndeDachAngepasst, the links
                         // are skipped and the method returns before the reset at the end.
-                        if (projekt.BeginnDach != null && projekt.EndeDachAngepasst != null && projekt.BeginnDach.Value.AddDays(zyklus)
+                        if (projekt.BeginnDach != null && projekt.EndeDachAngepasst != null && projekt.BeginnDach.Value.AddDays(pauseTage)
                             >= projekt.EndeDachAngepasst)
                         {
                             Message.Msg("Mit den eingegebenen Pausen in den Vorarbeiten bleiben keine Arbeitstage in den Vorarbeiten." + Environment.NewLine
@@ -556,12 +556,12 @@ namespace Bauplanung.Views.Projekte
                             // catch skips only that pair, so the remaining parts are still linked.
                             try
                             {
-                                Projektobjekt po = pos.Where(c => c.Bauteil == i).Last();
-                                Projektobjekt po2 = pos.Where(c => c.Bauteil == i + 1).First();
+                                Projektobjekt letztesImBauteil = vorarbeitenPOs.Where(c => c.Bauteil == i).Last();
+                                Projektobjekt erstesImNaechstenBauteil = vorarbeitenPOs.Where(c => c.Bauteil == i + 1).First();
 
-                                if (po != null && po2 != null)
+                                if (letztesImBauteil != null && erstesImNaechstenBauteil != null)
                                 {
-                                    po2.VorgaengerInBTBeiVorarbeiten_ID = po.ID;
+                                    erstesImNaechstenBauteil.VorgaengerInBTBeiVorarbeiten_ID = letztesImBauteil.ID;
                                 }
                             }
                             catch { }
@@ -713,11 +713,11 @@ namespace Bauplanung.Views.Projekte
         /// </summary>
         public void TaetigkeitenBearbeitetCallback(long projektobjektID)
         {
-            double vorher = 0;
+            double eigenSoll = 0;
             double tagesberichteAktuell = 0;
             double aufwandSoll = 0;
-            double erledigt = 0;
-            double abgerbeitet = 0;
+            double eigenSollRest = 0;
+            double abarbeitungsgrad = 0;
 
             using (DBContext context = new DBContext())
             {
@@ -725,7 +725,7 @@ namespace Bauplanung.Views.Projekte
                 // 0.
                 try
                 {
-                    vorher = context.Taetigkeiten.Where(
+                    eigenSoll = context.Taetigkeiten.Where(
                     c => c.Projektobjekt.ID == projektobjektID && c.IstEigenleistung == true)
                     .Select(c => c.AufwandSoll).Sum();
                 }
@@ -747,30 +747,30 @@ namespace Bauplanung.Views.Projekte
                 }
                 catch { }
 
-                var txEigenleistung = context.Taetigkeiten.Where(c => c.Projektobjekt.ID == projektobjektID
+                var eigenleistungen = context.Taetigkeiten.Where(c => c.Projektobjekt.ID == projektobjektID
                         && c.IstEigenleistung == true);
 
-                foreach (Taetigkeit tx in txEigenleistung)
+                foreach (Taetigkeit taetigkeit in eigenleistungen)
                 {
-                    erledigt += tx.AufwandSoll - (double)(tx.AufwandSoll * tx.Geleistet / 100);
+                    eigenSollRest += taetigkeit.AufwandSoll - taetigkeit.AufwandSoll * taetigkeit.Geleistet / 100;
                 }
 
-                var tt = context.Taetigkeiten.Where(c => c.Projektobjekt.ID == projektobjektID);
-                foreach (Taetigkeit tx in tt)
+                var taetigkeiten = context.Taetigkeiten.Where(c => c.Projektobjekt.ID == projektobjektID);
+                foreach (Taetigkeit taetigkeit in taetigkeiten)
                 {
                     // Geleistet is rounded to a whole number by Convert.ToInt32 before it is
                     // weighted.
-                    double ttAchgewiesen = (double)Convert.ToInt32(tx.Geleistet) * (double)tx.Prozentsatz / 100;
-                    abgerbeitet += ttAchgewiesen;
+                    double geleisteterAnteil = (double)Convert.ToInt32(taetigkeit.Geleistet) * taetigkeit.Prozentsatz / 100;
+                    abarbeitungsgrad += geleisteterAnteil;
                 }
             }
 
             // Throws when no row has this ID. The editor opens only for items that have been
             // saved, so the ID is not 0 there.
-            Model.ProjektobjekteVM.Where(c => c.ID == projektobjektID).FirstOrDefault().EigenSoll = vorher;
+            Model.ProjektobjekteVM.Where(c => c.ID == projektobjektID).FirstOrDefault().EigenSoll = eigenSoll;
             Model.ProjektobjekteVM.Where(c => c.ID == projektobjektID).FirstOrDefault().AufwandIst = tagesberichteAktuell;
-            Model.ProjektobjekteVM.Where(c => c.ID == projektobjektID).FirstOrDefault().EigenSollRest = erledigt;
-            Model.ProjektobjekteVM.Where(c => c.ID == projektobjektID).FirstOrDefault().Abarbeitungsgrad = abgerbeitet;
+            Model.ProjektobjekteVM.Where(c => c.ID == projektobjektID).FirstOrDefault().EigenSollRest = eigenSollRest;
+            Model.ProjektobjekteVM.Where(c => c.ID == projektobjektID).FirstOrDefault().Abarbeitungsgrad = abarbeitungsgrad;
             Model.ProjektobjekteVM.Where(c => c.ID == projektobjektID).FirstOrDefault().AufwandSoll = aufwandSoll;
 
             lstProjektobjekte.ItemsSource = null;
@@ -780,10 +780,10 @@ namespace Bauplanung.Views.Projekte
 
             // Once any progress has been recorded, the comparison with the calculation is locked.
             // Show does the same check when the screen opens.
-            if (abgerbeitet > 0)
+            if (abarbeitungsgrad > 0)
             {
                 this.Model.Projekt.LeistungserfassungBegonnen = true;
-                chkLstEfassungBegonnen.IsChecked = true;
+                chkLeistungserfassungBegonnen.IsChecked = true;
                 btnSollabgleich.IsEnabled = false;
             }
         }
@@ -842,9 +842,9 @@ namespace Bauplanung.Views.Projekte
 
             if (poVM != null)
             {
-                ProjektobjektVM? poVM2 = lstProjektobjekte.Items[index - 1] as ProjektobjektVM;
+                ProjektobjektVM? poVMDarueber = lstProjektobjekte.Items[index - 1] as ProjektobjektVM;
                 Model.ProjektobjekteVM.RemoveAt(index - 1);
-                Model.ProjektobjekteVM.Insert(index, poVM2);
+                Model.ProjektobjekteVM.Insert(index, poVMDarueber);
                 ProjektobjekteChanged = true;
 
                 lstProjektobjekte.ItemsSource = null;
@@ -922,12 +922,12 @@ namespace Bauplanung.Views.Projekte
 
             // Nach bestehenden Kostenrechnungen suchen, Wenn vorhanden einfach bearbeiten, sonst Auswahl zwischen Sys- und User-Vorlage
 
-            using (DBContext Context = new DBContext())
+            using (DBContext context = new DBContext())
             {
-                Kostenrechnung? kostenrchnung = Context.Kostenrechnungen
+                Kostenrechnung? kostenrechnung = context.Kostenrechnungen
                     .Where(c => c.Projekt.ID == Model.Projekt.ID).FirstOrDefault();
 
-                if (kostenrchnung == null)
+                if (kostenrechnung == null)
                 {
                     Kostenrechnungen.WaehleKostenvorlage waehle =
                         new Kostenrechnungen.WaehleKostenvorlage(Model.Projekt.ID);
@@ -936,7 +936,7 @@ namespace Bauplanung.Views.Projekte
                 }
                 else
                 {
-                    MainWindow.ShowKostenrechnung(kostenrchnung.ID);
+                    MainWindow.ShowKostenrechnung(kostenrechnung.ID);
                 }
             }
         }
