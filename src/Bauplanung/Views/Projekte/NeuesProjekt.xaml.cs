@@ -75,14 +75,14 @@ namespace Bauplanung.Views.Projekte
             cmbAußenausbau.ItemsSource = vorlagenAussen;
             cmbAußenausbau.DisplayMemberPath = "Bezeichnung";
 
-            List<Projektvorlage> innen = Context.Projektvorlagen.Include("Projektobjekte").Where(c => c.Typ.Typ == Projektvorlagetyp.Typen.AusbauInnen).ToList();
-            foreach (Projektvorlage v in innen.ToList())
+            List<Projektvorlage> vorlagenInnen = Context.Projektvorlagen.Include("Projektobjekte").Where(c => c.Typ.Typ == Projektvorlagetyp.Typen.AusbauInnen).ToList();
+            foreach (Projektvorlage v in vorlagenInnen.ToList())
             {
                 foreach (Projektobjekt vorgang in v.Projektobjekte)
                     if (Context.Taetigkeiten.Where(c => c.Projektobjekt.ID == vorgang.ID).Count() == 0)
-                        innen.Remove(v);
+                        vorlagenInnen.Remove(v);
             }
-            cmbInnenausbau.ItemsSource = innen;
+            cmbInnenausbau.ItemsSource = vorlagenInnen;
             cmbInnenausbau.DisplayMemberPath = "Bezeichnung";
 
             List<Projektvorlage> vorlagenRohbau = Context.Projektvorlagen.Include("Projektobjekte").Where(c => c.Typ.Typ == Projektvorlagetyp.Typen.Rohbau).ToList();
@@ -95,14 +95,14 @@ namespace Bauplanung.Views.Projekte
             cmbRohbau.ItemsSource = vorlagenRohbau;
             cmbRohbau.DisplayMemberPath = "Bezeichnung";
 
-            List<Projektvorlage> dach = Context.Projektvorlagen.Include("Projektobjekte").Where(c => c.Typ.Typ == Projektvorlagetyp.Typen.Vorarbeiten).ToList();
-            foreach (Projektvorlage v in dach.ToList())
+            List<Projektvorlage> vorlagenVorarbeiten = Context.Projektvorlagen.Include("Projektobjekte").Where(c => c.Typ.Typ == Projektvorlagetyp.Typen.Vorarbeiten).ToList();
+            foreach (Projektvorlage v in vorlagenVorarbeiten.ToList())
             {
                 foreach (Projektobjekt vorgang in v.Projektobjekte)
                     if (Context.Taetigkeiten.Where(c => c.Projektobjekt.ID == vorgang.ID).Count() == 0)
-                        dach.Remove(v);
+                        vorlagenVorarbeiten.Remove(v);
             }
-            cmbVorarbeiten.ItemsSource = dach;
+            cmbVorarbeiten.ItemsSource = vorlagenVorarbeiten;
             cmbVorarbeiten.DisplayMemberPath = "Bezeichnung";
 
             lstProjektobjekte.ItemContainerGenerator.StatusChanged += ContainerStatusChanged;
@@ -366,19 +366,19 @@ namespace Bauplanung.Views.Projekte
         private List<Projektobjekt> ProjektobjekteJeBauteil(List<Projektobjekt> vorlage, int bauteile, ref int nextNummer, double gesamtaufwand, Projektvorlagetyp.Typen typ, bool mitBezeichner = true)
         {
             List<Projektobjekt> result = new List<Projektobjekt>();
-            bool isFirst = false;
+            bool abZweitemBauteil = false;
 
             for (int b = 1; b <= bauteile; b++)
             {
                 // Default share per section is an even split, e.g. 4 sections give 0.25 each. With
                 // a matching ProzentVerteilung the share is the row sum of that section divided by
                 // 100, so a row summing to 30 gives 0.3.
-                double prozentDurchBauteile = 1.0 / (double)bauteile;
+                double prozentDurchBauteile = 1.0 / bauteile;
                 if (ProzentVerteilung != null && ProzentVerteilung.Count() == bauteile)
                     prozentDurchBauteile = ProzentVerteilung[b - 1].Sum() / 100.0;
 
                 Dictionary<Projektobjekt, Projektobjekt> erzeugt = new Dictionary<Projektobjekt, Projektobjekt>();
-                foreach (Projektobjekt lokal in vorlage)
+                foreach (Projektobjekt vorlageobjekt in vorlage)
                 {
                     string bezeichnung = "";
                     if (mitBezeichner)
@@ -386,25 +386,25 @@ namespace Bauplanung.Views.Projekte
 
                     Projektobjekt neuErzeugt = new Projektobjekt()
                     {
-                        Bezeichnung = lokal.Bezeichnung + bezeichnung,
+                        Bezeichnung = vorlageobjekt.Bezeichnung + bezeichnung,
                         Projekt = Model.Projekt,
                         Nummer = nextNummer++,
                         Bauteil = b,
                         Typ = typ,
                         Vorgaenger = new List<Projektobjekt>(),
                         Nachfolger = new List<Projektobjekt>(),
-                        Vorlageobjekt = lokal,
-                        AufwandSoll = lokal.ProzentGesamtaufwand * gesamtaufwand / 100.0 * prozentDurchBauteile
+                        Vorlageobjekt = vorlageobjekt,
+                        AufwandSoll = vorlageobjekt.ProzentGesamtaufwand * gesamtaufwand / 100.0 * prozentDurchBauteile
                     };
-                    CreateTaetigkeitenFor(lokal, neuErzeugt);
+                    CreateTaetigkeitenFor(vorlageobjekt, neuErzeugt);
                     if (Model.Projekt.Projektobjekte == null)
                         Model.Projekt.Projektobjekte = new List<Projektobjekt>();
                     Model.Projekt.Projektobjekte.Add(neuErzeugt);
-                    erzeugt.Add(lokal, neuErzeugt);
-                    // isFirst is false only for section 1; from section 2 on, each new package
+                    erzeugt.Add(vorlageobjekt, neuErzeugt);
+                    // abZweitemBauteil is false only for section 1; from section 2 on, each new package
                     // depends on the package at the same template position in the previous
                     // section, found vorlage.Count entries back in result.
-                    if (isFirst)
+                    if (abZweitemBauteil)
                     {
                         // Index result.Count - vorlage.Count works because result grows by exactly
                         // one per template package, so that offset always points at the matching
@@ -412,22 +412,22 @@ namespace Bauplanung.Views.Projekte
                         neuErzeugt.Vorgaenger.Add(result[result.Count() - vorlage.Count()]);
                         result[result.Count() - vorlage.Count()].Nachfolger.Add(neuErzeugt);
                     }
-                    result.Add(erzeugt[lokal]);
+                    result.Add(erzeugt[vorlageobjekt]);
                 }
                 // Rebuilds the template's own dependencies inside this section. It runs after all
                 // packages of the section exist, because erzeugt[v] needs the predecessor's copy
                 // and would throw for one not yet created.
-                foreach (Projektobjekt lokal in vorlage)
+                foreach (Projektobjekt vorlageobjekt in vorlage)
                 {
                     // A template predecessor outside this template would not be a key in erzeugt
                     // and would throw KeyNotFoundException.
-                    foreach (var v in lokal.Vorgaenger)
+                    foreach (var v in vorlageobjekt.Vorgaenger)
                     {
-                        erzeugt[lokal].Vorgaenger.Add(erzeugt[v]);
-                        erzeugt[v].Nachfolger.Add(erzeugt[lokal]);
+                        erzeugt[vorlageobjekt].Vorgaenger.Add(erzeugt[v]);
+                        erzeugt[v].Nachfolger.Add(erzeugt[vorlageobjekt]);
                     }
                 }
-                isFirst = true;
+                abZweitemBauteil = true;
             }
             return result;
         }
@@ -500,7 +500,7 @@ namespace Bauplanung.Views.Projekte
             // give 0.1 per floor copy. With a matching ProzentVerteilung the cell for this section
             // and floor divided by 100 is used instead, so that table must have at least sw
             // columns per row.
-            double prozentBauteile = 1.0 / (double)bauteile / (double)StockwerkeInBauteil(bt, etagen, bauteile);
+            double prozentBauteile = 1.0 / bauteile / StockwerkeInBauteil(bt, etagen, bauteile);
             if (ProzentVerteilung != null && ProzentVerteilung.Count() == bauteile)
                 prozentBauteile = ProzentVerteilung[bt-1][sw-1] / 100.0;
 
@@ -512,7 +512,7 @@ namespace Bauplanung.Views.Projekte
             // below in the interior and exterior cases.
             int globalPOPos = letztesPOinBauteilInResult;
 
-            foreach (Projektobjekt lokal in vorlage)
+            foreach (Projektobjekt vorlageobjekt in vorlage)
             {
                 string bezeichnung = "";
                 if (mitBezeichner)
@@ -520,22 +520,22 @@ namespace Bauplanung.Views.Projekte
 
                 Projektobjekt neuErzeugt = new Projektobjekt()
                 {
-                    Bezeichnung = lokal.Bezeichnung + bezeichnung,
+                    Bezeichnung = vorlageobjekt.Bezeichnung + bezeichnung,
                     Projekt = Model.Projekt,
                     Nummer = nextNummer++,
                     Bauteil = bt,
                     Stockwerk = sw,
-                    Vorlageobjekt = lokal,
+                    Vorlageobjekt = vorlageobjekt,
                     Typ = typ,
                     Vorgaenger = new List<Projektobjekt>(),
                     Nachfolger = new List<Projektobjekt>(),
-                    AufwandSoll = lokal.ProzentGesamtaufwand * aufwandGesamt / 100.0 * prozentBauteile
+                    AufwandSoll = vorlageobjekt.ProzentGesamtaufwand * aufwandGesamt / 100.0 * prozentBauteile
                 };
-                CreateTaetigkeitenFor(lokal, neuErzeugt);
+                CreateTaetigkeitenFor(vorlageobjekt, neuErzeugt);
                 if (Model.Projekt.Projektobjekte == null)
                     Model.Projekt.Projektobjekte = new List<Projektobjekt>();
                 Model.Projekt.Projektobjekte.Add(neuErzeugt);
-                erzeugt.Add(lokal, neuErzeugt);
+                erzeugt.Add(vorlageobjekt, neuErzeugt);
                 // Shell and preliminary works link only the first package of a floor to the
                 // previous section or floor, making floors a strict chain. The position saved
                 // afterwards is the current end of result, so the next floor links to this
@@ -584,15 +584,15 @@ namespace Bauplanung.Views.Projekte
                 if (typ != Projektvorlagetyp.Typen.Vorarbeiten && bt > 1)
                 {
                     // dependency on the same box in the previous bauteil
-                    bool etagenBaulieferFreiInBauteil = (StockwerkeJeBauteil != null && StockwerkeJeBauteil.Count() == bauteile);
+                    bool stockwerkeJeBauteilGesetzt = (StockwerkeJeBauteil != null && StockwerkeJeBauteil.Count() == bauteile);
                     // Index bt - 2 is the previous section in the zero-based per-section floor
                     // list.
-                    bool etageExistiertImBauteilUnterneanliegend = etagenBaulieferFreiInBauteil && StockwerkeJeBauteil[bt - 2] >= sw;
+                    bool etageExistiertImVorherigenBauteil = stockwerkeJeBauteilGesetzt && StockwerkeJeBauteil[bt - 2] >= sw;
 
                     // result[result.Count - vorlage.Count] is the package the same template
                     // distance back; on higher floors with sections skipped in between it is not
                     // necessarily the previous section's copy.
-                    if ((sw == 1 || !etagenBaulieferFreiInBauteil || etageExistiertImBauteilUnterneanliegend) &&
+                    if ((sw == 1 || !stockwerkeJeBauteilGesetzt || etageExistiertImVorherigenBauteil) &&
                         !neuErzeugt.Vorgaenger.Contains(result[result.Count() - vorlage.Count()]))
                     {
                         neuErzeugt.Vorgaenger.Add(result[result.Count() - vorlage.Count()]);
@@ -601,18 +601,18 @@ namespace Bauplanung.Views.Projekte
                     }
                 }
 
-                result.Add(erzeugt[lokal]);
+                result.Add(erzeugt[vorlageobjekt]);
                 isFirst = false;
                 globalPOPos++;
             }
             // Same template-internal rewiring as in the per-section variant, done after the whole
             // floor exists so every erzeugt lookup succeeds.
-            foreach (Projektobjekt lokal in vorlage)
+            foreach (Projektobjekt vorlageobjekt in vorlage)
             {
-                foreach (var v in lokal.Vorgaenger)
+                foreach (var v in vorlageobjekt.Vorgaenger)
                 {
-                    erzeugt[lokal].Vorgaenger.Add(erzeugt[v]);
-                    erzeugt[v].Nachfolger.Add(erzeugt[lokal]);
+                    erzeugt[vorlageobjekt].Vorgaenger.Add(erzeugt[v]);
+                    erzeugt[v].Nachfolger.Add(erzeugt[vorlageobjekt]);
                 }
             }
             return result;
@@ -823,7 +823,7 @@ namespace Bauplanung.Views.Projekte
 
             Tagesarbeitszeit tagesarbeitszeit = new Tagesarbeitszeit();
 
-            int tageGesamt = (int)ende.Subtract(start).Days;
+            int tageGesamt = ende.Subtract(start).Days;
             int stundenGesamt = 0;
             for (int i = 0; i < tageGesamt; i++)
             {
@@ -956,7 +956,7 @@ namespace Bauplanung.Views.Projekte
                 }
 
                 List<Projektobjekt> vorgaenge = Context.Projektobjekte.Where(c => c.Projektvorlage.ID == v.ID).ToList();
-                double teileigen = 0.0;
+                double summeEigenanteil = 0.0;
                 foreach (Projektobjekt po in vorgaenge)
                 {
                     var taetigkeiten = Context.Taetigkeiten.Where(c => c.Projektobjekt.ID == po.ID).ToList();
@@ -964,13 +964,13 @@ namespace Bauplanung.Views.Projekte
                     {
                         if(t.IstEigenleistung)
                         {
-                            teileigen += po.ProzentGesamtaufwand * t.Prozentsatz;
+                            summeEigenanteil += po.ProzentGesamtaufwand * t.Prozentsatz;
                         }
                     }
                 }
                 // Own-labour share: sum of package percent × task percent over own-labour tasks,
                 // divided by 100, e.g. 40 % × 50 % gives 2000 / 100 = 20.
-                txtEigenanteilVorarbeiten.Text = ((int)(teileigen / 100)).ToString();
+                txtEigenanteilVorarbeiten.Text = ((int)(summeEigenanteil / 100)).ToString();
             }
         }
 
@@ -989,7 +989,7 @@ namespace Bauplanung.Views.Projekte
                     double aufbauAbbauProzent = (double)(Math.Min(anzahlVorgaenge, Model.Projekt.AnzahlBauteile) - 1) / (double)(anzahlVorgaenge + Model.Projekt.AnzahlBauteile - 1) * 100.0;
                     if (aufbauAbbauProzent != 0)
                     {
-                        txtRohbaunAufbau.Text = ((int)aufbauAbbauProzent).ToString();
+                        txtRohbauAufbau.Text = ((int)aufbauAbbauProzent).ToString();
                         txtRohbauAbbau.Text = ((int)aufbauAbbauProzent).ToString();
                         Model.Projekt.RohbauAufbau = (int)aufbauAbbauProzent;
                         Model.Projekt.RohbauAbbau = (int)aufbauAbbauProzent;
@@ -997,7 +997,7 @@ namespace Bauplanung.Views.Projekte
                 }
 
                 List<Projektobjekt> vorgaenge = Context.Projektobjekte.Where(c => c.Projektvorlage.ID == v.ID).ToList();
-                double teileigen = 0.0;
+                double summeEigenanteil = 0.0;
                 foreach (Projektobjekt po in vorgaenge)
                 {
                     var taetigkeiten = Context.Taetigkeiten.Where(c => c.Projektobjekt.ID == po.ID).ToList();
@@ -1005,11 +1005,11 @@ namespace Bauplanung.Views.Projekte
                     {
                         if (t.IstEigenleistung)
                         {
-                            teileigen += po.ProzentGesamtaufwand * t.Prozentsatz;
+                            summeEigenanteil += po.ProzentGesamtaufwand * t.Prozentsatz;
                         }
                     }
                 }
-                txtEigenanteilRohbau.Text = ((int)(teileigen / 100)).ToString();
+                txtEigenanteilRohbau.Text = ((int)(summeEigenanteil / 100)).ToString();
             }
         }
 
@@ -1034,7 +1034,7 @@ namespace Bauplanung.Views.Projekte
                 }
 
                 List<Projektobjekt> vorgaenge = Context.Projektobjekte.Where(c => c.Projektvorlage.ID == v.ID).ToList();
-                double teileigen = 0.0;
+                double summeEigenanteil = 0.0;
                 foreach (Projektobjekt po in vorgaenge)
                 {
                     var taetigkeiten = Context.Taetigkeiten.Where(c => c.Projektobjekt.ID == po.ID).ToList();
@@ -1042,11 +1042,11 @@ namespace Bauplanung.Views.Projekte
                     {
                         if (t.IstEigenleistung)
                         {
-                            teileigen += po.ProzentGesamtaufwand * t.Prozentsatz;
+                            summeEigenanteil += po.ProzentGesamtaufwand * t.Prozentsatz;
                         }
                     }
                 }
-                txtEigenanteilAussen.Text = ((int)(teileigen / 100)).ToString();
+                txtEigenanteilAussen.Text = ((int)(summeEigenanteil / 100)).ToString();
             }
         }
 
@@ -1071,7 +1071,7 @@ namespace Bauplanung.Views.Projekte
                 }
 
                 List<Projektobjekt> vorgaenge = Context.Projektobjekte.Where(c => c.Projektvorlage.ID == v.ID).ToList();
-                double teileigen = 0.0;
+                double summeEigenanteil = 0.0;
                 foreach (Projektobjekt po in vorgaenge)
                 {
                     var taetigkeiten = Context.Taetigkeiten.Where(c => c.Projektobjekt.ID == po.ID).ToList();
@@ -1079,11 +1079,11 @@ namespace Bauplanung.Views.Projekte
                     {
                         if (t.IstEigenleistung)
                         {
-                            teileigen += po.ProzentGesamtaufwand * t.Prozentsatz;
+                            summeEigenanteil += po.ProzentGesamtaufwand * t.Prozentsatz;
                         }
                     }
                 }
-                txtEigenanteilInnen.Text = ((int)(teileigen / 100)).ToString();
+                txtEigenanteilInnen.Text = ((int)(summeEigenanteil / 100)).ToString();
             }
         }
 
