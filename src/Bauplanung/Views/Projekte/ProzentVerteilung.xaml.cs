@@ -111,13 +111,13 @@ namespace Bauplanung.Views.Projekte
             spTitel.Children.Add(lblBauteil);
             for (int i = 1; i <= MaxStockwerke; i++)
             {
-                Label spStockwerk = new Label()
+                Label lblGeschoss = new Label()
                 {
                     Content = "Geschoß " + i.ToString(),
                     Width = 120,
                     Margin = new Thickness(5, 2, 5, 5)
                 };
-                spTitel.Children.Add(spStockwerk);
+                spTitel.Children.Add(lblGeschoss);
             }
             // Clearing both the panel and the box list keeps them in step when the table is built
             // again.
@@ -128,16 +128,16 @@ namespace Bauplanung.Views.Projekte
             //Prozentzeilen
             for(int i = 1; i <= AnzahlStockwerke.Count(); i++)
             {
-                List<TextBox> listPB = new List<TextBox>();
-                StackPanel spStockwerk = new StackPanel();
-                spStockwerk.Orientation = Orientation.Horizontal;
-                Label lblBauteil1 = new Label()
+                List<TextBox> boxenBauteil = new List<TextBox>();
+                StackPanel spBauteil = new StackPanel();
+                spBauteil.Orientation = Orientation.Horizontal;
+                Label lblZeileBauteil = new Label()
                 {
                     Content = "Bauteil " + i.ToString(),
                     Width = 100,
                     Margin = new Thickness(5, 2, 5, 2)
                 };
-                spStockwerk.Children.Add(lblBauteil1);
+                spBauteil.Children.Add(lblZeileBauteil);
 
                 // A part with zero or a negative floor count gets a row with only its label.
                 for (int j = 1; j <= AnzahlStockwerke[i-1];  j++)
@@ -149,12 +149,12 @@ namespace Bauplanung.Views.Projekte
                         HorizontalAlignment = HorizontalAlignment.Left,
                         Margin = new Thickness(5, 2, 5, 2)
                     };
-                    spStockwerk.Children.Add(txtStockwerk);
-                    listPB.Add(txtStockwerk);
+                    spBauteil.Children.Add(txtStockwerk);
+                    boxenBauteil.Add(txtStockwerk);
                 }
 
-                stpProzent.Children.Add(spStockwerk);
-                ProzentBoxes.Add(listPB);
+                stpProzent.Children.Add(spBauteil);
+                ProzentBoxes.Add(boxenBauteil);
             }
         }
         
@@ -164,16 +164,16 @@ namespace Bauplanung.Views.Projekte
             {
                 List<List<double>> prozente = new List<List<double>>();
                 double Summe = 0;
-                foreach (List<TextBox> GewerkListe in ProzentBoxes)
+                foreach (List<TextBox> boxenBauteil in ProzentBoxes)
                 {
-                    List<double> gew = new List<double>();
-                    foreach (TextBox txt in GewerkListe)
+                    List<double> prozenteBauteil = new List<double>();
+                    foreach (TextBox txt in boxenBauteil)
                     {
                         double prozent = Convert.ToDouble(txt.Text);
-                        gew.Add(prozent);
+                        prozenteBauteil.Add(prozent);
                         Summe += prozent;
                     }
-                    prozente.Add(gew);
+                    prozente.Add(prozenteBauteil);
                 }
 
                 // The sum is checked across all parts together, not per part; rounding to whole
