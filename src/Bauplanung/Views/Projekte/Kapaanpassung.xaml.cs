@@ -110,15 +110,15 @@ namespace Bauplanung.Views.Projekte
         /// </summary>
         private double Geleistet(Dictionary<DateTime, double> verlauf)
         {
-            double output = 0;
-            foreach (var x in verlauf)
+            double summe = 0;
+            foreach (var eintrag in verlauf)
             {
-                if (x.Key < DateTime.Today)
+                if (eintrag.Key < DateTime.Today)
                 {
-                    output += x.Value;
+                    summe += eintrag.Value;
                 }
             }
-            return output;
+            return summe;
         }
 
         /// <summary>
@@ -126,15 +126,15 @@ namespace Bauplanung.Views.Projekte
         /// </summary>
         private double Geleistet(Dictionary<DateTime, decimal> verlauf)
         {
-            decimal output = 0;
-            foreach (var x in verlauf)
+            decimal summe = 0;
+            foreach (var eintrag in verlauf)
             {
-                if (x.Key < DateTime.Today)
+                if (eintrag.Key < DateTime.Today)
                 {
-                    output += x.Value;
+                    summe += eintrag.Value;
                 }
             }
-            return (double)output;
+            return (double)summe;
         }
     }
 }

@@ -116,12 +116,12 @@ namespace Bauplanung.Views.Projekte
         {
             if (lstProjektobjekte.ItemContainerGenerator.Status == System.Windows.Controls.Primitives.GeneratorStatus.ContainersGenerated)
             {
-                foreach (ProjektobjektVM i in lstProjektobjekte.Items.Cast<ProjektobjektVM>())
+                foreach (ProjektobjektVM poVM in lstProjektobjekte.Items.Cast<ProjektobjektVM>())
                 {
-                    ListViewItem container = lstProjektobjekte.ItemContainerGenerator.ContainerFromItem(i) as ListViewItem;
+                    ListViewItem container = lstProjektobjekte.ItemContainerGenerator.ContainerFromItem(poVM) as ListViewItem;
                     if (container != null)
                     {
-                        container.Background = i.Color;
+                        container.Background = poVM.Color;
                         container.Background.Opacity = 1;
                     }
                 }
