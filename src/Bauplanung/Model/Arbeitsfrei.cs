@@ -16,7 +16,7 @@ namespace Bauplanung.Model
 
         public static List<Arbeitsfrei> GetAll(DBContext context)
         {
-            return context.Arbeitsfrei.ToList<Arbeitsfrei>();
+            return context.Arbeitsfrei.ToList();
         }
     }
 }

@@ -371,11 +371,11 @@ namespace Bauplanung.Model
 		{
 			// Ramp-up adds an equal step per day and reaches full staffing on its last day. With
 			// startphase 2, 10 workers and 8 hours a day: 5*8 + 10*8 = 120 hours.
-			double ret = 0;
+			double aufwandStartEndephase = 0;
 			for (int i = 0; i < startphase; i++)
 			{
 				var intensität = Utils.AnzahlArbeitsstunden(beginn.AddDays(i));
-				ret += (anzahlMitarbeiter / startphase) * (i + 1) * intensität;
+				aufwandStartEndephase += (anzahlMitarbeiter / startphase) * (i + 1) * intensität;
 			}
 			// Ramp-down counts back from ende. The day before ende gets one step and the day at
 			// ende - endephase gets full staffing. Ramp days are therefore never counted twice
@@ -383,16 +383,16 @@ namespace Bauplanung.Model
 			for (int i = 1; i <= endephase; i++)
 			{
 				var intensität = Utils.AnzahlArbeitsstunden(ende.AddDays(-i));
-				ret += (anzahlMitarbeiter / (endephase)) * (i) * intensität;
+				aufwandStartEndephase += (anzahlMitarbeiter / (endephase)) * (i) * intensität;
 			}
 			// Full load runs from the day after ramp-up to the start of ramp-down. The effort left
 			// after both ramps is spread evenly over the working hours in that window.
-			DateTime? temp = ende.AddDays(-endephase);
-			int zeitvollLast = Utils.AnzahlArbeitsstunden(beginn.AddDays(startphase), temp);
+			DateTime? beginnEndephase = ende.AddDays(-endephase);
+			int zeitvollLast = Utils.AnzahlArbeitsstunden(beginn.AddDays(startphase), beginnEndephase);
 			// With no full-load hours, 0 is returned instead of dividing by zero.
 			if (zeitvollLast > 0)
 			{
-				return (aufwand - ret) / zeitvollLast;
+				return (aufwand - aufwandStartEndephase) / zeitvollLast;
 			}
 			return 0;
 		}
@@ -593,8 +593,8 @@ namespace Bauplanung.Model
                                     if (vorgaenger.PV_Ende > BeginnRohbau.Value)
                                     {
                                         var vorgaengerende = vorgaenger.PV_Ende;
-                                        int v_anpassung = vorgaengerende.Subtract(BeginnRohbau.Value).Days;
-                                        return EndeRohbauAngepasst.Value.AddDays(v_anpassung);
+                                        int anpassung = vorgaengerende.Subtract(BeginnRohbau.Value).Days;
+                                        return EndeRohbauAngepasst.Value.AddDays(anpassung);
                                     }
                                 }
                             }
@@ -614,8 +614,8 @@ namespace Bauplanung.Model
                                     if (vorgaenger.PV_Ende > BeginnAussenausbau.Value)
                                     {
                                         var vorgaengerende = vorgaenger.PV_Ende;
-                                        int v_anpassung = vorgaengerende.Subtract(BeginnAussenausbau.Value).Days;
-                                        return EndeAussenausbauAngepasst.Value.AddDays(v_anpassung);
+                                        int anpassung = vorgaengerende.Subtract(BeginnAussenausbau.Value).Days;
+                                        return EndeAussenausbauAngepasst.Value.AddDays(anpassung);
                                     }
                                 }
                             }
@@ -635,8 +635,8 @@ namespace Bauplanung.Model
                                     if (vorgaenger.PV_Ende > BeginnInnenausbau.Value)
                                     {
                                         var vorgaengerende = vorgaenger.PV_Ende;
-                                        int v_anpassung = vorgaengerende.Subtract(BeginnInnenausbau.Value).Days;
-                                        return EndeInnenausbauAngepasst.Value.AddDays(v_anpassung);
+                                        int anpassung = vorgaengerende.Subtract(BeginnInnenausbau.Value).Days;
+                                        return EndeInnenausbauAngepasst.Value.AddDays(anpassung);
                                     }
                                 }
                             }

@@ -281,31 +281,31 @@ namespace Bauplanung.Model
             get
             {
                 // Types without a case here, such as Projekt, are drawn white.
-                var c = Colors.White;
+                var farbe = Colors.White;
                 switch (Typ)
                 {
                     case Projektvorlagetyp.Typen.Rohbau:
-                        c = System.Windows.Media.Color.FromRgb(210, 35, 43);
+                        farbe = System.Windows.Media.Color.FromRgb(210, 35, 43);
                         break;
                     case Projektvorlagetyp.Typen.AusbauAussen:
-                        c = System.Windows.Media.Color.FromRgb(243, 112, 51);
+                        farbe = System.Windows.Media.Color.FromRgb(243, 112, 51);
                         break;
                     case Projektvorlagetyp.Typen.AusbauInnen:
-                        c = c = System.Windows.Media.Color.FromRgb(241, 173, 54);
+                        farbe = System.Windows.Media.Color.FromRgb(241, 173, 54);
                         break;
                     case Projektvorlagetyp.Typen.Vorarbeiten:
-                        c = System.Windows.Media.Color.FromRgb(0, 53, 82);
+                        farbe = System.Windows.Media.Color.FromRgb(0, 53, 82);
                         break;
                 }
 
                 // Without a project or with zero parts, the base colour is used unchanged, which
                 // also avoids dividing by zero.
                 if (this.Projekt == null || this.Projekt.AnzahlBauteile == 0)
-                    return new SolidColorBrush(c);
+                    return new SolidColorBrush(farbe);
 
                 // Shade grows with the part number; e.g. Bauteil 3 of 4 parts gives a factor of (3
                 // - 1) / 4 = 0.5, and Bauteil 1 gives 0.
-                return new SolidColorBrush(Utils.ChangeColorBrightness(c, (float)(this.Bauteil - 1) / (float)this.Projekt.AnzahlBauteile));
+                return new SolidColorBrush(Utils.ChangeColorBrightness(farbe, (float)(this.Bauteil - 1) / (float)this.Projekt.AnzahlBauteile));
             }
         }
 

@@ -55,8 +55,8 @@ namespace Bauplanung.Model
                     DateTime? beginn1 = projekt.BeginnRohbau;
                     // The earliest Rohbau item linked to a daily report sets the start, otherwise
                     // the planned start of Rohbau is used.
-                    var pj1 = context.Projektobjekte.Include(nameof(Tagesbericht)).Where(c => c.Tagesbericht != null && c.Tagesbericht.Projekt.ID == projekt.ID && c.Typ == Projektvorlagetyp.Typen.Rohbau).OrderBy(c => c.Tagesbericht.Datum).FirstOrDefault();
-                    if (pj1 != null) beginn1 = pj1.Tagesbericht.Datum;
+                    var erstesRohbauobjekt1 = context.Projektobjekte.Include(nameof(Tagesbericht)).Where(c => c.Tagesbericht != null && c.Tagesbericht.Projekt.ID == projekt.ID && c.Typ == Projektvorlagetyp.Typen.Rohbau).OrderBy(c => c.Tagesbericht.Datum).FirstOrDefault();
+                    if (erstesRohbauobjekt1 != null) beginn1 = erstesRohbauobjekt1.Tagesbericht.Datum;
                     // beginn passt nicht als S-Kurven-Angrenzendes Element
                     if (beginn1 != null && beginn1 > jetzt) return 0;
 
@@ -66,8 +66,8 @@ namespace Bauplanung.Model
                 case RechenbasisEnum.RohbauBisEndeInnenAusbau_F2:
                     // Der erste Tagesbericht mit Objekt aus der Rohbauphase
                     DateTime? beginn2 = projekt.BeginnRohbau;
-                    var pj2 = context.Projektobjekte.Include(nameof(Tagesbericht)).Where(c => c.Tagesbericht != null && c.Tagesbericht.Projekt.ID == projekt.ID && c.Typ == Projektvorlagetyp.Typen.Rohbau).OrderBy(c => c.Tagesbericht.Datum).FirstOrDefault();
-                    if (pj2 != null) beginn2 = pj2.Tagesbericht.Datum;
+                    var erstesRohbauobjekt2 = context.Projektobjekte.Include(nameof(Tagesbericht)).Where(c => c.Tagesbericht != null && c.Tagesbericht.Projekt.ID == projekt.ID && c.Typ == Projektvorlagetyp.Typen.Rohbau).OrderBy(c => c.Tagesbericht.Datum).FirstOrDefault();
+                    if (erstesRohbauobjekt2 != null) beginn2 = erstesRohbauobjekt2.Tagesbericht.Datum;
                     // beginn passt nicht als S-Kurven-Angrenzendes Element
                     if (beginn2 != null && beginn2 > jetzt) return 0;
                     if (beginn2 == null || projekt.EndeInnenausbauAngepasst == null || projekt.EndeInnenausbauAngepasst <= beginn2) return 100;
@@ -137,8 +137,8 @@ namespace Bauplanung.Model
                 case RechenbasisEnum.NurRohbau_F1:
                     // Der erste Tagesbericht mit Objekt aus der Rohbauphase
                     DateTime? beginn1 = projekt.BeginnRohbau;
-                    var pj1 = context.Projektobjekte.Include(nameof(Tagesbericht)).Where(c => c.Tagesbericht != null && c.Tagesbericht.Projekt.ID == projekt.ID && c.Typ == Projektvorlagetyp.Typen.Rohbau).OrderBy(c => c.Tagesbericht.Datum).FirstOrDefault();
-                    if (pj1 != null) beginn1 = pj1.Tagesbericht.Datum;
+                    var erstesRohbauobjekt1 = context.Projektobjekte.Include(nameof(Tagesbericht)).Where(c => c.Tagesbericht != null && c.Tagesbericht.Projekt.ID == projekt.ID && c.Typ == Projektvorlagetyp.Typen.Rohbau).OrderBy(c => c.Tagesbericht.Datum).FirstOrDefault();
+                    if (erstesRohbauobjekt1 != null) beginn1 = erstesRohbauobjekt1.Tagesbericht.Datum;
                     // beginn passt nicht als S-Kurven-Angrenzendes Element
                     if (beginn1 != null && beginn1 > jetzt) return 0;
 
@@ -147,8 +147,8 @@ namespace Bauplanung.Model
                 case RechenbasisEnum.RohbauBisEndeInnenAusbau_F2:
                     // Der erste Tagesbericht mit Objekt aus der Rohbauphase
                     DateTime? beginn2 = projekt.BeginnRohbau;
-                    var pj2 = context.Projektobjekte.Include(nameof(Tagesbericht)).Where(c => c.Tagesbericht != null && c.Tagesbericht.Projekt.ID == projekt.ID && c.Typ == Projektvorlagetyp.Typen.Rohbau).OrderBy(c => c.Tagesbericht.Datum).FirstOrDefault();
-                    if (pj2 != null) beginn2 = pj2.Tagesbericht.Datum;
+                    var erstesRohbauobjekt2 = context.Projektobjekte.Include(nameof(Tagesbericht)).Where(c => c.Tagesbericht != null && c.Tagesbericht.Projekt.ID == projekt.ID && c.Typ == Projektvorlagetyp.Typen.Rohbau).OrderBy(c => c.Tagesbericht.Datum).FirstOrDefault();
+                    if (erstesRohbauobjekt2 != null) beginn2 = erstesRohbauobjekt2.Tagesbericht.Datum;
                     // beginn passt nicht als S-Kurven-Angrenzendes Element
                     if (beginn2 != null && beginn2 > jetzt) return 0;
                     if (beginn2 == null || projekt.EndeInnenausbauAngepasst == null || projekt.EndeInnenausbauAngepasst <= beginn2) return 100;
