@@ -61,7 +61,7 @@ namespace Bauplanung.ViewModel
             // is changed.
             if (!ProjektobjektVM.NummernEindeutig(ProjektobjekteVM))
                 return false;
-            Dictionary<long, Projektobjekt> vorgaengerDict = new Dictionary<long, Projektobjekt>();
+            Dictionary<long, Projektobjekt> objektNachNummer = new Dictionary<long, Projektobjekt>();
             int counter = 1;
             foreach (var line in ProjektobjekteVM)
             {
@@ -80,7 +80,7 @@ namespace Bauplanung.ViewModel
                     };
                     Projektobjekte.Add(neu);
                     line.Original = neu;
-                    vorgaengerDict.Add((long)line.Nummer, neu);
+                    objektNachNummer.Add(line.Nummer, neu);
                 }
                 else
                 {
@@ -90,7 +90,7 @@ namespace Bauplanung.ViewModel
 
                     // Sortiernummer follows the grid order, starting at 1.
                     found.Sortiernummer = counter;
-                    vorgaengerDict.Add(found.Nummer, found);
+                    objektNachNummer.Add(found.Nummer, found);
                 }
                 counter++;
             }
@@ -109,7 +109,7 @@ namespace Bauplanung.ViewModel
 
             foreach (var vm in ProjektobjekteVM)
             {
-                var po = vorgaengerDict[vm.Nummer];
+                var po = objektNachNummer[vm.Nummer];
                 if (po.Vorgaenger == null)
                     po.Vorgaenger = new List<Projektobjekt>();
                 // Predecessors are replaced, not merged, by what the text field lists.
@@ -118,26 +118,26 @@ namespace Bauplanung.ViewModel
                 {
                     // Spaces are trimmed and empty pieces dropped. A piece such as " 5" still
                     // parses, because Convert.ToInt64 allows surrounding whitespace.
-                    foreach (var vorgaenger in vm.VorgaengerNummern.Trim(' ').Split(',').Where(c => c.Length > 0))
+                    foreach (var nummerText in vm.VorgaengerNummern.Trim(' ').Split(',').Where(c => c.Length > 0))
                     {
                         try
                         {
-                            long vorgaengerID = Convert.ToInt64(vorgaenger);
+                            long vorgaengerNummer = Convert.ToInt64(nummerText);
                             // An unknown number is reported and skipped, and the row's remaining
                             // predecessors are still assigned.
-                            if (!vorgaengerDict.ContainsKey(vorgaengerID))
+                            if (!objektNachNummer.ContainsKey(vorgaengerNummer))
                             {
-                                Message.Msg("Der Vorgänger mit der Nummer " + vorgaengerID + " exisitiert nicht.");
+                                Message.Msg("Der Vorgänger mit der Nummer " + vorgaengerNummer + " exisitiert nicht.");
                                 continue;
                             }
-                            var vorgaengerPO = vorgaengerDict[vorgaengerID];
+                            var vorgaengerPO = objektNachNummer[vorgaengerNummer];
                             po.Vorgaenger.Add(vorgaengerPO);
                         }
                         catch
                         {
                             // Text that is not a number, or lies outside the range of long, is
                             // reported and skipped.
-                            Message.Msg(vorgaenger + " kann nicht in eine Zahl umgewandelt werden.");
+                            Message.Msg(nummerText + " kann nicht in eine Zahl umgewandelt werden.");
                         }
                     }
                 }
@@ -281,7 +281,7 @@ namespace Bauplanung.ViewModel
                         color = System.Windows.Media.Color.FromRgb(243, 112, 51);
                         break;
                         case Projektvorlagetyp.Typen.AusbauInnen:
-                        color = color = System.Windows.Media.Color.FromRgb(241, 173, 54);
+                        color = System.Windows.Media.Color.FromRgb(241, 173, 54);
                         break;
                     case Projektvorlagetyp.Typen.Vorarbeiten:
                         color = System.Windows.Media.Color.FromRgb(0, 53, 82);
@@ -614,15 +614,15 @@ namespace Bauplanung.ViewModel
                 {
                     return 0;
                 }
-                decimal pct = 0;
+                decimal abarbeitungsgradBeginn = 0;
                 // For non-hours bases with an evaluation start, the progress reached by that start
                 // is subtracted, so the result covers only the period. For example, 70 overall and
                 // 40 at the start give 30.
                 if (this.Gewerk.RechenbasisGewerk != null && this.Gewerk.RechenbasisGewerk.RechenbasisEnum != RechenbasisEnum.Standard && this.Parent.AuswertungHatBeginnZeitraum)
                 {
-                    pct = this.Gewerk.RechenbasisGewerk.Abarbeitungsgrad(this, this.Parent.Projekt, this.Parent.Context, this.Parent.AuswertungBeginn);
+                    abarbeitungsgradBeginn = this.Gewerk.RechenbasisGewerk.Abarbeitungsgrad(this, this.Parent.Projekt, this.Parent.Context, this.Parent.AuswertungBeginn);
                 }
-                return this.Gewerk.RechenbasisGewerk.Abarbeitungsgrad(this, this.Parent.Projekt, this.Parent.Context) - pct;
+                return this.Gewerk.RechenbasisGewerk.Abarbeitungsgrad(this, this.Parent.Projekt, this.Parent.Context) - abarbeitungsgradBeginn;
             }
         }
 
@@ -636,13 +636,13 @@ namespace Bauplanung.ViewModel
             {
                 return 0;
             }
-            decimal pct = 0;
+            decimal abarbeitungsgradBeginn = 0;
             // Same period rule as Abarbeitungsgrad, but measured up to the given date.
             if (this.Gewerk.RechenbasisGewerk != null && this.Gewerk.RechenbasisGewerk.RechenbasisEnum != RechenbasisEnum.Standard && this.Parent.AuswertungHatBeginnZeitraum)
             {
-                pct = this.Gewerk.RechenbasisGewerk.Abarbeitungsgrad(this, this.Parent.Projekt, this.Parent.Context, this.Parent.AuswertungBeginn);
+                abarbeitungsgradBeginn = this.Gewerk.RechenbasisGewerk.Abarbeitungsgrad(this, this.Parent.Projekt, this.Parent.Context, this.Parent.AuswertungBeginn);
             }
-            return this.Gewerk.RechenbasisGewerk.Abarbeitungsgrad(this, this.Parent.Projekt, this.Parent.Context, stichtag) - pct;
+            return this.Gewerk.RechenbasisGewerk.Abarbeitungsgrad(this, this.Parent.Projekt, this.Parent.Context, stichtag) - abarbeitungsgradBeginn;
         }
         public string AbarbeitungsgradString
         {

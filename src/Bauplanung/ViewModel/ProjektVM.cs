@@ -295,7 +295,7 @@ namespace Bauplanung.ViewModel
             // twice stops the save before anything is changed.
             if (!ProjektobjektVM.NummernEindeutig(ProjektobjekteVM))
                 return false;
-            Dictionary<long, Projektobjekt> dic = new Dictionary<long, Projektobjekt>();
+            Dictionary<long, Projektobjekt> objektNachNummer = new Dictionary<long, Projektobjekt>();
             double summeSoll = 0;
             int sortier = 1;
             foreach (var line in ProjektobjekteVM)
@@ -325,7 +325,7 @@ namespace Bauplanung.ViewModel
                     if (line.Original != null) context.Projektobjekte.Remove(line.Original);
                     line.Original = newPo;
                     context.Projektobjekte.Add(newPo);
-                    dic.Add(line.Nummer, newPo);
+                    objektNachNummer.Add(line.Nummer, newPo);
                 }
                 else
                 {
@@ -348,7 +348,7 @@ namespace Bauplanung.ViewModel
                     po.Typ = line.Typ;
                     po.EigenSoll = line.EigenSoll;
                     po.EigenSollRest = line.EigenSollRest;
-                    dic.Add(po.Nummer, po);
+                    objektNachNummer.Add(po.Nummer, po);
                 }
                 summeSoll += line.AufwandSoll;
                 sortier++;
@@ -359,37 +359,37 @@ namespace Bauplanung.ViewModel
             {
                 if (po.Nachfolger != null) po.Nachfolger.Clear();
             }
-            foreach (var pro in ProjektobjekteVM)
+            foreach (var zeile in ProjektobjekteVM)
             {
                 // Every row's Nummer is in the map, because the first loop added each row.
-                Projektobjekt po = dic[pro.Nummer];
+                Projektobjekt po = objektNachNummer[zeile.Nummer];
                 if (po.Vorgaenger == null) po.Vorgaenger = new List<Projektobjekt>();
                 po.Vorgaenger.Clear();
-                if (!string.IsNullOrEmpty(pro.VorgaengerNummern) && !string.IsNullOrEmpty(pro.VorgaengerNummern.Trim(new char[] { ' ' })))
+                if (!string.IsNullOrEmpty(zeile.VorgaengerNummern) && !string.IsNullOrEmpty(zeile.VorgaengerNummern.Trim(new char[] { ' ' })))
                 {
-                    foreach (var nru in pro.VorgaengerNummern.Trim(new char[] { ' ' }).Split(new char[] { ',' }).Where(c => c.Length > 0))
+                    foreach (var nummerText in zeile.VorgaengerNummern.Trim(new char[] { ' ' }).Split(new char[] { ',' }).Where(c => c.Length > 0))
                     {
                         try
                         {
-                            long nr = Convert.ToInt64(nru);
+                            long nr = Convert.ToInt64(nummerText);
                             // An unknown number only shows a message; the other predecessors in
                             // the text are still linked.
-                            if (!dic.ContainsKey(nr))
+                            if (!objektNachNummer.ContainsKey(nr))
                                 Message.Msg("Der Vorgänger mit der Nummer " + nr.ToString() + " exisitiert nicht.");
                             else
                             {
-                                Projektobjekt pred = dic[nr];
-                                po.Vorgaenger.Add(pred);
-                                if (pred.Nachfolger == null) pred.Nachfolger = new List<Projektobjekt>();
-                                if (!pred.Nachfolger.Contains(po))
-                                    pred.Nachfolger.Add(po);
+                                Projektobjekt vorgaenger = objektNachNummer[nr];
+                                po.Vorgaenger.Add(vorgaenger);
+                                if (vorgaenger.Nachfolger == null) vorgaenger.Nachfolger = new List<Projektobjekt>();
+                                if (!vorgaenger.Nachfolger.Contains(po))
+                                    vorgaenger.Nachfolger.Add(po);
                             }
                         }
                         catch
                         {
                             // A part that is not a whole number (for example "a") is reported and
                             // skipped.
-                            Message.Msg(nru + " kann nicht in eine Zahl umgewandelt werden.");
+                            Message.Msg(nummerText + " kann nicht in eine Zahl umgewandelt werden.");
                         }
                     }
                 }
@@ -450,17 +450,17 @@ namespace Bauplanung.ViewModel
                 {
                     // The copy holds the stored item, then the edited values are put on it, so the
                     // history row shows the new state.
-                    ProjektobjektHT otHT = po.CopyFlat<Projektobjekt, ProjektobjektHT>();
-                    otHT.AufwandIst = poVM.AufwandIst;
-                    otHT.GueltigAb = DateTime.Today;
-                    otHT.Abarbeitungsgrad = poVM.Abarbeitungsgrad;
-                    otHT.AufwandSoll = poVM.AufwandSoll;
-                    otHT._Beginn = poVM.Beginn < new DateTime(2000, 1, 1) ? (DateTime?)null : poVM.Beginn;
-                    otHT._Ende = poVM.Ende < new DateTime(2000, 1, 1) ? (DateTime?)null : poVM.Ende;
-                    otHT.EigenSoll = poVM.EigenSoll;
-                    otHT.EigenSollRest = poVM.EigenSollRest;
-                    otHT.ProjektobjektID = po.ID;
-                    context.ProjektobjekteHT.Add(otHT);
+                    ProjektobjektHT historie = po.CopyFlat<Projektobjekt, ProjektobjektHT>();
+                    historie.AufwandIst = poVM.AufwandIst;
+                    historie.GueltigAb = DateTime.Today;
+                    historie.Abarbeitungsgrad = poVM.Abarbeitungsgrad;
+                    historie.AufwandSoll = poVM.AufwandSoll;
+                    historie._Beginn = poVM.Beginn < new DateTime(2000, 1, 1) ? (DateTime?)null : poVM.Beginn;
+                    historie._Ende = poVM.Ende < new DateTime(2000, 1, 1) ? (DateTime?)null : poVM.Ende;
+                    historie.EigenSoll = poVM.EigenSoll;
+                    historie.EigenSollRest = poVM.EigenSollRest;
+                    historie.ProjektobjektID = po.ID;
+                    context.ProjektobjekteHT.Add(historie);
                 }
             }
         }
