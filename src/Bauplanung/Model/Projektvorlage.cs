@@ -33,10 +33,10 @@ namespace Bauplanung.Model
         /// <returns></returns>
         public static List<Projektvorlage> Search(string bezeichnung, Projektvorlagetyp typ)
         {
-            using (var d = new DBContext())
+            using (var context = new DBContext())
             {
                 // Typ is included so the caller can still read it after the context is disposed.
-                var query = d.Projektvorlagen.Include(nameof(Typ)).AsQueryable();
+                var query = context.Projektvorlagen.Include(nameof(Typ)).AsQueryable();
 
                 if (!string.IsNullOrEmpty(bezeichnung))
                     query = query.Where(c => c.Bezeichnung.ToLower().Contains(bezeichnung.ToLower()));

@@ -38,8 +38,8 @@ namespace Bauplanung.Model
         /// </summary>
         public static List<Projektvorlagetyp> All()
         {
-            using (var c = new DBContext())
-            { return All(c); }
+            using (var context = new DBContext())
+            { return All(context); }
         }
     }
 }
