@@ -54,15 +54,15 @@ namespace Bauplanung.Views.Projekte
 			if(chkRohbau.IsChecked.Value) restricted.AddRange(pos.Where(c => c.Typ == Projektvorlagetyp.Typen.Rohbau));
 			if(chkInnen.IsChecked.Value) restricted.AddRange(pos.Where(c => c.Typ == Projektvorlagetyp.Typen.AusbauInnen));
 			if(chkAussen.IsChecked.Value) restricted.AddRange(pos.Where(c => c.Typ == Projektvorlagetyp.Typen.AusbauAussen));
-			// Works on a copy so items can be removed from restricted2 while restricted is being
+			// Works on a copy so items can be removed from imZeitraum while restricted is being
 			// enumerated. Removing from the list under enumeration would throw.
-			var restricted2 = restricted.Clone().ToList();
+			var imZeitraum = restricted.Clone().ToList();
 
 			//Zeitraum eingeschränkt?
 			if(dtBeginn.SelectedDate != null && dtEnde.SelectedDate != null && dtEnde.SelectedDate <= dtBeginn.SelectedDate)
 				{
 				Message.Msg("Der Filter für das Ende des Zeitraums liegt nicht hinter dem Beginn des Zeitraums." + Environment.NewLine + "Der Datumsfilter wird deshalb ignoriert.");
-				return restricted2;
+				return imZeitraum;
 				}
 
 			//Einschränkung nach Zeitraum - nur Objekte innerhalb des Zeitraums zulassen
@@ -77,14 +77,14 @@ namespace Bauplanung.Views.Projekte
 				// overlap the range stay in with their full dates.
 				if(dtBeginn.SelectedDate != null)
 					if(item.PV_Ende < dtBeginn.SelectedDate.Value)
-						restricted2.Remove(item);
+						imZeitraum.Remove(item);
 
 				if(dtEnde.SelectedDate != null)
 					if(item.PV_Beginn > dtEnde.SelectedDate.Value)
-						restricted2.Remove(item);
+						imZeitraum.Remove(item);
 				}
 
-			return restricted2;
+			return imZeitraum;
 			}
 
 		void ShowProjektinfo(Projekt projekt)
@@ -139,16 +139,16 @@ namespace Bauplanung.Views.Projekte
 							// the current one, even if they belong to another phase. The drawn
 							// dictionary stops them from being drawn a second time when their own
 							// phase is reached.
-							foreach (var item2 in pos.Where(c => c.Vorlageobjekt != null && c.Vorlageobjekt.ID == item.Vorlageobjekt.ID && c.Stockwerk == item.Stockwerk).OrderBy(c => c.PV_Beginn))
+							foreach (var objektGleicherVorlage in pos.Where(c => c.Vorlageobjekt != null && c.Vorlageobjekt.ID == item.Vorlageobjekt.ID && c.Stockwerk == item.Stockwerk).OrderBy(c => c.PV_Beginn))
 								{
-								if(!drawn.ContainsKey(item2))
+								if(!drawn.ContainsKey(objektGleicherVorlage))
 									{
-									if(item2.PV_Restaufwand > 0)
+									if(objektGleicherVorlage.PV_Restaufwand > 0)
 										{
 										nCounter++;
-										Show(item2, Displayed, DateTime.Today, NOW_POSITION, false, true);
+										Show(objektGleicherVorlage, Displayed, DateTime.Today, NOW_POSITION, false, true);
 										NOW_POSITION += HEIGHT + Y_OFFSET;
-										drawn.Add(item2, true);
+										drawn.Add(objektGleicherVorlage, true);
 										}
 									// Every third drawn row gets a light separator line. Its Y is
 									// mirrored against BASELINE_Y because diagram Y grows downward
@@ -395,12 +395,12 @@ namespace Bauplanung.Views.Projekte
 				}
 
 			//Beschriftung
-			string text2 = objekt.Bezeichnung;
-			if (compressed && !string.IsNullOrEmpty(text2) && text2.Contains("Bauteil") && text2.Contains("Stockwerk"))
-				text2 = text2.Substring(0, text2.LastIndexOf('(')+1) + text2.Substring(text2.LastIndexOf("Stockwerk", text2.Length-1));
+			string beschriftung = objekt.Bezeichnung;
+			if (compressed && !string.IsNullOrEmpty(beschriftung) && beschriftung.Contains("Bauteil") && beschriftung.Contains("Stockwerk"))
+				beschriftung = beschriftung.Substring(0, beschriftung.LastIndexOf('(')+1) + beschriftung.Substring(beschriftung.LastIndexOf("Stockwerk", beschriftung.Length-1));
 			else 
-			if (compressed && !string.IsNullOrEmpty(text2) && text2.LastIndexOf('(') != -1)
-				text2 = text2.Substring(0,text2.LastIndexOf('('));
+			if (compressed && !string.IsNullOrEmpty(beschriftung) && beschriftung.LastIndexOf('(') != -1)
+				beschriftung = beschriftung.Substring(0,beschriftung.LastIndexOf('('));
 			
 			// A row is labelled only once, keyed by its integer Y offset. Otherwise several
 			// objects sharing a compressed row would stack their labels on top of each other.
@@ -410,7 +410,7 @@ namespace Bauplanung.Views.Projekte
 				// Labels sit in a 300-pixel-wide, right-aligned column at X 100, just left of the
 				// bars. Their Y is mirrored from BASELINE_Y like the bars.
 				RadDiagramShape shape = new RadDiagramShape { Width = 300, Height = 25, Position = new System.Windows.Point { X = 100, Y = DiagramHelper.BASELINE_Y - yOffset - 5 } };
-				shape.Content = text2;
+				shape.Content = beschriftung;
 				shape.IsEnabled = false;
 
 				shape.Background = Brushes.Transparent;
