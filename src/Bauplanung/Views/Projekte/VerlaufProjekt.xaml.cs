@@ -273,18 +273,18 @@ namespace Bauplanung.Views.Projekte
                 }
                 context.SaveChanges();
                 // The IDs are read after SaveChanges, because the database assigns them on insert.
-                return added.Select(c => c.ID).ToList<long>();
+                return added.Select(c => c.ID).ToList();
             }
         }
         /// <summary>
         /// Deletes the temporary Arbeitsfrei rows by ID in one save. An ID whose row no longer
         /// exists makes FirstOrDefault return null, which is then passed to Remove.
         /// </summary>
-        private void RemoveAddedArbeitsfrei(List<long> IDS)
+        private void RemoveAddedArbeitsfrei(List<long> ids)
         {
             using (DBContext context = new DBContext())
             {
-                foreach (long id in IDS)
+                foreach (long id in ids)
                 {
                     context.Arbeitsfrei.Remove(context.Arbeitsfrei.Where(c => c.ID == id).FirstOrDefault());
                 }
@@ -301,13 +301,13 @@ namespace Bauplanung.Views.Projekte
             Utils.ResetCache();
             if (Displayed.BeginnDach != null && Displayed.EndeDachAngepasst != null)
             {
-                List<double> aufwaende = GetAllAufwaendeJeBauteilVorarbeitenByProjekt(Displayed, Displayed.Projektobjekte.Where(c => c.Typ == Projektvorlagetyp.Typen.Vorarbeiten).ToList<Projektobjekt>());
+                List<double> aufwaende = GetAllAufwaendeJeBauteilVorarbeitenByProjekt(Displayed, Displayed.Projektobjekte.Where(c => c.Typ == Projektvorlagetyp.Typen.Vorarbeiten).ToList());
                 // VersatzBauteileVorarbeitenValue is multiplied by 7, so the offset counts in
                 // weeks and is turned into days here.
                 List<long> arbeitsfrei = InsertArbeitsfreiByVersatz((DateTime)Displayed.BeginnDach, (DateTime)Displayed.EndeDachAngepasst, aufwaende, Displayed.VersatzBauteileVorarbeitenValue * 7);
                 try
                 {
-                    Projektverlauf.ShowPlan(Displayed, Projektvorlagetyp.Typen.Vorarbeiten, brush, legende, legendeLevel, ref LastShownDate, ref FirstShownDate, diagram, GetAllAufwaendeJeBauteilVorarbeitenByProjekt(Displayed, Displayed.Projektobjekte.Where(c=> c.Typ == Projektvorlagetyp.Typen.Vorarbeiten).ToList<Projektobjekt>()), Displayed.VersatzBauteileVorarbeitenValue);
+                    Projektverlauf.ShowPlan(Displayed, Projektvorlagetyp.Typen.Vorarbeiten, brush, legende, legendeLevel, ref LastShownDate, ref FirstShownDate, diagram, GetAllAufwaendeJeBauteilVorarbeitenByProjekt(Displayed, Displayed.Projektobjekte.Where(c=> c.Typ == Projektvorlagetyp.Typen.Vorarbeiten).ToList()), Displayed.VersatzBauteileVorarbeitenValue);
                 }
                 finally
                 {
@@ -352,23 +352,23 @@ namespace Bauplanung.Views.Projekte
             // The history rows of all objects are merged and sorted by their valid-from date, so
             // that each entry adds only the progress made since the previous row of the same
             // object.
-            history = history.OrderBy(c => c.GueltigAb).ToList<ProjektobjektHT>();
+            history = history.OrderBy(c => c.GueltigAb).ToList();
             foreach (ProjektobjektHT poHistory in history)
             {
-                double newPercentage = poHistory.AufwandSoll * poHistory.Abarbeitungsgrad / 100;
+                double zuwachs = poHistory.AufwandSoll * poHistory.Abarbeitungsgrad / 100;
                 // Abarbeitungsgrad is cumulative, so only the increase since the last row of this
                 // object counts. Example: 40% then 70% on an effort of 50 adds 20 and then 15.
                 if(completePercentage.ContainsKey(poHistory.ProjektobjektID))
                 {
                     double oldPercentage = completePercentage[poHistory.ProjektobjektID];
-                    newPercentage = poHistory.AufwandSoll * (poHistory.Abarbeitungsgrad - oldPercentage) / 100;
+                    zuwachs = poHistory.AufwandSoll * (poHistory.Abarbeitungsgrad - oldPercentage) / 100;
                     completePercentage.Remove(poHistory.ProjektobjektID);
                 }
                 completePercentage.Add(poHistory.ProjektobjektID, poHistory.Abarbeitungsgrad);
-                paid += newPercentage;
+                paid += zuwachs;
                 if (geleistetBisher.ContainsKey(poHistory.GueltigAb))
                 {
-                    geleistetBisher[poHistory.GueltigAb] = geleistetBisher[poHistory.GueltigAb] + newPercentage;
+                    geleistetBisher[poHistory.GueltigAb] = geleistetBisher[poHistory.GueltigAb] + zuwachs;
                 }
                 else
                 {
@@ -378,7 +378,7 @@ namespace Bauplanung.Views.Projekte
                     {
                         geleistetBisher.Add(poHistory.GueltigAb.AddDays(-1), 0);
                     }
-                    geleistetBisher.Add(poHistory.GueltigAb, newPercentage);
+                    geleistetBisher.Add(poHistory.GueltigAb, zuwachs);
                 }
                 
             }
@@ -400,12 +400,12 @@ namespace Bauplanung.Views.Projekte
                         }
                     }
                 }
-                List<KeyValuePair<DateTime, double>> completeIsts = geleistetBisher.OrderBy(c => c.Key).ToList<KeyValuePair<DateTime, double>>();
+                List<KeyValuePair<DateTime, double>> completeIsts = geleistetBisher.OrderBy(c => c.Key).ToList();
                 geleistetBisher = new Dictionary<DateTime, double>();
                 completeIsts.ForEach(c => geleistetBisher.Add(c.Key, c.Value));
             }
 
-            Dictionary<DateTime, double> thatCalc = geleistetBisher;
+            Dictionary<DateTime, double> verlauf = geleistetBisher;
             if (typ == Projektvorlagetyp.Typen.Vorarbeiten)
             {
                 if (geleistetBisher.Count() == 0)
@@ -422,7 +422,7 @@ namespace Bauplanung.Views.Projekte
                 // The effort already booked is first subtracted from the earliest parts, so that
                 // gaps are inserted only between the parts still to be done.
                 List<double> aufwaende = RestlicheAufwaendeJeBauteil(
-                    GetAllAufwaendeJeBauteilVorarbeitenByProjekt(projekt, projekt.Projektobjekte.Where(c => c.Typ == Projektvorlagetyp.Typen.Vorarbeiten).ToList<Projektobjekt>()),
+                    GetAllAufwaendeJeBauteilVorarbeitenByProjekt(projekt, projekt.Projektobjekte.Where(c => c.Typ == Projektvorlagetyp.Typen.Vorarbeiten).ToList()),
                     allPaid
                     );
                 // Without roof dates no gaps are inserted, as in ShowPlanVorarbeiten.
@@ -437,7 +437,7 @@ namespace Bauplanung.Views.Projekte
                 // It is passed on to the forecast from today onward.
                 try
                 {
-                    thatCalc = Projektverlauf.LeistungMitIstJeTagAbHeute(projekt, typ, ist - paid, geleistetLast);
+                    verlauf = Projektverlauf.LeistungMitIstJeTagAbHeute(projekt, typ, ist - paid, geleistetLast);
                 }
                 finally
                 {
@@ -450,12 +450,12 @@ namespace Bauplanung.Views.Projekte
                     // Forecast days up to and including the last booked day are dropped, so the
                     // forecast continues after the actual data. This loop throws if the forecast
                     // runs out of entries.
-                    while (thatCalc.First().Key <= geleistetBisher.Last().Key)
+                    while (verlauf.First().Key <= geleistetBisher.Last().Key)
                     {
-                        thatCalc.Remove(thatCalc.First().Key);
+                        verlauf.Remove(verlauf.First().Key);
                     }
                 }
-                foreach (KeyValuePair<DateTime, double> item in thatCalc)
+                foreach (KeyValuePair<DateTime, double> item in verlauf)
                 {
                     if (geleistetBisher.ContainsKey(item.Key))
                     {
@@ -466,7 +466,7 @@ namespace Bauplanung.Views.Projekte
                         geleistetBisher.Add(item.Key, item.Value);
                     }
                 }
-                thatCalc = geleistetBisher;
+                verlauf = geleistetBisher;
             }
             else
             {
@@ -478,12 +478,12 @@ namespace Bauplanung.Views.Projekte
                     vonDayBeforePeriod = Projektverlauf.AuswertenZumVonVorgaenger(projekt, typ, vonDayBeforePeriod).AddDays(-1);
                     geleistetBisher.Add(vonDayBeforePeriod, 0);
                 }
-                thatCalc = Projektverlauf.LeistungMitIstJeTagAbHeute(projekt, typ, ist - paid, geleistetBisher.Last().Key);
-                while (thatCalc.First().Key <= geleistetBisher.Last().Key)
+                verlauf = Projektverlauf.LeistungMitIstJeTagAbHeute(projekt, typ, ist - paid, geleistetBisher.Last().Key);
+                while (verlauf.First().Key <= geleistetBisher.Last().Key)
                 {
-                    thatCalc.Remove(thatCalc.First().Key);
+                    verlauf.Remove(verlauf.First().Key);
                 }
-                foreach (KeyValuePair<DateTime, double> item in thatCalc)
+                foreach (KeyValuePair<DateTime, double> item in verlauf)
                 {
                     if (geleistetBisher.ContainsKey(item.Key))
                     {
@@ -494,18 +494,17 @@ namespace Bauplanung.Views.Projekte
                         geleistetBisher.Add(item.Key, item.Value);
                     }
                 }
-                thatCalc = geleistetBisher;
+                verlauf = geleistetBisher;
             }
             RadDiagramShape fromShape = null;
-            double marginSum = 0;
-            DateTime? timeBegin = projekt.Beginn;
-            DateTime beginn = timeBegin.Value;
+            double laufendeSumme = 0;
+            DateTime beginn = projekt.Beginn.Value;
 
             // Extends the shown date range over all curves, so the same range is shared across
             // phases.
-            if (!LastShownDate.HasValue || LastShownDate < thatCalc.Last().Key)
+            if (!LastShownDate.HasValue || LastShownDate < verlauf.Last().Key)
             {
-                LastShownDate = thatCalc.Last().Key;
+                LastShownDate = verlauf.Last().Key;
             }
             if (FirstShownDate == null || FirstShownDate > beginn)
             {
@@ -514,14 +513,14 @@ namespace Bauplanung.Views.Projekte
 
             DiagramHelper.ShowLegende(diagram, legende, brush, legendeLevel);
 
-            foreach (KeyValuePair<DateTime, double> infos in thatCalc)
+            foreach (KeyValuePair<DateTime, double> infos in verlauf)
             {
-                marginSum += infos.Value;
+                laufendeSumme += infos.Value;
                 // The running total is capped at 100%, because the history and the forecast can
                 // add up to more than soll + ist.
-                if (marginSum <= (soll + ist))
+                if (laufendeSumme <= (soll + ist))
                 {
-                    RadDiagramShape toShape = DiagramHelper.Show(diagram, infos.Key, marginSum / (soll + ist));
+                    RadDiagramShape toShape = DiagramHelper.Show(diagram, infos.Key, laufendeSumme / (soll + ist));
                     DiagramHelper.DrawLine(diagram, fromShape, toShape, brush);
                     fromShape = toShape;
                 }
@@ -598,14 +597,14 @@ namespace Bauplanung.Views.Projekte
                     geleistetBisher.Add(poHistory.GueltigAb, poHistory.AufwandSoll * poHistory.Abarbeitungsgrad / 100);
                 }
             }
-            Dictionary<DateTime, double> thatCalc = Projektverlauf.LeistungMitIstJeTagAbHeute(projekt, typ, ist - paid);
+            Dictionary<DateTime, double> prognose = Projektverlauf.LeistungMitIstJeTagAbHeute(projekt, typ, ist - paid);
             // Only an exact match with the last key is removed here. ShowIst instead removes every
             // forecast day up to that key.
-            if (thatCalc.First().Key == geleistetBisher.Last().Key)
+            if (prognose.First().Key == geleistetBisher.Last().Key)
             {
-                thatCalc.Remove(thatCalc.First().Key);
+                prognose.Remove(prognose.First().Key);
             }
-            foreach (KeyValuePair<DateTime, double> item in thatCalc)
+            foreach (KeyValuePair<DateTime, double> item in prognose)
             {
                 if (geleistetBisher.ContainsKey(item.Key))
                 {
@@ -674,13 +673,13 @@ namespace Bauplanung.Views.Projekte
                 FirstShownDate = projekt.Beginn;
             }
 
-            int days = 0;
+            int stundenBisHeute = 0;
             if (completedAt != null && completedAt.Count() > 0)
             {
-                // The value named days holds the hours worked off at the last day, today.
-                days = (int)completedAt.Last().Value;
+                // Holds the hours worked off at the last day, today.
+                stundenBisHeute = (int)completedAt.Last().Value;
             }
-            legende += " (" + days + " von " + ((int)aufwand) + "h)";
+            legende += " (" + stundenBisHeute + " von " + ((int)aufwand) + "h)";
             DiagramHelper.ShowLegende(diagram, legende, brush, legendeLevel);
             RadDiagramShape fromShape = null;
 
@@ -740,7 +739,7 @@ namespace Bauplanung.Views.Projekte
                 double aufwandPosted = 0;
                 foreach (Projektobjekt po in posTyp)
                 {
-                    aufwandPosted += GetAufwand(day, po, history);
+                    aufwandPosted += GetAufwandIst(day, po, history);
                 }
                 completedAt.Add(day, aufwandPosted);
             }
@@ -754,12 +753,12 @@ namespace Bauplanung.Views.Projekte
                 FirstShownDate = projekt.Beginn;
             }
 
-            int days = 0;
+            int stundenBisHeute = 0;
             if (completedAt != null && completedAt.Count() > 0)
             {
-                days = (int)completedAt.Last().Value;
+                stundenBisHeute = (int)completedAt.Last().Value;
             }
-            legende += " (" + days + "h)";
+            legende += " (" + stundenBisHeute + "h)";
             DiagramHelper.ShowLegende(diagram, legende, brush, legendeLevel);
             RadDiagramShape fromShape = null;
 
@@ -774,7 +773,7 @@ namespace Bauplanung.Views.Projekte
         /// Returns the cumulative AufwandIst from the latest history row valid on date, or 0 when
         /// there is none.
         /// </summary>
-        private double GetAufwand(DateTime date, Projektobjekt po, List<ProjektobjektHT> history)
+        private double GetAufwandIst(DateTime date, Projektobjekt po, List<ProjektobjektHT> history)
         {
             List<ProjektobjektHT> before = history.Where(c => c.ProjektobjektID == po.ID && c.GueltigAb <= date).OrderBy(c => c.GueltigAb).ToList();
             if (before != null && before.Count() > 0)
