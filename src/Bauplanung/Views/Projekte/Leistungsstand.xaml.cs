@@ -127,7 +127,7 @@ namespace Bauplanung.Views.Projekte
                         daten.Add(zeile);
                     }
 
-                    var daten2 = new List<List<string>>();
+                    var datenJeGewerk = new List<List<string>>();
                     // Trades with no actual hours up to the cutoff are left out of the print
                     // table.
                     foreach (var item in WerteJeGewerke.Where(c=>c.Iststunden > 0m))
@@ -147,11 +147,11 @@ namespace Bauplanung.Views.Projekte
                             item.Iststunden.ToString("N1"),
                             item.Iststunden == 0m ?  "" : (geleisteteStunden / item.Iststunden).ToString("N2")
                         };
-                        daten2.Add(zeile);
+                        datenJeGewerk.Add(zeile);
                     }
 
                     Melmelix.Logic.WordXDoc.Print(
-                        new List<List<List<string>>> { daten2, daten }, 
+                        new List<List<List<string>>> { datenJeGewerk, daten }, 
                         ersetzungen, 
                         Melmelix.Model.Konfiguration.DBSetting(Melmelix.Model.Konfiguration.VorlageLeistungsstand, true), 
                         Melmelix.Model.Konfiguration.DBSetting(Melmelix.Model.Konfiguration.Ausgabepfad, true), 
@@ -224,8 +224,8 @@ namespace Bauplanung.Views.Projekte
 					// Remaining target hours follow from the progress percentage. Example: 40 h
 					// target at 25 % gives 40 * 75 / 100 = 30 h.
 					viewandatenobjekt.TB_Restsoll = Math.Round(viewandatenobjekt.AufwandSoll * (100 - viewandatenobjekt.PV_Abarbeitungsgrad) / 100, 2);
-					viewandatenobjekt.EigenSoll = (double)historie.Last().EigenSoll;
-					viewandatenobjekt.EigenSollRest = Math.Round((double)historie.Last().EigenSollRest, 2);
+					viewandatenobjekt.EigenSoll = historie.Last().EigenSoll;
+					viewandatenobjekt.EigenSollRest = Math.Round(historie.Last().EigenSollRest, 2);
 				}
 				else
 				{
@@ -248,8 +248,8 @@ namespace Bauplanung.Views.Projekte
 				ViewObjekte.Add(viewandatenobjekt);
 
 				#region Tätigkeiten in Ansichtsobjekt kopieren
-				List<Model.Taetigkeit> tateigkeiten = Context.Taetigkeiten.Include("Gewerk").Where(c => c.Projektobjekt.ID == po.ID).OrderBy(c => c.Sortiernummer).ToList();
-				foreach (var taetigkeit in tateigkeiten)
+				List<Model.Taetigkeit> taetigkeiten = Context.Taetigkeiten.Include("Gewerk").Where(c => c.Projektobjekt.ID == po.ID).OrderBy(c => c.Sortiernummer).ToList();
+				foreach (var taetigkeit in taetigkeiten)
 				{
 					LeistungsstandViewObject viewandatenobjektTaetigkeit = Melmelix.Logic.Utils.CopyFlat<Model.Taetigkeit, LeistungsstandViewObject>(taetigkeit);
 					// Setting the type to Projekt puts the task into the default case of
@@ -513,7 +513,7 @@ namespace Bauplanung.Views.Projekte
 						// Effectiveness is achieved own-labour hours per actual hour. Example: 8 h
 						// achieved with 10 h spent gives 0.8. It stays empty without actual hours,
 						// which avoids a division by zero.
-						return Math.Round((double)(this.EigenSoll - this.EigenSollRest) / this.PV_AufwandIst, 2).ToString();
+						return Math.Round((this.EigenSoll - this.EigenSollRest) / this.PV_AufwandIst, 2).ToString();
 					}
 					else
 					{

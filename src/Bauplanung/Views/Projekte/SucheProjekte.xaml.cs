@@ -127,9 +127,9 @@ namespace Bauplanung.Views.Projekte
                         // Daily reports are removed newest first, each through RemoveTagesbericht
                         // on this same context, so all removals are saved together by the single
                         // SaveChanges below.
-                        foreach (var berieht in context.Tagesberichte.Where(c => c.Projekt.ID == projekt.ID).OrderByDescending(c => c.Datum))
+                        foreach (var bericht in context.Tagesberichte.Where(c => c.Projekt.ID == projekt.ID).OrderByDescending(c => c.Datum))
                         {
-                            Tagesberichte.SucheTagesbericht.RemoveTagesbericht(berieht.ID, context);                                  
+                            Tagesberichte.SucheTagesbericht.RemoveTagesbericht(bericht.ID, context);                                  
                         }
                         var kostenrechnung = context.Kostenrechnungen.Where(c => c.Projekt.ID == projekt.ID).FirstOrDefault();
                         if (kostenrechnung != null)
