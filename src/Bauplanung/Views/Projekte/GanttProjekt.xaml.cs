@@ -344,7 +344,7 @@ namespace Bauplanung.Views.Projekte
 			Projektverlauf.InitVonIst(pos);
 
 			//Eingabewert für den Beginn der soll-Linie immer der verzögerte Start der Vorarbeiten
-			Projektverlauf.BeginnEndeInPOsSetzen(projekt, typ, pos, StartVon, projekt.AnzahlMitarbeiter(typ), projekt.Kapaanpassungen, LaengeStartphase_Tage, verspaetung, projekt.LaengeEndephase(typ), (double)projekt.KapaProjektVolllast(typ));
+			Projektverlauf.BeginnEndeInPOsSetzen(projekt, typ, pos, StartVon, projekt.AnzahlMitarbeiter(typ), projekt.Kapaanpassungen, LaengeStartphase_Tage, verspaetung, projekt.LaengeEndephase(typ), projekt.KapaProjektVolllast(typ));
 			}
 
 		void Show(Projektobjekt objekt, Projekt projekt, DateTime baseDate, double yOffset, bool compressed, bool mitBeschriftung)
