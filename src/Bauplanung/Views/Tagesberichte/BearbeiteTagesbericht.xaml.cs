@@ -286,12 +286,12 @@ namespace Bauplanung.Views.Tagesberichte
             // hours it stays 0, and the later steps then skip actual effort.
             double HeuteNominellGeleisteteStunden = HeuteNominellGeleisteteStundenInSumme(GeleisteteArbeiten);
             double HeuteGeleisteteStunden = HeuteGeleisteteStundenInSumme(PersonalProduktiv);
-            double effizient = 0;
+            double effizienz = 0;
             // The check for zero hours prevents a division by zero when no productive staff is
             // listed.
-            if (HeuteGeleisteteStunden != 0) effizient = (HeuteNominellGeleisteteStunden / HeuteGeleisteteStunden);
+            if (HeuteGeleisteteStunden != 0) effizienz = (HeuteNominellGeleisteteStunden / HeuteGeleisteteStunden);
 
-            this.SchreibeLeistungenInDBObjekte(GeleisteteArbeiten, effizient, Displayed);            
+            this.SchreibeLeistungenInDBObjekte(GeleisteteArbeiten, effizienz, Displayed);            
         }
 
         private void SchreibeLeistungenInDBObjekte(ObservableCollection<Geleistet> geleisteteArbeiten, double effizienz, Tagesbericht tagesbericht)
@@ -320,13 +320,13 @@ namespace Bauplanung.Views.Tagesberichte
                         // Actual effort converts nominal hours back into real hours. For example,
                         // 30 / 1.25 adds 24. When efficiency is 0 the addition is left out, so the
                         // actual effort stays unchanged.
-                        if (effizienz != 0) geleistet.Projektobjekt.AufwandIst = geleistet.Projektobjekt.AufwandIst + Math.Round((geleistet.AbngearbeiteteSollstunden / effizienz), 2);
+                        if (effizienz != 0) geleistet.Projektobjekt.AufwandIst = geleistet.Projektobjekt.AufwandIst + Math.Round((geleistet.AbgearbeiteteSollstunden / effizienz), 2);
                         geleistet.Projektobjekt.TB_Gesamtsoll = geleistet.Projektobjekt.AufwandSoll;
                         // The remaining target is the part not yet done. For example, AufwandSoll
                         // 200 at 55% gives 200 × 45 / 100 = 90.
                         geleistet.Projektobjekt.TB_Restsoll = Math.Round(geleistet.Projektobjekt.AufwandSoll * (100 - geleistet.Projektobjekt.Abarbeitungsgrad) / 100, 2);
-                        geleistet.Projektobjekt.TB_ErbrachteStundenSoll = Math.Round(geleistet.AbngearbeiteteSollstunden, 2);
-                        if (effizienz != 0) geleistet.Projektobjekt.TB_ErbrachteStundenIst = geleistet.Projektobjekt.TB_ErbrachteStundenIst + Math.Round((geleistet.AbngearbeiteteSollstunden / effizienz), 2);
+                        geleistet.Projektobjekt.TB_ErbrachteStundenSoll = Math.Round(geleistet.AbgearbeiteteSollstunden, 2);
+                        if (effizienz != 0) geleistet.Projektobjekt.TB_ErbrachteStundenIst = geleistet.Projektobjekt.TB_ErbrachteStundenIst + Math.Round((geleistet.AbgearbeiteteSollstunden / effizienz), 2);
                         geleistet.Projektobjekt.EigenSoll = geleistet.Eigensoll;
                         geleistet.Projektobjekt.EigenSollRest = geleistet.EigensollRest;
 
@@ -360,10 +360,10 @@ namespace Bauplanung.Views.Tagesberichte
                     geleistet.Taetigkeit.Geleistet = geleistet.GeleistetHeute;
                     geleistet.Taetigkeit.TB_Gesamtsoll = geleistet.Taetigkeit.AufwandSoll;
                     geleistet.Taetigkeit.TB_Restsoll = Math.Round(geleistet.Taetigkeit.AufwandSoll * (100 - geleistet.Taetigkeit.Geleistet) / 100, 2);
-                    geleistet.Taetigkeit.TB_ErbrachteStundenSoll = Math.Round(geleistet.AbngearbeiteteSollstunden, 2);
+                    geleistet.Taetigkeit.TB_ErbrachteStundenSoll = Math.Round(geleistet.AbgearbeiteteSollstunden, 2);
                     // Only own-work tasks with a positive efficiency add real hours. Tasks done by
                     // others keep their earlier actual effort.
-                    if (geleistet.IstEigenleistung && effizienz > 0) geleistet.Taetigkeit.TB_ErbrachteStundenIst = geleistet.Taetigkeit.TB_ErbrachteStundenIst + Math.Round((geleistet.AbngearbeiteteSollstunden / effizienz), 2);
+                    if (geleistet.IstEigenleistung && effizienz > 0) geleistet.Taetigkeit.TB_ErbrachteStundenIst = geleistet.Taetigkeit.TB_ErbrachteStundenIst + Math.Round((geleistet.AbgearbeiteteSollstunden / effizienz), 2);
                     
                     geleistet.Taetigkeit.Gewerk = geleistet.Gewerk;
 
@@ -401,7 +401,7 @@ namespace Bauplanung.Views.Tagesberichte
                         clone.TB_GeleistetVorher = Convert.ToInt32(geleistet.GeleistetGestern);
                         clone.Abarbeitungsgrad = Convert.ToInt32(geleistet.GeleistetHeute);
                         clone.TB_Quelle = geleistet.Projektobjekt.ID; // verweis auf das echte Projektobjekt
-                        if (effizienz > 0) clone.TB_ErbrachteStundenIst = Math.Round((geleistet.AbngearbeiteteSollstunden / effizienz), 2);
+                        if (effizienz > 0) clone.TB_ErbrachteStundenIst = Math.Round((geleistet.AbgearbeiteteSollstunden / effizienz), 2);
                         // The copy is kept on the row so that the task copies of the same work
                         // item can point to it as their parent.
                         geleistet.CloneForSave = clone;
@@ -423,7 +423,7 @@ namespace Bauplanung.Views.Tagesberichte
                         clone.Geleistet = Convert.ToInt32(geleistet.GeleistetHeute);
                         clone.Gewerk = geleistet.Gewerk;
                         clone.TB_Quelle = geleistet.Taetigkeit.ID; // verweis auf die echte Tätigkeit
-                        if (effizienz > 0) clone.TB_ErbrachteStundenIst = Math.Round((geleistet.AbngearbeiteteSollstunden / effizienz), 2);
+                        if (effizienz > 0) clone.TB_ErbrachteStundenIst = Math.Round((geleistet.AbgearbeiteteSollstunden / effizienz), 2);
                         // The parent copy exists whenever a task is copied here. A changed
                         // quantity or a moved percent sets GeleistetHeuteGeaendertFuerVorgang,
                         // which makes the work item row get a copy in the branch above. The work
@@ -447,34 +447,34 @@ namespace Bauplanung.Views.Tagesberichte
         private static void SetzeAbgearbeiteteSollstunden(ObservableCollection<Geleistet> leistungen)
         {
             // Und ggf. Gruppierungen in Vorgängen auch übertragen auf Tätigkeiten
-            foreach (var taetigkeit in leistungen)
+            foreach (var leistung in leistungen)
             {
-                if ((taetigkeit.Taetigkeit == null) && (taetigkeit.Editierbar))
+                if ((leistung.Taetigkeit == null) && (leistung.Editierbar))
                 {
                     // A work item with no tasks is edited directly. Its done hours are the change
                     // in percent times its target effort. For example, going from 40 to 55 with
                     // AufwandSoll 200 gives 0.15 × 200 = 30 hours.
-                    double abgearbeitet = (Convert.ToInt32(taetigkeit.GeleistetHeute) - Convert.ToInt32(taetigkeit.GeleistetGestern)) / (100.0);
-                    taetigkeit.AbngearbeiteteSollstunden = abgearbeitet * taetigkeit.Projektobjekt.AufwandSoll;
+                    double abgearbeitet = (Convert.ToInt32(leistung.GeleistetHeute) - Convert.ToInt32(leistung.GeleistetGestern)) / (100.0);
+                    leistung.AbgearbeiteteSollstunden = abgearbeitet * leistung.Projektobjekt.AufwandSoll;
                 }
                 else
                 {
                     // A work item that has tasks cannot be edited directly. It sums the nominal
                     // hours of its own-work tasks only. Tasks done by others add nothing to its
                     // hours, even when they made progress.
-                    if ((taetigkeit.Taetigkeit == null) && (!taetigkeit.Editierbar))
+                    if ((leistung.Taetigkeit == null) && (!leistung.Editierbar))
                     {
-                        taetigkeit.AbngearbeiteteSollstunden = 0;
-                        foreach (var item in leistungen.Where(c => c.Taetigkeit != null && c.Projektobjekt.ID == taetigkeit.Projektobjekt.ID && c.IstEigenleistung))
+                        leistung.AbgearbeiteteSollstunden = 0;
+                        foreach (var kind in leistungen.Where(c => c.Taetigkeit != null && c.Projektobjekt.ID == leistung.Projektobjekt.ID && c.IstEigenleistung))
                         {
-                            taetigkeit.AbngearbeiteteSollstunden = taetigkeit.AbngearbeiteteSollstunden + NominellAbgearbeitetTaetigkeit(item);
+                            leistung.AbgearbeiteteSollstunden = leistung.AbgearbeiteteSollstunden + NominellAbgearbeitetTaetigkeit(kind);
                         }
                     }
                     else
                     {
                         // A task row uses its own target effort. A negative change in percent
                         // gives negative hours.
-                        taetigkeit.AbngearbeiteteSollstunden = NominellAbgearbeitetTaetigkeit(taetigkeit);
+                        leistung.AbgearbeiteteSollstunden = NominellAbgearbeitetTaetigkeit(leistung);
                     }
                 }
             }
@@ -500,17 +500,17 @@ namespace Bauplanung.Views.Tagesberichte
         /// </summary>
         private static void SetzeProzentErledigtInVorgaengenAusTaetigkeiten(ObservableCollection<Geleistet> leistungen)
         {
-            foreach (var taetigkeit in leistungen)
+            foreach (var leistung in leistungen)
             {
                 // A work item without tasks keeps the percent the user typed. Only work items that
                 // have tasks are recomputed here.
-                if ((taetigkeit.Taetigkeit == null) && (taetigkeit.Editierbar)) continue;
+                if ((leistung.Taetigkeit == null) && (leistung.Editierbar)) continue;
 
-                if ((taetigkeit.Taetigkeit == null) && (!taetigkeit.Editierbar))
+                if ((leistung.Taetigkeit == null) && (!leistung.Editierbar))
                 {
                     double sum = 0;
                     bool changed = false;
-                    foreach (var kind in leistungen.Where(c => c.Taetigkeit != null && c.Projektobjekt.ID == taetigkeit.Projektobjekt.ID))
+                    foreach (var kind in leistungen.Where(c => c.Taetigkeit != null && c.Projektobjekt.ID == leistung.Projektobjekt.ID))
                     {
                         // Each task adds its own percent, weighted by its Prozentsatz share. For
                         // example, a task at 50% with Prozentsatz 40 adds 20. The sum is right
@@ -525,11 +525,11 @@ namespace Bauplanung.Views.Tagesberichte
                             changed = true;
                         }
                     }
-                    taetigkeit.GeleistetHeuteGeaendertFuerVorgang = changed;
+                    leistung.GeleistetHeuteGeaendertFuerVorgang = changed;
                     // This overwrites GeleistetHeute on the work item row. It must run before
                     // SetzeAbgearbeiteteSollstunden and before both history loops, because they
                     // compare it with GeleistetGestern.
-                    taetigkeit.GeleistetHeute = Convert.ToInt32(sum);
+                    leistung.GeleistetHeute = Convert.ToInt32(sum);
                 }              
             }
         }
@@ -538,20 +538,20 @@ namespace Bauplanung.Views.Tagesberichte
         {
             // Nominell ausgeführte Vorgänge (IstEigenleistung) werden in diesen Spalten hier extra ausgewiesen, damit man erkennen kann, wie viel davon nominell mit Effizienzen ausgeführt wurde
 
-            foreach (var taetigkeit in leistungen)
+            foreach (var leistung in leistungen)
             {
-                if ((taetigkeit.Taetigkeit == null) && (taetigkeit.Editierbar)) continue;
-                if ((taetigkeit.Taetigkeit == null) && (!taetigkeit.Editierbar))
+                if ((leistung.Taetigkeit == null) && (leistung.Editierbar)) continue;
+                if ((leistung.Taetigkeit == null) && (!leistung.Editierbar))
                 {
                     double sum = 0;
-                    foreach (var kind in leistungen.Where(c => c.Taetigkeit != null && c.Projektobjekt.ID == taetigkeit.Projektobjekt.ID && c.IstEigenleistung))
+                    foreach (var kind in leistungen.Where(c => c.Taetigkeit != null && c.Projektobjekt.ID == leistung.Projektobjekt.ID && c.IstEigenleistung))
                     {
                         double part = kind.Taetigkeit.AufwandSoll;
                         sum = sum + part;
                     }
                     // Own target is the sum of AufwandSoll over the own-work tasks of one work
                     // item. Work items without tasks skip this step and keep Eigensoll at 0.
-                    taetigkeit.Eigensoll = Math.Round(sum, 2);
+                    leistung.Eigensoll = Math.Round(sum, 2);
                 }
             }
         }
@@ -559,20 +559,20 @@ namespace Bauplanung.Views.Tagesberichte
         private static void SetzeEigensollRest(ObservableCollection<Geleistet> leistungen)
         {
             // Nominell ausgeführte Vorgänge (IstEigenleistung) werden in diesen Spalten hier extra ausgewiesen, damit man erkennen kann, wie viel davon nominell mit Effizienzen ausgeführt wurde
-            foreach (var taetigkeit in leistungen)
+            foreach (var leistung in leistungen)
             {
-                if ((taetigkeit.Taetigkeit == null) && (taetigkeit.Editierbar)) continue;
-                if ((taetigkeit.Taetigkeit == null) && (!taetigkeit.Editierbar))
+                if ((leistung.Taetigkeit == null) && (leistung.Editierbar)) continue;
+                if ((leistung.Taetigkeit == null) && (!leistung.Editierbar))
                 {
                     double sum = 0;
-                    foreach (var kind in leistungen.Where(c => c.Taetigkeit != null && c.Projektobjekt.ID == taetigkeit.Projektobjekt.ID && c.IstEigenleistung))
+                    foreach (var kind in leistungen.Where(c => c.Taetigkeit != null && c.Projektobjekt.ID == leistung.Projektobjekt.ID && c.IstEigenleistung))
                     {
                         // The remaining part of each own-work task is AufwandSoll × (1 −
                         // percent/100). For example, 80 at 25% leaves 60.
                         double part = kind.Taetigkeit.AufwandSoll - (kind.Taetigkeit.AufwandSoll * Convert.ToInt32(kind.GeleistetHeute) / (100.0));
                         sum = sum + part;
                     }
-                    taetigkeit.EigensollRest = Math.Round(sum, 2);
+                    leistung.EigensollRest = Math.Round(sum, 2);
                 }
             }
         }
@@ -585,9 +585,9 @@ namespace Bauplanung.Views.Tagesberichte
             // Both work item rows and task rows are filtered by IstEigenleistung. Work item rows
             // are never set to own work in ErzeugeGeleistet, so in practice only task rows are
             // summed here.
-            foreach (var item in leistungen.Where(c => c.IstEigenleistung))
+            foreach (var leistung in leistungen.Where(c => c.IstEigenleistung))
             {
-                summeAbgearbeiteterEigenleistungen = summeAbgearbeiteterEigenleistungen + item.AbngearbeiteteSollstunden;
+                summeAbgearbeiteterEigenleistungen = summeAbgearbeiteterEigenleistungen + leistung.AbgearbeiteteSollstunden;
             }
 
             return summeAbgearbeiteterEigenleistungen;
@@ -599,10 +599,10 @@ namespace Bauplanung.Views.Tagesberichte
             // = die gearbeiteten Stunden
             // ich betrachte normalerweise Eigenleistungen
             double summeArbeitsstunden = 0;            
-            foreach (PersonalTagesbericht item in personalProduktiv)
+            foreach (PersonalTagesbericht person in personalProduktiv)
             {
                 // This sums today's hours of every productive person, whatever their trade.
-                summeArbeitsstunden = summeArbeitsstunden + Convert.ToDouble(item.Arbeitszeit);
+                summeArbeitsstunden = summeArbeitsstunden + person.Arbeitszeit;
             }
 
             return summeArbeitsstunden;
@@ -627,11 +627,11 @@ namespace Bauplanung.Views.Tagesberichte
 
         private void PersonalNichtProduktivLoeschen_Click(object sender, RoutedEventArgs e)
         {
-            PersonalTagesbericht para = lstPersonalNichtProduktiv.SelectedItem as PersonalTagesbericht;
-            if (para != null)
+            PersonalTagesbericht person = lstPersonalNichtProduktiv.SelectedItem as PersonalTagesbericht;
+            if (person != null)
             {
                 lstPersonalNichtProduktiv.ItemsSource = null;
-                PersonalNichtProduktiv.Remove(para);
+                PersonalNichtProduktiv.Remove(person);
                 lstPersonalNichtProduktiv.ItemsSource = PersonalNichtProduktiv;
                 SetStundenNichtProduktiv(LetzterBericht);
             }
@@ -653,11 +653,11 @@ namespace Bauplanung.Views.Tagesberichte
 
         private void PersonalProduktivLoeschen_Click(object sender, RoutedEventArgs e)
         {
-            PersonalTagesbericht para = lstPersonalProduktiv.SelectedItem as PersonalTagesbericht;
-            if (para != null)
+            PersonalTagesbericht person = lstPersonalProduktiv.SelectedItem as PersonalTagesbericht;
+            if (person != null)
             {
                 lstPersonalProduktiv.ItemsSource = null;
-                PersonalProduktiv.Remove(para);
+                PersonalProduktiv.Remove(person);
                 lstPersonalProduktiv.ItemsSource = PersonalProduktiv;
                 SetStundenProduktiv(LetzterBericht);
             }
@@ -676,11 +676,11 @@ namespace Bauplanung.Views.Tagesberichte
 
         private void FremdfirmenLoeschen_Click(object sender, RoutedEventArgs e)
         {
-            Fremdfirma para = this.lstFremdfirmen.SelectedItem as Fremdfirma;
-            if (para != null)
+            Fremdfirma firma = this.lstFremdfirmen.SelectedItem as Fremdfirma;
+            if (firma != null)
             {
                 lstFremdfirmen.ItemsSource = null;
-                Fremdfirmen.Remove(para);
+                Fremdfirmen.Remove(firma);
                 lstFremdfirmen.ItemsSource = Fremdfirmen;
             }
         }
@@ -705,12 +705,12 @@ namespace Bauplanung.Views.Tagesberichte
 
         private void GeraetLoeschen_Click(object sender, RoutedEventArgs e)
         {
-            Geraet para = lstGeraete.SelectedItem as Geraet;
-            if (para != null)
+            Geraet geraet = lstGeraete.SelectedItem as Geraet;
+            if (geraet != null)
             {
                 // An ObservableCollection tells the ListView about the change by itself, so no
                 // rebind is needed here.
-                Vorhaltegeraete.Remove(para);
+                Vorhaltegeraete.Remove(geraet);
             }
         }
 
@@ -719,18 +719,18 @@ namespace Bauplanung.Views.Tagesberichte
             var txt = sender as TextBox;
             if (txt != null)
             {
-                Geraet g = txt.DataContext as Geraet;
-                if (g != null)
+                Geraet geraet = txt.DataContext as Geraet;
+                if (geraet != null)
                 {
                     // Only equipment rows not yet saved (ID 0) recompute the running total. It is
                     // set from the previous total plus quantity × days. For example, 10 + 2 × 3 =
                     // 16.
-                    if (g.ID == 0)
+                    if (geraet.ID == 0)
                     {
                         // A row added by hand has BisherLetzterBericht 0, so the result is just
                         // quantity × days.
-                        g.Bisher = g.BisherLetzterBericht + g.Menge * g.SummeVorhaltetage;
-                        g.OnPropertyChanged("Bisher");
+                        geraet.Bisher = geraet.BisherLetzterBericht + geraet.Menge * geraet.SummeVorhaltetage;
+                        geraet.OnPropertyChanged("Bisher");
                     }
                 }
             }
@@ -773,7 +773,7 @@ namespace Bauplanung.Views.Tagesberichte
 
         private ObservableCollection<Geleistet> ErzeugeGeleistet(long projektID, bool nurOffene)
         {
-            ObservableCollection<Geleistet> ret = new ObservableCollection<Geleistet>();
+            ObservableCollection<Geleistet> leistungen = new ObservableCollection<Geleistet>();
 
             List<Projektobjekt> projektobjekte = null;
             if (nurOffene)
@@ -812,22 +812,22 @@ namespace Bauplanung.Views.Tagesberichte
                 };
 
                 // Tätigkeiten
-                var taeigkeiten = Context.Taetigkeiten.Include("GewaehltesMaterial")
+                var taetigkeiten = Context.Taetigkeiten.Include("GewaehltesMaterial")
                     .Include("Gewerk")
                     .Where(c => c.Projektobjekt.ID == vorgang.ID)
                     .OrderBy(c => c.Sortiernummer).ToList();
                 // A work item with tasks is read-only. Its percent is then derived from its tasks
                 // when saving.
-                if (taeigkeiten.Count() > 0)
+                if (taetigkeiten.Count() > 0)
                 {
                     geleisteterVorgang.Editierbar = false;
                 }
 
-                ret.Add(geleisteterVorgang);
+                leistungen.Add(geleisteterVorgang);
 
-                foreach (var taetigkeit in taeigkeiten)
+                foreach (var taetigkeit in taetigkeiten)
                 {
-                    ret.Add(new Geleistet()
+                    leistungen.Add(new Geleistet()
                     {
                         Bezeichnung = "     " + taetigkeit.Bezeichnung,
                         Editierbar = true,
@@ -848,7 +848,7 @@ namespace Bauplanung.Views.Tagesberichte
                 }
             }
 
-            return ret;
+            return leistungen;
         }
 
         /// <summary>
@@ -920,7 +920,7 @@ namespace Bauplanung.Views.Tagesberichte
             public List<EinheitMaterial> Einheiten { get; set; }
             public bool Editierbar { get; set; }
             public Brush Color { get; set; }
-            public double AbngearbeiteteSollstunden { get; set; }
+            public double AbgearbeiteteSollstunden { get; set; }
             public bool IstEigenleistung { get; set; }
             public bool IstTaetigkeit { get; set; }
             public Projektobjekt Projektobjekt { get; set; }
@@ -986,10 +986,10 @@ namespace Bauplanung.Views.Tagesberichte
 
         private void LeistungsgeraetLoeschen_Click(object sender, RoutedEventArgs e)
         {
-            Leistungsgeraet para = this.lstLeistungsGeraete.SelectedItem as Leistungsgeraet;
-            if (para != null)
+            Leistungsgeraet leistungsgeraet = this.lstLeistungsGeraete.SelectedItem as Leistungsgeraet;
+            if (leistungsgeraet != null)
             {
-                Leistungsgeraete.Remove(para);
+                Leistungsgeraete.Remove(leistungsgeraet);
             }
         }
     }
