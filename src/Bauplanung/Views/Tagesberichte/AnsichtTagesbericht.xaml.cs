@@ -225,9 +225,9 @@ namespace Bauplanung.Views.Tagesberichte
 
             // The period hours are the sum of the list already bound to the view, so the list must
             // be assigned before this call. The same holds for the other SetStunden methods.
-            var ls = lstPersonalProduktiv.ItemsSource as List<PersonalTagesbericht>;
-            if (ls != null)
-                zeitraum = Math.Round(ls.Sum(c => c.Arbeitszeit), 2);
+            var personal = lstPersonalProduktiv.ItemsSource as List<PersonalTagesbericht>;
+            if (personal != null)
+                zeitraum = Math.Round(personal.Sum(c => c.Arbeitszeit), 2);
 
             // "Since start" comes from the newest report, which is first because of the descending
             // sort in the range constructor.
@@ -245,9 +245,9 @@ namespace Bauplanung.Views.Tagesberichte
 
             double zeitraum = 0;
 
-            var ls = lstPersonalNichtProduktiv.ItemsSource as List<PersonalTagesbericht>;
-            if (ls != null)
-                zeitraum = Math.Round(ls.Sum(c => c.Arbeitszeit), 2);
+            var personal = lstPersonalNichtProduktiv.ItemsSource as List<PersonalTagesbericht>;
+            if (personal != null)
+                zeitraum = Math.Round(personal.Sum(c => c.Arbeitszeit), 2);
 
             var gesamt = Math.Round(tagesberichte.First().AufwandNichtProduktivSummeSeitBeginn, 2);
             lblStundenNichtProduktiv.Content = "Stunden im Zeitraum: " + zeitraum + ", Stunden gesamt: " + gesamt;
@@ -260,9 +260,9 @@ namespace Bauplanung.Views.Tagesberichte
         {
             double tag = 0;
 
-            var ls = lstPersonalProduktiv.ItemsSource as List<PersonalTagesbericht>;
-            if (ls != null)
-                tag = Math.Round(ls.Sum(c => c.Arbeitszeit), 2);
+            var personal = lstPersonalProduktiv.ItemsSource as List<PersonalTagesbericht>;
+            if (personal != null)
+                tag = Math.Round(personal.Sum(c => c.Arbeitszeit), 2);
 
             var gesamt = Math.Round(tagesbericht.AufwandProduktivSummeSeitBeginn, 2);
             lblStundenProduktiv.Content = "Stunden am Tag: " + tag + ", Stunden gesamt: " + gesamt;
@@ -275,9 +275,9 @@ namespace Bauplanung.Views.Tagesberichte
         {
             double tag = 0;
 
-            var ls = lstPersonalNichtProduktiv.ItemsSource as List<PersonalTagesbericht>;
-            if (ls != null)
-                tag = Math.Round(ls.Sum(c => c.Arbeitszeit), 2);
+            var personal = lstPersonalNichtProduktiv.ItemsSource as List<PersonalTagesbericht>;
+            if (personal != null)
+                tag = Math.Round(personal.Sum(c => c.Arbeitszeit), 2);
 
             var gesamt = Math.Round(tagesbericht.AufwandNichtProduktivSummeSeitBeginn, 2);
             lblStundenNichtProduktiv.Content = "Stunden am Tag: " + tag + ", Stunden gesamt: " + gesamt;
@@ -293,12 +293,12 @@ namespace Bauplanung.Views.Tagesberichte
         /// </summary>
         private List<Geleistet> VorgaengeAggregiert(List<Tagesbericht> tagesberichte, DBContext context)
         {
-            var list = new List<Geleistet>();
+            var leistungen = new List<Geleistet>();
 
             if (tagesberichte == null || tagesberichte.Count() == 0)
-                return list;
+                return leistungen;
 
-            var result = new List<Projektobjekt>();
+            var aggregierteVorgaenge = new List<Projektobjekt>();
             var resTaetigkeiten = new Dictionary<long, List<Taetigkeit>>();
 
             foreach (var bericht in tagesberichte)
@@ -308,16 +308,16 @@ namespace Bauplanung.Views.Tagesberichte
                 foreach (var vorgang in vorgaenge)
                 {
                     // Aggregieren des Vorgangs
-                    if (result.Where(c => c.TB_Quelle == vorgang.TB_Quelle).Count() == 0)
-                        result.Add(vorgang);
+                    if (aggregierteVorgaenge.Where(c => c.TB_Quelle == vorgang.TB_Quelle).Count() == 0)
+                        aggregierteVorgaenge.Add(vorgang);
                     else
                     {
-                        var vor = result.Where(c => c.TB_Quelle == vorgang.TB_Quelle).FirstOrDefault();
-                        vor.TB_ErbrachteStundenSoll += vorgang.TB_ErbrachteStundenSoll;
-                        vor.TB_ErbrachteStundenIst += vorgang.TB_ErbrachteStundenIst;
+                        var vorhandenerVorgang = aggregierteVorgaenge.Where(c => c.TB_Quelle == vorgang.TB_Quelle).FirstOrDefault();
+                        vorhandenerVorgang.TB_ErbrachteStundenSoll += vorgang.TB_ErbrachteStundenSoll;
+                        vorhandenerVorgang.TB_ErbrachteStundenIst += vorgang.TB_ErbrachteStundenIst;
                         // Reports are visited newest first, so the value left here comes from the
                         // oldest report in the range that has this task.
-                        vor.TB_GeleistetVorher = vorgang.TB_GeleistetVorher;
+                        vorhandenerVorgang.TB_GeleistetVorher = vorgang.TB_GeleistetVorher;
                     }
 
 
@@ -331,9 +331,9 @@ namespace Bauplanung.Views.Tagesberichte
                         // The sub-item lookup flattens all groups on every pass, so matching is by
                         // TB_Quelle across every task and not just the current one. A match found
                         // under another task's key is merged into that existing entry.
-                        var all = resTaetigkeiten.SelectMany(d => d.Value).ToList();
+                        var alleTaetigkeiten = resTaetigkeiten.SelectMany(d => d.Value).ToList();
 
-                        if (all.Where(c => c.TB_Quelle == taetigkeit.TB_Quelle).Count() == 0)
+                        if (alleTaetigkeiten.Where(c => c.TB_Quelle == taetigkeit.TB_Quelle).Count() == 0)
                         {
                             // Sub-items are grouped by the TB_Quelle of their parent task, which
                             // is the same key used when merging tasks above.
@@ -344,12 +344,12 @@ namespace Bauplanung.Views.Tagesberichte
                         }
                         else
                         {
-                            var ta = all.Where(c => c.TB_Quelle == taetigkeit.TB_Quelle).FirstOrDefault();
-                            ta.TB_ErbrachteStundenSoll += taetigkeit.TB_ErbrachteStundenSoll;
-                            ta.TB_ErbrachteStundenIst += taetigkeit.TB_ErbrachteStundenIst;
-                            ta.TB_GeleistetVorher = taetigkeit.TB_GeleistetVorher;
+                            var vorhandeneTaetigkeit = alleTaetigkeiten.Where(c => c.TB_Quelle == taetigkeit.TB_Quelle).FirstOrDefault();
+                            vorhandeneTaetigkeit.TB_ErbrachteStundenSoll += taetigkeit.TB_ErbrachteStundenSoll;
+                            vorhandeneTaetigkeit.TB_ErbrachteStundenIst += taetigkeit.TB_ErbrachteStundenIst;
+                            vorhandeneTaetigkeit.TB_GeleistetVorher = taetigkeit.TB_GeleistetVorher;
                             // Quantity is added only for sub-items. Tasks have no quantity.
-                            ta.Menge += taetigkeit.Menge;
+                            vorhandeneTaetigkeit.Menge += taetigkeit.Menge;
                                
                         }
                     }
@@ -358,9 +358,9 @@ namespace Bauplanung.Views.Tagesberichte
 
             double soll = 0;
             double ist = 0;
-            foreach (var vorgang in result.OrderBy(c => c.Sortiernummer))
+            foreach (var vorgang in aggregierteVorgaenge.OrderBy(c => c.Sortiernummer))
             {
-                list.Add(new Geleistet
+                leistungen.Add(new Geleistet
                 {
                     Bezeichnung = vorgang.Bezeichnung,
                     GeleistetGestern = vorgang.TB_GeleistetVorher.ToString(),
@@ -381,15 +381,15 @@ namespace Bauplanung.Views.Tagesberichte
                 
                 foreach (var unterpunkt in resTaetigkeiten[vorgang.TB_Quelle])
                 {
-                    string ek = "";
+                    string einheit = "";
                     if (unterpunkt.GewaehltesMaterial != null && unterpunkt.GewaehltesMaterial.EinheitMaterial != null)
                     {
-                        ek = unterpunkt.GewaehltesMaterial.EinheitMaterial.Bezeichnung;
+                        einheit = unterpunkt.GewaehltesMaterial.EinheitMaterial.Bezeichnung;
                     }
 
                     
                     
-                    list.Add(new Geleistet
+                    leistungen.Add(new Geleistet
                     {
                         Bezeichnung = "     " + unterpunkt.Bezeichnung,
                         GeleistetGestern = unterpunkt.TB_GeleistetVorher.ToString(),
@@ -397,7 +397,7 @@ namespace Bauplanung.Views.Tagesberichte
                         Kuerzel = unterpunkt.GewaehltesMaterial == null ? "" : unterpunkt.GewaehltesMaterial.Kuerzel,
                         Menge = unterpunkt.Menge == 0 ? "" : unterpunkt.Menge.ToString(),
                         Material = unterpunkt.GewaehltesMaterial == null ? "" : unterpunkt.GewaehltesMaterial.Bezeichnung,
-                        Einheit = ek,
+                        Einheit = einheit,
                         Color = new SolidColorBrush(Colors.White),
                         TB_Gesamtsoll = Math.Round(unterpunkt.TB_Gesamtsoll, 1).ToString(),
                         TB_ErbrachteStundenIst = unterpunkt.TB_ErbrachteStundenIst.ToString(),
@@ -429,7 +429,7 @@ namespace Bauplanung.Views.Tagesberichte
                 Effektivitaet = Math.Round(soll / ist, 2);
             }
 
-            return list;
+            return leistungen;
         }
 
         private List<Fremdfirma> FremdfirmenAggregiert(List<Tagesbericht> tagesberichte, DBContext context)
@@ -459,8 +459,8 @@ namespace Bauplanung.Views.Tagesberichte
                 {
                     if (result.Where(c => c.Name == firma.Name).Count() > 0)
                     {
-                        var f = result.Where(c => c.Name == firma.Name).FirstOrDefault();
-                        f.AnzahlArbeiter += firma.AnzahlArbeiter;
+                        var vorhandeneFirma = result.Where(c => c.Name == firma.Name).FirstOrDefault();
+                        vorhandeneFirma.AnzahlArbeiter += firma.AnzahlArbeiter;
                     }
                     else
                         result.Add(firma);
@@ -533,8 +533,8 @@ namespace Bauplanung.Views.Tagesberichte
                     // LeistungsgeraetTyp that is null would throw here.
                     if (result.Where(c => c.LeistungsgeraetTyp.ID == geraet.LeistungsgeraetTyp.ID).Count() > 0)
                     {
-                        var r = result.Where(c => c.LeistungsgeraetTyp.ID == geraet.LeistungsgeraetTyp.ID).FirstOrDefault();
-                        r.Menge += geraet.Menge;
+                        var vorhandenesGeraet = result.Where(c => c.LeistungsgeraetTyp.ID == geraet.LeistungsgeraetTyp.ID).FirstOrDefault();
+                        vorhandenesGeraet.Menge += geraet.Menge;
                     }
                     else
                         result.Add(geraet);
@@ -572,8 +572,8 @@ namespace Bauplanung.Views.Tagesberichte
                 {
                     if (result.Where(c => c.Name == person.Name).Count() > 0)
                     {
-                        var f = result.Where(c => c.Name == person.Name).FirstOrDefault();
-                        f.Arbeitszeit += person.Arbeitszeit;
+                        var vorhandenePerson = result.Where(c => c.Name == person.Name).FirstOrDefault();
+                        vorhandenePerson.Arbeitszeit += person.Arbeitszeit;
                     }
                     else
                         result.Add(person);
@@ -607,8 +607,8 @@ namespace Bauplanung.Views.Tagesberichte
                 {
                     if (result.Where(c => c.Name == person.Name).Count() > 0)
                     {
-                        var f = result.Where(c => c.Name == person.Name).FirstOrDefault();
-                        f.Arbeitszeit += person.Arbeitszeit;
+                        var vorhandenePerson = result.Where(c => c.Name == person.Name).FirstOrDefault();
+                        vorhandenePerson.Arbeitszeit += person.Arbeitszeit;
                     }
                     else
                         result.Add(person);
@@ -620,13 +620,13 @@ namespace Bauplanung.Views.Tagesberichte
 
         private List<Geleistet> LeseLeistungen(DBContext context, long tagesberichtID)
         {
-            List<Geleistet> gel = new List<Geleistet>();
+            List<Geleistet> leistungen = new List<Geleistet>();
             var projektobjekte = context.Projektobjekte.Where(c => c.Tagesbericht.ID == tagesberichtID).OrderBy(c => c.Sortiernummer);
             double soll = 0;
             double ist = 0;
             foreach (var vorgang in projektobjekte)
             {
-                gel.Add(new Geleistet
+                leistungen.Add(new Geleistet
                 {
                     Bezeichnung = vorgang.Bezeichnung,
                     GeleistetGestern = vorgang.TB_GeleistetVorher.ToString(),
@@ -647,11 +647,11 @@ namespace Bauplanung.Views.Tagesberichte
                                                 .Where(c => c.Projektobjekt.ID == vorgang.ID)
                                                 .OrderBy(c => c.Sortiernummer))
                 {
-                    string ek = "";
+                    string einheit = "";
                     if (unterpunkt.GewaehltesMaterial != null && unterpunkt.GewaehltesMaterial.EinheitMaterial != null)
-                        ek = unterpunkt.GewaehltesMaterial.EinheitMaterial.Bezeichnung;
+                        einheit = unterpunkt.GewaehltesMaterial.EinheitMaterial.Bezeichnung;
                     
-                    gel.Add(new Geleistet
+                    leistungen.Add(new Geleistet
                     {
                         Bezeichnung = "     " + unterpunkt.Bezeichnung,
                         GeleistetGestern = unterpunkt.TB_GeleistetVorher.ToString(),
@@ -659,7 +659,7 @@ namespace Bauplanung.Views.Tagesberichte
                         Kuerzel = unterpunkt.GewaehltesMaterial == null ? "" : unterpunkt.GewaehltesMaterial.Kuerzel,
                         Menge = unterpunkt.Menge == 0 ? "" : unterpunkt.Menge.ToString(),
                         Material = unterpunkt.GewaehltesMaterial == null ? "" : unterpunkt.GewaehltesMaterial.Bezeichnung,
-                        Einheit = ek,
+                        Einheit = einheit,
                         Gewerk = unterpunkt.Gewerk,
                         Color = new SolidColorBrush(Colors.White),
                         IstEigenleistung = unterpunkt.IstEigenleistung,
@@ -686,7 +686,7 @@ namespace Bauplanung.Views.Tagesberichte
                 Effektivitaet = Math.Round(soll / ist, 2);
             }
 
-            return gel;
+            return leistungen;
         }
 
         /// <summary>
@@ -697,8 +697,7 @@ namespace Bauplanung.Views.Tagesberichte
         {
             if (lstGeleistet.ItemContainerGenerator.Status == System.Windows.Controls.Primitives.GeneratorStatus.ContainersGenerated)
             {
-                var list = lstGeleistet.Items.Cast<Geleistet>();
-                foreach (Geleistet rowData in list)
+                foreach (Geleistet rowData in lstGeleistet.Items.Cast<Geleistet>())
                 {
                     System.Windows.Controls.ListViewItem item = lstGeleistet.ItemContainerGenerator.ContainerFromItem(rowData) as System.Windows.Controls.ListViewItem;
                     if (item != null)
