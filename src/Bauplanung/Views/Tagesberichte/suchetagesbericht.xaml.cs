@@ -63,11 +63,11 @@ namespace Bauplanung.Views.Tagesberichte
                     // Clearing the source first makes the list rebuild even when the new list has
                     // the same contents.
                     lstTagesberichte.ItemsSource = null;
-                    var list = context.Tagesberichte.Include(nameof(Tagesbericht.Projekt))
+                    var tagesberichte = context.Tagesberichte.Include(nameof(Tagesbericht.Projekt))
                                                     .Where(c => c.Projekt.ID == projekt.ID)
                                                     .OrderByDescending(c => c.Datum)
                                                     .ToList();
-                    lstTagesberichte.ItemsSource = list;
+                    lstTagesberichte.ItemsSource = tagesberichte;
                 }
             }
             else
@@ -228,14 +228,14 @@ namespace Bauplanung.Views.Tagesberichte
                         // is the activity's ID supplies the earlier values.
                         foreach (Taetigkeit taetigkeit in context.Taetigkeiten.Where(c => c.Projektobjekt.ID == vorgang.ID))
                         {
-                            var bt = context.Taetigkeiten.Where(c => c.Tagesbericht.ID == selected.ID && c.TB_Quelle == taetigkeit.ID).FirstOrDefault();
-                            if(bt != null)
+                            var kopie = context.Taetigkeiten.Where(c => c.Tagesbericht.ID == selected.ID && c.TB_Quelle == taetigkeit.ID).FirstOrDefault();
+                            if(kopie != null)
 							{
-                                taetigkeit.Geleistet = bt.Vorher_Geleistet;
-                                taetigkeit.TB_Gesamtsoll = bt.Vorher_TB_Gesamtsoll;
-                                taetigkeit.TB_Restsoll = bt.Vorher_TB_Restsoll;
-                                taetigkeit.TB_ErbrachteStundenSoll = bt.Vorher_TB_ErbrachteStundenSoll;
-                                taetigkeit.TB_ErbrachteStundenIst = bt.Vorher_TB_ErbrachteStundenIst;
+                                taetigkeit.Geleistet = kopie.Vorher_Geleistet;
+                                taetigkeit.TB_Gesamtsoll = kopie.Vorher_TB_Gesamtsoll;
+                                taetigkeit.TB_Restsoll = kopie.Vorher_TB_Restsoll;
+                                taetigkeit.TB_ErbrachteStundenSoll = kopie.Vorher_TB_ErbrachteStundenSoll;
+                                taetigkeit.TB_ErbrachteStundenIst = kopie.Vorher_TB_ErbrachteStundenIst;
                             }
                         }
                     }
