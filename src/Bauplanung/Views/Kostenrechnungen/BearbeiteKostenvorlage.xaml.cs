@@ -33,7 +33,7 @@ namespace Bauplanung.Views.Kostenrechnungen
         public BearbeiteKostenvorlage()
         {
             InitializeComponent();
-            Displayed = new Bauplanung.Model.Kostenrechnung
+            Displayed = new Kostenrechnung
             {
                 IstVorglage = true
             };
