@@ -73,16 +73,16 @@ namespace Bauplanung.Views.Tagesberichte
 
             if (letzterBericht != null)
             {
-                var lastPN = Context.PersonalTagesberichte
+                var lastPersonalNichtProduktiv = Context.PersonalTagesberichte
                     .Include("PersonalTyp")
                     .Include("Gewerk")
                     .Where(c => c.IstProduktiv == false && c.Tagesbericht.ID == letzterBericht.ID)
                     .OrderBy(c => c.Name).ToList();
-                var lastP = Context.PersonalTagesberichte
+                var lastPersonalProduktiv = Context.PersonalTagesberichte
                     .Include("PersonalTyp")
                     .Where(c => c.IstProduktiv == true && c.Tagesbericht.ID == letzterBericht.ID)
                     .OrderBy(c => c.Name).ToList();
-                var lastFF = Context.Fremdfirmen
+                var lastFremdfirmen = Context.Fremdfirmen
                     .Include("Gewerk")
                     .Where(c => c.Tagesbericht.ID == letzterBericht.ID)
                     .OrderBy(c => c.Name).ToList();
@@ -99,11 +99,11 @@ namespace Bauplanung.Views.Tagesberichte
 
                 // clone the rows as my in the dialog new ones, can't use the ones loaded because they would get added again
                 PersonalNichtProduktiv = new List<PersonalTagesbericht>();
-                lastPN.ForEach(c => { PersonalNichtProduktiv.Add(Utils.CloneDeep(c)); });
+                lastPersonalNichtProduktiv.ForEach(c => { PersonalNichtProduktiv.Add(Utils.CloneDeep(c)); });
                 PersonalProduktiv = new List<PersonalTagesbericht>();
-                lastP.ForEach(c => { PersonalProduktiv.Add(Utils.CloneDeep(c)); });
+                lastPersonalProduktiv.ForEach(c => { PersonalProduktiv.Add(Utils.CloneDeep(c)); });
                 Fremdfirmen = new List<Fremdfirma>();
-                lastFF.ForEach(c => { Fremdfirmen.Add(Utils.CloneDeep(c)); });
+                lastFremdfirmen.ForEach(c => { Fremdfirmen.Add(Utils.CloneDeep(c)); });
                 Vorhaltegeraete = new ObservableCollection<Geraet>();
                 lastGeraete.ForEach(c => { Vorhaltegeraete.Add(Utils.CloneDeepMitGewerk(c)); });
                 Leistungsgeraete = new ObservableCollection<Leistungsgeraet>();
@@ -129,8 +129,8 @@ namespace Bauplanung.Views.Tagesberichte
                 Fremdfirmen.ForEach(c => { c.Gewerke = gewerke; });
 
                 //Vorhaltegeräte
-                List<VorhaltegeraetTyp> vorhaltegeraete = Context.VorhaltegeraetTypen.Include("Gewerk").Include("EinheitVorhaltegeraet").OrderBy(c => c.Bezeichnung).ToList();
-                Vorhaltegeraete.ToList().ForEach(c => { c.VorhaltegeraetTypen = vorhaltegeraete; });
+                List<VorhaltegeraetTyp> vorhaltegeraetTypen = Context.VorhaltegeraetTypen.Include("Gewerk").Include("EinheitVorhaltegeraet").OrderBy(c => c.Bezeichnung).ToList();
+                Vorhaltegeraete.ToList().ForEach(c => { c.VorhaltegeraetTypen = vorhaltegeraetTypen; });
                 Vorhaltegeraete.ToList().ForEach(c => { c.Gewerke = gewerke; });
                 Vorhaltegeraete.ToList().ForEach(c => { c.Tagesbericht = Displayed; });
                 // The equipment days and running totals move forward by the gap since the previous
@@ -141,9 +141,9 @@ namespace Bauplanung.Views.Tagesberichte
                 Vorhaltegeraete.ToList().ForEach(c => { c.Bisher = c.Bisher + deltaTage * c.Menge; });
 
                 //Leistungsgeraete               
-                List<LeistungsgeraetTyp> leistungsgeraete = Context.LeistungsgeraetTypen.Include("Gewerk").Include("EinheitLeistungsgeraet").OrderBy(c => c.Bezeichnung).ToList();
+                List<LeistungsgeraetTyp> leistungsgeraetTypen = Context.LeistungsgeraetTypen.Include("Gewerk").Include("EinheitLeistungsgeraet").OrderBy(c => c.Bezeichnung).ToList();
                 Leistungsgeraete.ToList().ForEach(c => { c.Tagesbericht = Displayed; });
-                Leistungsgeraete.ToList().ForEach(c => { c.LeistungsgeraetTypen = leistungsgeraete; });
+                Leistungsgeraete.ToList().ForEach(c => { c.LeistungsgeraetTypen = leistungsgeraetTypen; });
                 Leistungsgeraete.ToList().ForEach(c => { c.Gewerke = gewerke; });
 
 
@@ -688,13 +688,13 @@ namespace Bauplanung.Views.Tagesberichte
         private void GeraetNeu_Click(object sender, RoutedEventArgs e)
         {
             lstGeraete.ItemsSource = null;
-            List<VorhaltegeraetTyp> vorhaltegeraete = Context.VorhaltegeraetTypen.Include("EinheitVorhaltegeraet").OrderBy(c => c.Bezeichnung).ToList();
+            List<VorhaltegeraetTyp> vorhaltegeraetTypen = Context.VorhaltegeraetTypen.Include("EinheitVorhaltegeraet").OrderBy(c => c.Bezeichnung).ToList();
             List<Gewerk> gewerke = Context.Gewerke.OrderBy(c => c.Bezeichnung).ToList();
 
             Vorhaltegeraete.Add(new Geraet()
             {
                 Tagesbericht = Displayed,
-                VorhaltegeraetTypen = vorhaltegeraete,
+                VorhaltegeraetTypen = vorhaltegeraetTypen,
                 Gewerke = gewerke,
                 Menge = 1,
                 SummeVorhaltetage = 1,
@@ -972,13 +972,13 @@ namespace Bauplanung.Views.Tagesberichte
         private void LeistungsgeraetNeu_Click(object sender, RoutedEventArgs e)
         {
             lstLeistungsGeraete.ItemsSource = null;
-            List<LeistungsgeraetTyp> leistungsgeraete = Context.LeistungsgeraetTypen.Include("EinheitLeistungsgeraet").OrderBy(c => c.Bezeichnung).ToList();
+            List<LeistungsgeraetTyp> leistungsgeraetTypen = Context.LeistungsgeraetTypen.Include("EinheitLeistungsgeraet").OrderBy(c => c.Bezeichnung).ToList();
             List<Gewerk> gewerke = Context.Gewerke.OrderBy(c => c.Bezeichnung).ToList();
 
             Leistungsgeraete.Add(new Leistungsgeraet()
             {
                 Tagesbericht = Displayed,
-                LeistungsgeraetTypen = leistungsgeraete,
+                LeistungsgeraetTypen = leistungsgeraetTypen,
                 Gewerke = gewerke
             });
             this.lstLeistungsGeraete.ItemsSource = Leistungsgeraete;
