@@ -909,14 +909,14 @@ namespace Bauplanung.Views.Tagesberichte
             // skipped, the list holds one table fewer than when the list is present and empty.
             if (leistungsgeraete != null)
             {
-                foreach (var lg in leistungsgeraete)
+                foreach (var leistungsgeraet in leistungsgeraete)
                 {
                     var zeile = new List<string>()
                             {
-                                lg.LeistungsgeraetTyp.Bezeichnung,
-                                lg.LeistungsgeraetTyp.Kuerzel,
-                                lg.Gewerk == null ? "" : lg.Gewerk.Kuerzel,
-                                lg.Menge.ToString()
+                                leistungsgeraet.LeistungsgeraetTyp.Bezeichnung,
+                                leistungsgeraet.LeistungsgeraetTyp.Kuerzel,
+                                leistungsgeraet.Gewerk == null ? "" : leistungsgeraet.Gewerk.Kuerzel,
+                                leistungsgeraet.Menge.ToString()
                             };
                     tleistungsgeraete.Add(zeile);
                 }
