@@ -136,16 +136,16 @@ namespace Bauplanung.Views.Projektueberblick
 
       foreach (var po in Projektobjekte)
       {
-        var thisPo = context.ProjektobjekteHT.Where(c => c.ProjektobjektID == po.ID).OrderByDescending(c => c.GueltigAb).FirstOrDefault();
-        if (thisPo != null)
+        var neuesterStand = context.ProjektobjekteHT.Where(c => c.ProjektobjektID == po.ID).OrderByDescending(c => c.GueltigAb).FirstOrDefault();
+        if (neuesterStand != null)
         {
           if (!Aktualitaet.HasValue)
           {
-            Aktualitaet = thisPo.GueltigAb;
+            Aktualitaet = neuesterStand.GueltigAb;
           }
-          else if (thisPo.GueltigAb > Aktualitaet)
+          else if (neuesterStand.GueltigAb > Aktualitaet)
           {
-            Aktualitaet = thisPo.GueltigAb;
+            Aktualitaet = neuesterStand.GueltigAb;
           }
         }
       }
