@@ -14,9 +14,9 @@ namespace Bauplanung.Logic
     /// Never evicts entries, so cached results go stale after data changes unless ResetCache is
     /// called.
     /// </summary>
-    private static List<StandByDatum.CacheItem> LocalCache = new List<StandByDatum.CacheItem>();
+    private static List<CacheItem> LocalCache = new List<CacheItem>();
 
-    public static void ResetCache() => StandByDatum.LocalCache = new List<StandByDatum.CacheItem>();
+    public static void ResetCache() => LocalCache = new List<CacheItem>();
 
     public static Decimal AbarbeitungOhneTagesbericht(
       DateTime stichtag,
@@ -25,62 +25,62 @@ namespace Bauplanung.Logic
     {
       // The cutoff date matches exactly, time of day included, so two times on the same day get
       // separate entries.
-      StandByDatum.CacheItem cacheItem = StandByDatum.LocalCache.Where<StandByDatum.CacheItem>((Func<StandByDatum.CacheItem, bool>) (c => c.GewerkID == gewerk.ID && c.ProjektID == projekt.ID && c.Stichtag.Equals(stichtag))).FirstOrDefault<StandByDatum.CacheItem>();
+      CacheItem cacheItem = LocalCache.Where(c => c.GewerkID == gewerk.ID && c.ProjektID == projekt.ID && c.Stichtag.Equals(stichtag)).FirstOrDefault();
       if (cacheItem != null)
         return cacheItem.Result;
       using (DBContext dbContext = new DBContext())
       {
-        List<Projektobjekt> list = dbContext.Projektobjekte.Where<Projektobjekt>(c => c.Projekt.ID == projekt.ID).ToList<Projektobjekt>();
-        double num1 = 0.0;
-        foreach (Projektobjekt projektobjekt in list)
+        List<Projektobjekt> projektobjekte = dbContext.Projektobjekte.Where(c => c.Projekt.ID == projekt.ID).ToList();
+        double aufwandGesamt = 0.0;
+        foreach (Projektobjekt projektobjekt in projektobjekte)
         {
-          foreach (Taetigkeit taetigkeit in dbContext.Taetigkeiten.Where<Taetigkeit>(c => c.Projektobjekt.ID == projektobjekt.ID && c.Gewerk != null && c.Gewerk.ID == gewerk.ID))
+          foreach (Taetigkeit taetigkeit in dbContext.Taetigkeiten.Where(c => c.Projektobjekt.ID == projektobjekt.ID && c.Gewerk != null && c.Gewerk.ID == gewerk.ID))
           {
-            num1 += taetigkeit.AufwandSoll;
+            aufwandGesamt += taetigkeit.AufwandSoll;
           }
         }
         // No planned effort means nothing to weigh, so zero is cached and returned to avoid
         // dividing by zero below.
-        if (num1 == 0.0)
+        if (aufwandGesamt == 0.0)
         {
-          StandByDatum.LocalCache.Add(new StandByDatum.CacheItem()
+          LocalCache.Add(new CacheItem()
           {
-            Result = new Decimal(),
+            Result = 0m,
             GewerkID = gewerk.ID,
             ProjektID = projekt.ID,
             Stichtag = stichtag
           });
-          return new Decimal();
+          return 0m;
         }
-        double num2 = 0.0;
-        foreach (Projektobjekt projektobjekt in list)
+        double anteilErledigt = 0.0;
+        foreach (Projektobjekt projektobjekt in projektobjekte)
         {
-          foreach (Taetigkeit taetigkeit in dbContext.Taetigkeiten.Where<Taetigkeit>(c => c.Projektobjekt.ID == projektobjekt.ID && c.Gewerk != null && c.Gewerk.ID == gewerk.ID))
+          foreach (Taetigkeit taetigkeit in dbContext.Taetigkeiten.Where(c => c.Projektobjekt.ID == projektobjekt.ID && c.Gewerk != null && c.Gewerk.ID == gewerk.ID))
           {
-            double num3 = 0.0;
+            double geleistet = 0.0;
             // Only entries strictly before the cutoff count; an entry dated exactly on the cutoff
             // is ignored.
-            if (dbContext.TaetigkeitHT.Where<TaetigkeitHT>(c => c.TaetigkeitID == taetigkeit.ID && c.GueltigAb < stichtag).Any<TaetigkeitHT>())
+            if (dbContext.TaetigkeitHT.Where(c => c.TaetigkeitID == taetigkeit.ID && c.GueltigAb < stichtag).Any())
             {
-              TaetigkeitHT taetigkeitHt = dbContext.TaetigkeitHT.Where<TaetigkeitHT>(c => c.TaetigkeitID == taetigkeit.ID && c.GueltigAb < stichtag).OrderByDescending<TaetigkeitHT, DateTime>(c => c.GueltigAb).First<TaetigkeitHT>();
-              num3 = taetigkeitHt.Geleistet;
+              TaetigkeitHT taetigkeitHt = dbContext.TaetigkeitHT.Where(c => c.TaetigkeitID == taetigkeit.ID && c.GueltigAb < stichtag).OrderByDescending(c => c.GueltigAb).First();
+              geleistet = taetigkeitHt.Geleistet;
               // The weight comes from the logged entry's own planned effort, not the activity's
               // current one. Example: entry effort 20 of total 80, Geleistet 50 adds 20/80*50/100
               // = 0.125.
-              num2 += taetigkeitHt.AufwandSoll / num1 * num3 / 100.0;
+              anteilErledigt += taetigkeitHt.AufwandSoll / aufwandGesamt * geleistet / 100.0;
             }
           }
         }
         // The cast to int truncates toward zero, so 0.12345 becomes 12, not 12.3; whole percent
         // only.
-        StandByDatum.LocalCache.Add(new StandByDatum.CacheItem()
+        LocalCache.Add(new CacheItem()
         {
-          Result = (Decimal) (int) (num2 * 100.0),
+          Result = (decimal) (int) (anteilErledigt * 100.0),
           GewerkID = gewerk.ID,
           ProjektID = projekt.ID,
           Stichtag = stichtag
         });
-        return (Decimal) (int) (num2 * 100.0);
+        return (decimal) (int) (anteilErledigt * 100.0);
       }
     }
 
