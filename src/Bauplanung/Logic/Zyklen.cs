@@ -15,11 +15,11 @@ namespace Bauplanung.Logic
       ref string fehlermeldung)
     {
       // An empty or null list counts as cycle-free and leaves the message untouched.
-      if (projektobjekte == null || projektobjekte.Count<Projektobjekt>() == 0)
+      if (projektobjekte == null || projektobjekte.Count() == 0)
         return true;
-      List<Projektobjekt> list = projektobjekte.Where<Projektobjekt>((Func<Projektobjekt, bool>) (c => c.Vorgaenger == null || c.Vorgaenger.Count<Projektobjekt>() == 0)).ToList<Projektobjekt>();
+      List<Projektobjekt> startobjekte = projektobjekte.Where(c => c.Vorgaenger == null || c.Vorgaenger.Count() == 0).ToList();
       // With no start object every object has a predecessor, so a cycle must exist.
-      if (list.Count<Projektobjekt>() == 0)
+      if (startobjekte.Count() == 0)
       {
         fehlermeldung = "Es konnten keine Objekte ohne Vorgänger gefunden werden.";
         return false;
@@ -27,9 +27,9 @@ namespace Bauplanung.Logic
       // States are reset first because they persist on the objects between calls.
       foreach (Projektobjekt projektobjekt in projektobjekte)
         projektobjekt.ZykleState = Projektobjekt.Zyklenstatus.NichtBegonnen;
-      foreach (Projektobjekt cur in list)
+      foreach (Projektobjekt cur in startobjekte)
       {
-        if (!Zyklen.Zyklenfrei(cur, ref fehlermeldung))
+        if (!Zyklenfrei(cur, ref fehlermeldung))
           return false;
       }
       // Objects never reached from a start object can only lie on a cycle.
@@ -60,7 +60,7 @@ namespace Bauplanung.Logic
         {
           foreach (Projektobjekt nachfolger in cur.Nachfolger)
           {
-            if (!Zyklen.Zyklenfrei(nachfolger, ref fehlermeldung))
+            if (!Zyklenfrei(nachfolger, ref fehlermeldung))
               return false;
           }
         }
