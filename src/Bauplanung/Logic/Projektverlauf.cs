@@ -25,11 +25,11 @@ namespace Bauplanung.Logic
                 {
                     gesamtstunden += po.AufwandSoll;
                 }
-                var d = LeistungPlanJeTag(projekt, typ, aufwaendeJeBauteile, versatz);
+                var planJeTag = LeistungPlanJeTag(projekt, typ, aufwaendeJeBauteile, versatz);
                 decimal istStatusInDerKurve = 0;
-                var diagramShape = null as RadDiagramShape;
+                var vorigerAnker = null as RadDiagramShape;
                 var startTag = projekt.BeginnVon(typ);
-                var lastDay = d.Last().Key;
+                var lastDay = planJeTag.Last().Key;
 
                 // Only widen the shared range, never narrow it.
                 if (lastShownDate == null || lastDay > lastShownDate)
@@ -41,25 +41,23 @@ namespace Bauplanung.Logic
                     firstShownDate = startTag;
                 }
 
-                foreach (var tagtagesstunden in d)
+                foreach (var tagesstunden in planJeTag)
                 {
-                    istStatusInDerKurve += tagtagesstunden.Value;
+                    istStatusInDerKurve += tagesstunden.Value;
                     // Rounding and the ramps can push the cumulative sum past the target, so the
                     // curve is capped at 100 %.
                     if ((double)istStatusInDerKurve <= gesamtstunden)
                     {
-                        var ds = DiagramHelper.Show(diagram, tagtagesstunden.Key, ((double)istStatusInDerKurve) / gesamtstunden);
-                        DiagramHelper.DrawLine(diagram, diagramShape, ds, brush);
-                        diagramShape = ds;
+                        var anker = DiagramHelper.Show(diagram, tagesstunden.Key, ((double)istStatusInDerKurve) / gesamtstunden);
+                        DiagramHelper.DrawLine(diagram, vorigerAnker, anker, brush);
+                        vorigerAnker = anker;
                     }
                     else
                     {
-                        var ds = DiagramHelper.Show(diagram, tagtagesstunden.Key, 1);
-                        DiagramHelper.DrawLine(diagram, diagramShape, ds, brush);
-                        diagramShape = ds;
+                        var anker = DiagramHelper.Show(diagram, tagesstunden.Key, 1);
+                        DiagramHelper.DrawLine(diagram, vorigerAnker, anker, brush);
+                        vorigerAnker = anker;
                     }
-
-                    var heute = tagtagesstunden.Key == DateTime.Today;
                 }
 
                 DiagramHelper.ShowLegende(diagram, legende, brush, legendeLevel);
@@ -161,15 +159,15 @@ namespace Bauplanung.Logic
             decimal zuZiehen = 0;
             for (int i = 0; i < startphase; i++)
             {
-                var t = beginnProjekt.AddDays(i);
-                var a = (decimal)Utils.AnzahlArbeitsstunden(t);
-                zuZiehen += anzahlMitarbeiterImSchnitt / startphase * (i + 1) * a;
+                var tagStartphase = beginnProjekt.AddDays(i);
+                var stunden = (decimal)Utils.AnzahlArbeitsstunden(tagStartphase);
+                zuZiehen += anzahlMitarbeiterImSchnitt / startphase * (i + 1) * stunden;
             }
             for (int i = 1; i <= endephase; i++)
             {
-                var t = endeProjekt.AddDays(-i);
-                var a = (decimal)Utils.AnzahlArbeitsstunden(t);
-                zuZiehen += anzahlMitarbeiterImSchnitt / endephase * i * a;
+                var tagEndephase = endeProjekt.AddDays(-i);
+                var stunden = (decimal)Utils.AnzahlArbeitsstunden(tagEndephase);
+                zuZiehen += anzahlMitarbeiterImSchnitt / endephase * i * stunden;
             }
 
             var anzahlStundenHauptphase = (decimal)Utils.AnzahlArbeitsstunden(beginnProjekt.AddDays(startphase), endeProjekt.AddDays(-endephase));
@@ -198,9 +196,9 @@ namespace Bauplanung.Logic
                 tag = startkapaTag.AddDays(-1);
 
             // If a chained predecessor ends later, the plan starts the day after its end.
-            var ad = AuswertenZumVonVorgaenger(projekt, typ, tag);
-            if (ad != tag)
-                tag = ad.AddDays(-1);
+            var tagMitVorgaenger = AuswertenZumVonVorgaenger(projekt, typ, tag);
+            if (tagMitVorgaenger != tag)
+                tag = tagMitVorgaenger.AddDays(-1);
 
             // A later recorded date takes precedence as the day the plan is anchored to.
             if (geleistetBisErfasst != null && geleistetBisErfasst > tag)
@@ -332,16 +330,16 @@ namespace Bauplanung.Logic
                 var s = stunden;
                 while (s > 0)
                 {
-                    var aug = Utils.AnzahlArbeitsstunden(po.PV_Beginn, arbeitsfreieTage);
+                    var stundenAmTag = Utils.AnzahlArbeitsstunden(po.PV_Beginn, arbeitsfreieTage);
                     po.PV_Beginn = po.PV_Beginn.AddDays(1);
-                    s -= aug;
+                    s -= stundenAmTag;
                 }
                 s = stunden;
                 while(s > 0)
                 {
-                    var aug = Utils.AnzahlArbeitsstunden(po.PV_Ende, arbeitsfreieTage);
+                    var stundenAmTag = Utils.AnzahlArbeitsstunden(po.PV_Ende, arbeitsfreieTage);
                     po.PV_Ende = po.PV_Ende.AddDays(1);
-                    s -= aug;
+                    s -= stundenAmTag;
                 }
             }
         }
@@ -558,9 +556,9 @@ namespace Bauplanung.Logic
 
             double gesamtrestaufwand = 0;
 
-            foreach (var i in pos)
+            foreach (var laufendes in pos)
             {
-                gesamtrestaufwand += i.PV_Restaufwand;
+                gesamtrestaufwand += laufendes.PV_Restaufwand;
             }
             // If all remaining efforts are zero, the proportion is undefined, so the item gets the
             // full capacity.
@@ -646,8 +644,6 @@ namespace Bauplanung.Logic
                 if (po.VorgaengerInAnderenSKurven_ID != null && po.VorgaengerInAnderenSKurven_ID > 0 && verkettenInAndereSKurven)
                 {
                     var vor = alleProjektobjekte.Where(c => c.ID == po.VorgaengerInAnderenSKurven_ID).FirstOrDefault();
-                    var name = po.Nummer;
-                    
                     if (vor != null && vor.PV_Ende > day)
                         poKannLosgehen = false;
                 }
@@ -683,9 +679,9 @@ namespace Bauplanung.Logic
                     istStatus += po.PV_AufwandSoll * po.PV_Abarbeitungsgrad / 100;
 
                     // ID Sortierung hat gewisse Probleme wenn Datenbank neu geladen wird. Daten können gleichzeitig angelegt werden.
-                    var x = db.ProjektobjekteHT.Where(c => c.ProjektobjektID == po.ID).OrderBy(c => c.ID).ToList(); 
-                    if (x != null && x.Count() > 0)
-                        istHistorie.AddRange(x);
+                    var historie = db.ProjektobjekteHT.Where(c => c.ProjektobjektID == po.ID).OrderBy(c => c.ID).ToList(); 
+                    if (historie != null && historie.Count() > 0)
+                        istHistorie.AddRange(historie);
                 }
             }
 
@@ -751,25 +747,25 @@ namespace Bauplanung.Logic
                 case Projektvorlagetyp.Typen.Rohbau:
                     if (projekt.RohbauVerketten == true)
                     {
-                        var _ausbau = projekt.Projektobjekte.Where(c => c.Nummer == projekt.VorgaengerRohbau).FirstOrDefault();
-                        if (_ausbau != null && _ausbau.PV_Ende > aktuellGefundenesDatum)
-                            return _ausbau.PV_Ende;
+                        var vorgaenger = projekt.Projektobjekte.Where(c => c.Nummer == projekt.VorgaengerRohbau).FirstOrDefault();
+                        if (vorgaenger != null && vorgaenger.PV_Ende > aktuellGefundenesDatum)
+                            return vorgaenger.PV_Ende;
                     }
                     break;
                 case Projektvorlagetyp.Typen.AusbauInnen:
                     if (projekt.InnenVerketten == true)
                     {
-                        var _ausbau = projekt.Projektobjekte.Where(c => c.Nummer == projekt.VorgaengerInnen).FirstOrDefault();
-                        if (_ausbau != null && _ausbau.PV_Ende > aktuellGefundenesDatum)
-                            return _ausbau.PV_Ende;
+                        var vorgaenger = projekt.Projektobjekte.Where(c => c.Nummer == projekt.VorgaengerInnen).FirstOrDefault();
+                        if (vorgaenger != null && vorgaenger.PV_Ende > aktuellGefundenesDatum)
+                            return vorgaenger.PV_Ende;
                     }
                     break;
                 case Projektvorlagetyp.Typen.AusbauAussen:
                     if (projekt.AussenVerketten == true)
                     {
-                        var _ausbau = projekt.Projektobjekte.Where(c => c.Nummer == projekt.VorgaengerAussen).FirstOrDefault();
-                        if (_ausbau != null && _ausbau.PV_Ende > aktuellGefundenesDatum)
-                            return _ausbau.PV_Ende;
+                        var vorgaenger = projekt.Projektobjekte.Where(c => c.Nummer == projekt.VorgaengerAussen).FirstOrDefault();
+                        if (vorgaenger != null && vorgaenger.PV_Ende > aktuellGefundenesDatum)
+                            return vorgaenger.PV_Ende;
                     }
                     break;
             }
@@ -830,9 +826,9 @@ namespace Bauplanung.Logic
 
                 // Effort already done. Parts whose running total lies below it are finished and
                 // are dropped.
-                var restAufwand = gesamtaufwand - (double)restaufwand;
+                var erledigterAufwand = gesamtaufwand - (double)restaufwand;
 
-                while (aufwaendeJeBauteil[0] < restAufwand)
+                while (aufwaendeJeBauteil[0] < erledigterAufwand)
                 {
                     aufwaendeJeBauteil.RemoveAt(0);
                     if (aufwaendeJeBauteil.Count() <= 0)
@@ -900,11 +896,11 @@ namespace Bauplanung.Logic
             // divided by 1.2.
             if (sum > restaufwand + 0.005m)
             {
-                var fak = sum / restaufwand;
+                var faktor = sum / restaufwand;
                 var kapasEndeNeu = new List<decimal>();
-                foreach (var i in kapasEnde)
+                foreach (var kapaTag in kapasEnde)
                 {
-                    kapasEndeNeu.Add(i / fak);
+                    kapasEndeNeu.Add(kapaTag / faktor);
                 }
                 return kapasEndeNeu;
             }
