@@ -21,7 +21,7 @@ namespace Bauplanung.Logic
         /// empty tables, so a database whose templates were all deleted gets new templates without
         /// a second set of everything else.
         /// </summary>
-        public static void DoIt()
+        public static void GrunddatenAnlegen()
         {
             using (DBContext db = new DBContext())
             {

@@ -27,7 +27,7 @@ namespace Bauplanung.Model
             if (context.Projektvorlagen.Count() == 0)
             {
                 MessageBox.Show("Vor der ersten Verwendung muss die Datenbank aufgebaut werden. Dies wird nun einige Minuten in Anspruch nehmen", "Achtung", MessageBoxButton.OK);
-                ExecuteSQL.DoIt();
+                ExecuteSQL.GrunddatenAnlegen();
             }
 
             context.SaveChanges();

@@ -60,7 +60,7 @@ namespace Bauplanung.Views
         if (db.Projektvorlagen.Count() == 0) 
         {
           MessageBox.Show("Vor der ersten Verwendung muss die Datenbank aufgebaut werden. Dies wird nun einige Minuten in Anspruch nehmen", "Achtung", MessageBoxButton.OK);
-          Logic.ExecuteSQL.DoIt();
+          Logic.ExecuteSQL.GrunddatenAnlegen();
         }
         Melmelix.Model.Konfiguration.DefaultConfiguration(db);
       }
