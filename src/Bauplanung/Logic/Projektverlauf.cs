@@ -327,19 +327,19 @@ namespace Bauplanung.Logic
         {
             foreach (var po in pos)
             {
-                var s = stunden;
-                while (s > 0)
+                var restStunden = stunden;
+                while (restStunden > 0)
                 {
                     var stundenAmTag = Utils.AnzahlArbeitsstunden(po.PV_Beginn, arbeitsfreieTage);
                     po.PV_Beginn = po.PV_Beginn.AddDays(1);
-                    s -= stundenAmTag;
+                    restStunden -= stundenAmTag;
                 }
-                s = stunden;
-                while(s > 0)
+                restStunden = stunden;
+                while(restStunden > 0)
                 {
                     var stundenAmTag = Utils.AnzahlArbeitsstunden(po.PV_Ende, arbeitsfreieTage);
                     po.PV_Ende = po.PV_Ende.AddDays(1);
-                    s -= stundenAmTag;
+                    restStunden -= stundenAmTag;
                 }
             }
         }
@@ -807,10 +807,10 @@ namespace Bauplanung.Logic
             if (istErfasstBis != null && istErfasstBis >= curDay)
                 curDay = istErfasstBis.Value.AddDays(1);
 
-            foreach (var kapaan in kapaStart)
+            foreach (var kapaTag in kapaStart)
             {
-                restaufwand -= kapaan;
-                kapasprojekt.Add(kapaan);
+                restaufwand -= kapaTag;
+                kapasprojekt.Add(kapaTag);
 
                 curDay = curDay.AddDays(1);
                 if (restaufwand <= 0)
@@ -858,10 +858,10 @@ namespace Bauplanung.Logic
                     return kapasprojekt;
             }
 
-            foreach (var kapaan in KapazitaetenEndephase(curDay, restaufwand, endephase, anzahlMitarbeiterImSchnitt, kapaanpassungen))
+            foreach (var kapaTag in KapazitaetenEndephase(curDay, restaufwand, endephase, anzahlMitarbeiterImSchnitt, kapaanpassungen))
             {
-                restaufwand -= kapaan;
-                kapasprojekt.Add(kapaan);
+                restaufwand -= kapaTag;
+                kapasprojekt.Add(kapaTag);
 
                 curDay = curDay.AddDays(1);
                 if (restaufwand <= 0)
